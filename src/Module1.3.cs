@@ -1,0 +1,1318 @@
+using System.Runtime.CompilerServices;
+using Microsoft.VisualC;
+
+internal class Module1
+{
+	/// <summary>
+	/// Writes the bitwise complement of eight consecutive 16-bit words from source into target;
+	/// source and target may be the same block, because each word is read before it is written.
+	/// Returns target so calls can be chained.
+	/// </summary>
+	internal unsafe static HalfFloat* OnesComplementCopy(HalfFloat* source, HalfFloat* target)
+	{
+		ushort* from = (ushort*)source;
+		short* to = (short*)target;
+		// Each word is read unsigned and stored signed; the bit pattern is the same either way, so
+		// 0x0000 becomes 0xFFFF and 0x00FF becomes 0xFF00.
+		to[0] = (short)~from[0];
+		to[1] = (short)~from[1];
+		to[2] = (short)~from[2];
+		to[3] = (short)~from[3];
+		to[4] = (short)~from[4];
+		to[5] = (short)~from[5];
+		to[6] = (short)~from[6];
+		to[7] = (short)~from[7];
+		return target;
+	}
+
+	/// <summary>
+	/// Copy-constructs an optional value: the byte at offset 0 is the has-value flag and the
+	/// payload starts at offset 4. The flag is cleared first, so target reads as empty if copying
+	/// the payload throws.
+	/// </summary>
+	[SpecialName]
+	internal unsafe static w2* CopyOptionalValue(w2* target, w2* source)
+	{
+		*(sbyte*)target = 0;
+		// An empty source leaves target empty and never touches the payload area.
+		byte hasValue = *(byte*)source;
+		if (hasValue != 0)
+		{
+			void* storage = (byte*)target + 4;
+			bool constructed = false;
+			try
+			{
+				// Guards the payload copy on the storage address; target plus 4 is null only if
+				// target itself sits at an address of minus 4.
+				if (storage != null)
+				{
+					elw((NativeSequence*)storage, (NativeSequence*)((byte*)source + 4));
+				}
+				constructed = true;
+			}
+			finally
+			{
+				// Runs only when the payload copy threw; the exception still propagates and the
+				// flag stays 0.
+				if (!constructed)
+				{
+					b(storage, storage);
+				}
+			}
+			*(sbyte*)target = 1;
+		}
+		// The flag is set to 1 only after the payload copy completes, so a set flag always means a
+		// fully copied payload.
+		return target;
+	}
+
+	/// <summary>
+	/// Destroys the payload only when the flag is set, then clears the flag, so a second call on
+	/// the same value does nothing.
+	/// </summary>
+	internal unsafe static void DisposeOptionalValue(w2* value)
+	{
+		if (*(byte*)value != 0)
+		{
+			ekn((NativeSequence*)((byte*)value + 4));
+			*(sbyte*)value = 0;
+		}
+	}
+
+	internal unsafe static void ReleaseAha(aha* value)
+	{
+	}
+
+	internal unsafe static id* ReturnSelf(id* value)
+	{
+		return value;
+	}
+
+	internal unsafe static void ReleaseId(id* value)
+	{
+	}
+
+	internal unsafe static void ReleaseAf(af* value)
+	{
+	}
+
+	internal unsafe static void ReleaseSw(sw* value)
+	{
+	}
+
+	internal unsafe static void ReleaseAb1(ab1* value)
+	{
+	}
+
+	internal unsafe static void ReleaseFa(fa* value)
+	{
+	}
+
+	internal unsafe static void ReleaseAvy(avy* value)
+	{
+	}
+
+	/// <summary>
+	/// Same layout and failure rules as CopyOptionalValue: flag byte at offset 0, payload at offset
+	/// 4, flag set only after a successful copy.
+	/// </summary>
+	[SpecialName]
+	internal unsafe static cp* CopyOptionalHandle(cp* target, cp* source)
+	{
+		*(sbyte*)target = 0;
+		byte hasValue = *(byte*)source;
+		if (hasValue != 0)
+		{
+			void* storage = (byte*)target + 4;
+			bool constructed = false;
+			try
+			{
+				if (storage != null)
+				{
+					elw((NativeSequence*)storage, (NativeSequence*)((byte*)source + 4));
+				}
+				constructed = true;
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					b(storage, storage);
+				}
+			}
+			*(sbyte*)target = 1;
+		}
+		return target;
+	}
+
+	/// <summary>
+	/// Safe to repeat: the flag is cleared after the payload is destroyed, and a cleared flag skips
+	/// the destroy.
+	/// </summary>
+	internal unsafe static void DisposeOptionalHandle(cp* value)
+	{
+		if (*(byte*)value != 0)
+		{
+			ekn((NativeSequence*)((byte*)value + 4));
+			*(sbyte*)value = 0;
+		}
+	}
+
+	/// <summary>
+	/// Reads a slot that holds either an index n or its ones' complement, minus 1 minus n. Negative
+	/// values are mapped back, so 5 and -6 both give 5. The result is never negative, and
+	/// int.MinValue gives int.MaxValue without overflow.
+	/// </summary>
+	internal unsafe static int ReadBxIndex(bx* source)
+	{
+		int value = *(int*)source;
+		if (value < 0)
+		{
+			return -1 - value;
+		}
+		return value;
+	}
+
+	internal unsafe static int ReadAzzIndex(azz* source)
+	{
+		int value = *(int*)source;
+		if (value < 0)
+		{
+			return -1 - value;
+		}
+		return value;
+	}
+
+	internal unsafe static int ReadBdoIndex(bdo* source)
+	{
+		int value = *(int*)source;
+		if (value < 0)
+		{
+			return -1 - value;
+		}
+		return value;
+	}
+
+	internal unsafe static int ReadAwnIndex(awn* source)
+	{
+		int value = *(int*)source;
+		if (value < 0)
+		{
+			return -1 - value;
+		}
+		return value;
+	}
+
+	/// <summary>
+	/// Stores the low 32 bits of the source pointer's address, not the value it points to. This
+	/// keeps the whole address only in a 32-bit process.
+	/// </summary>
+	internal unsafe static af* SetAfFromBx(af* target, bx* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static sw* SetSwFromAzz(sw* target, azz* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static ab1* SetAb1FromBdo(ab1* target, bdo* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static fa* SetFaFromAwn(fa* target, awn* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static void ReleaseBu(bu* value)
+	{
+	}
+
+	internal unsafe static avy* ReturnAvy(avy* value)
+	{
+		return value;
+	}
+
+	/// <summary>
+	/// Builds the payload at offset 4 from source and then sets the flag. Any payload already in
+	/// target is not destroyed first, so target must be empty or its payload already released.
+	/// </summary>
+	internal unsafe static void AssignHandle(cp* target, NativeSequence* source)
+	{
+		void* storage = (byte*)target + 4;
+		bool constructed = false;
+		try
+		{
+			if (storage != null)
+			{
+				elw((NativeSequence*)storage, source);
+			}
+			constructed = true;
+		}
+		finally
+		{
+			if (!constructed)
+			{
+				b(storage, storage);
+			}
+		}
+		*(sbyte*)target = 1;
+	}
+
+	/// <summary>
+	/// Same clear-once rule as DisposeOptionalValue.
+	/// </summary>
+	internal unsafe static void DisposeHandleValue(cp* value)
+	{
+		if (*(byte*)value != 0)
+		{
+			ekn((NativeSequence*)((byte*)value + 4));
+			*(sbyte*)value = 0;
+		}
+	}
+
+	internal unsafe static void SetBxValue(bx* target, int value)
+	{
+		*(int*)target = value;
+	}
+
+	/// <summary>
+	/// A negative slot marks the complemented form that the Read...Index helpers decode.
+	/// </summary>
+	internal unsafe static bool IsBxNegative(bx* source)
+	{
+		return *(int*)source < 0;
+	}
+
+	internal unsafe static aha* ReturnAha(aha* value)
+	{
+		return value;
+	}
+
+	internal unsafe static void* AhaToVoidPointer(aha* value)
+	{
+		return value;
+	}
+
+	internal unsafe static void SetAzzValue(azz* target, int value)
+	{
+		*(int*)target = value;
+	}
+
+	internal unsafe static bool IsAzzNegative(azz* source)
+	{
+		return *(int*)source < 0;
+	}
+
+	internal unsafe static void SetBdoValue(bdo* target, int value)
+	{
+		*(int*)target = value;
+	}
+
+	internal unsafe static bool IsBdoNegative(bdo* source)
+	{
+		return *(int*)source < 0;
+	}
+
+	internal unsafe static void SetAwnValue(awn* target, int value)
+	{
+		*(int*)target = value;
+	}
+
+	internal unsafe static bool IsAwnNegative(awn* source)
+	{
+		return *(int*)source < 0;
+	}
+
+	/// <summary>
+	/// Destroys the payload and clears the flag without checking the flag first, so it must be
+	/// called only while a payload is present.
+	/// </summary>
+	internal unsafe static void ResetHandle(cp* target, Marker marker)
+	{
+		ekn((NativeSequence*)((byte*)target + 4));
+		*(sbyte*)target = 0;
+	}
+
+	internal unsafe static void* AsVoidPointer(a1m* value)
+	{
+		return value;
+	}
+
+	/// <summary>
+	/// The payload always starts 4 bytes past the flag byte, in the same layout used by the copy
+	/// and dispose helpers.
+	/// </summary>
+	internal unsafe static NativeSequence* GetHandleStorage(cp* value)
+	{
+		return (NativeSequence*)((byte*)value + 4);
+	}
+
+	internal unsafe static NativeSequence* GetHandleStorageAlt(cp* value)
+	{
+		return (NativeSequence*)((byte*)value + 4);
+	}
+
+	internal unsafe static NativeSequence* PassThroughHandle(cp* owner, NativeSequence* value, Marker marker)
+	{
+		return value;
+	}
+
+	internal unsafe static void WriteBgy(akg* writer, bgy* value)
+	{
+		a(writer, value);
+	}
+
+	internal unsafe static void WriteBmv(akg* writer, bmv* value)
+	{
+		a(writer, value);
+	}
+
+	internal unsafe static void WriteQc(akg* writer, qc* value)
+	{
+		a(writer, value);
+	}
+
+	internal unsafe static void WriteVu(akg* writer, vu* value)
+	{
+		a(writer, value);
+	}
+
+	internal unsafe static void WriteSo(akg* writer, so* value)
+	{
+		a(writer, value);
+	}
+
+	/// <summary>
+	/// The value is dereferenced here, so value must not be null; context is not used.
+	/// </summary>
+	internal unsafe static void WriteLongRef(akg* writer, long* value, cy* context)
+	{
+		a(writer, *value);
+	}
+
+	internal unsafe static void WriteBoolRef(akg* writer, bool* value, cy* context)
+	{
+		// Treats any nonzero byte as true, not only 1.
+		a(writer, *(byte*)value != 0);
+	}
+
+	internal unsafe static void WriteBinRef(akg* writer, bin* value, cy* context)
+	{
+		a(writer, value);
+	}
+
+	internal unsafe static void WriteIntRef(akg* writer, int* value, cy* context)
+	{
+		int number = *value;
+		a(writer, number);
+	}
+
+	internal unsafe static void WriteA7cRef(akg* writer, a7c* value, cy* context)
+	{
+		a(writer, value);
+	}
+
+	internal unsafe static void WriteHandleRef(akg* writer, NativeSequence* value, cy* context)
+	{
+		a(writer, value);
+	}
+
+	internal unsafe static void WriteShortRef(akg* writer, short* value, cy* context)
+	{
+		a(writer, *value);
+	}
+
+	internal unsafe static void WriteAc2Ref(akg* writer, ac2* value, cy* context)
+	{
+		a(writer, value);
+	}
+
+	/// <summary>
+	/// Widens the byte to int before writing, so writes of 0 to 255 go through the int overload.
+	/// </summary>
+	internal unsafe static void WriteByteRef(akg* writer, byte* value, cy* context)
+	{
+		int number = (int)(*value);
+		a(writer, number);
+	}
+
+	internal unsafe static void ReleaseAsa(asa* value)
+	{
+		b((HeaderBlock*)value);
+	}
+
+	/// <summary>
+	/// Reinterprets the first 32 bits of source as a pointer, the reverse of the Set...From
+	/// helpers.
+	/// </summary>
+	internal unsafe static ab8* ReadBliPointer(bli* source)
+	{
+		return (ab8*)(*(int*)source);
+	}
+
+	internal unsafe static ab8* ReadBliValue(bli* source)
+	{
+		return (ab8*)(*(int*)source);
+	}
+
+	internal unsafe static void* AhaAsVoidPointer(aha* value)
+	{
+		return value;
+	}
+
+	internal unsafe static sbyte* GetAj2Buffer(aj2* source)
+	{
+		// The iterator this buffer is read from sits 12 bytes into source.
+		return eqm((NativeIterator*)((byte*)source + 12));
+	}
+
+	internal unsafe static all* SetAllFromAf(all* target, af* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static ku* SetKuFromSw(ku* target, sw* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static abq* SetAbqFromAb1(abq* target, ab1* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static blx* SetBlxFromFa(blx* target, fa* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	/// <summary>
+	/// Swaps two 8-byte values as two 32-bit halves. The second half is read from right first, but
+	/// the result is the same full exchange.
+	/// </summary>
+	internal unsafe static void SwapCyValues(cy* left, cy* right)
+	{
+		int* first = (int*)left;
+		int* second = (int*)right;
+		int head = first[0];
+		first[0] = second[0];
+		second[0] = head;
+		int tail = second[1];
+		second[1] = first[1];
+		first[1] = tail;
+	}
+
+	internal unsafe static b2* ReturnB2ForD4(b2* target, NativeBlock* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForAhs(b2* target, ahs* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForBj8(b2* target, bj8* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForJx(b2* target, jx* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForAs3(b2* target, as3* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForAfn(b2* target, afn* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForFm(b2* target, fm* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForAqa(b2* target, aqa* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForHv(b2* target, hv* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForA02(b2* target, a02* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForAn8(b2* target, an8* source)
+	{
+		return target;
+	}
+
+	internal unsafe static void WriteFrRef(akg* writer, fr* value, cy* context)
+	{
+		a(value, writer);
+	}
+
+	internal unsafe static b2* ReturnB2ForAwb(b2* target, awb* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForAef(b2* target, aef* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForA54(b2* target, a54* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForAv1(b2* target, av1* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForAc7(b2* target, ac7* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForUj(b2* target, uj* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForAuf(b2* target, auf* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForGv(b2* target, gv* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForAns(b2* target, ans* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForBa8(b2* target, ba8* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForYm(b2* target, ym* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForA2x(b2* target, a2x* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForArh(b2* target, arh* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForE5(b2* target, e5* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForWu(b2* target, wu* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForYt(b2* target, yt* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForBc2(b2* target, bc2* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForA1b(b2* target, a1b* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForXg(b2* target, xg* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForApk(b2* target, apk* source)
+	{
+		return target;
+	}
+
+	internal unsafe static void WriteArrRef(akg* writer, arr* value, cy* context)
+	{
+		a(writer, value);
+	}
+
+	internal unsafe static b2* ReturnB2ForAjz(b2* target, ajz* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForNativeCacheCore(b2* target, NativeCacheCore* source)
+	{
+		return target;
+	}
+
+	internal unsafe static b2* ReturnB2ForBkf(b2* target, bkf* source)
+	{
+		return target;
+	}
+
+	/// <summary>
+	/// Swaps the two pointers as 32-bit words, which is a full swap only in a 32-bit process.
+	/// </summary>
+	internal unsafe static void SwapAjqPointers(ajq** left, ajq** right)
+	{
+		int saved = *(int*)left;
+		*(int*)left = *(int*)right;
+		*(int*)right = saved;
+	}
+
+	/// <summary>
+	/// Always returns null, whatever item and allocator are passed.
+	/// </summary>
+	internal unsafe static void* NullRp(rp* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullRl(rl* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAnj(anj* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullBiw(biw* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAfl(afl* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullA4q(a4q* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullXb(xb* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAxx(axx* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullBdd(bdd* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullApa(apa* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullIj(ij* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullA9g(a9g* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAv4(av4* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAv0(av0* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAhj(ahj* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullBgu(bgu* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullXk(xk* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAph(aph* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullKl(kl* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullMg(mg* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAnc(anc* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullBja(bja* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAfs(afs* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullA5o(a5o* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullL3(l3* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAdx(adx* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAz9(az9* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAl5(al5* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullA2r(a2r* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullFy(fy* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullAwg(awg* item, al4* allocator)
+	{
+		return null;
+	}
+
+	internal unsafe static void* NullBck(bck* item, al4* allocator)
+	{
+		return null;
+	}
+
+	/// <summary>
+	/// Cleans up after a failed step. offset &gt;= 0 means the object is stored inline at storage
+	/// and only its destructor runs. A negative offset means storage holds a 32-bit pointer to the
+	/// object: it is destroyed and freed, and a null pointer is skipped.
+	/// </summary>
+	internal unsafe static void ReleaseBxCase(int offset, int state, id* frame, void* storage, Marker marker, bx.c kind, aun* context, a5j* tag)
+	{
+		switch (state)
+		{
+		case 0:
+			if (offset >= 0)
+			{
+				ekn((NativeSequence*)storage);
+			}
+			else
+			{
+				NativeSequence* ptr = (NativeSequence*)(*(int*)storage);
+				if (ptr != null)
+				{
+					ekn(ptr);
+					eqw(ptr);
+				}
+			}
+			return;
+		case 1:
+			if (offset >= 0)
+			{
+				elr((fr*)storage);
+			}
+			else
+			{
+				fr* ptr2 = (fr*)(*(int*)storage);
+				if (ptr2 != null)
+				{
+					elr(ptr2);
+					eqw(ptr2);
+				}
+			}
+			return;
+		}
+		// States 2 to 19 call the element release once for each remaining slot; state 2 gives 18
+		// calls and state 19 gives one. The final case call runs for every state not handled
+		// above.
+		if (state >= 2 && state <= 19)
+		{
+			for (int remaining = 20 - state; remaining > 0; remaining--)
+			{
+				ReleaseVoidValue(offset, frame, storage, (apy*)null, kind, 1);
+			}
+		}
+		ReleaseVoidCase(offset, state, frame, storage, default(ah6), kind, null, null);
+	}
+
+	internal unsafe static void ReleaseBdoCase(int offset, int state, id* frame, void* storage, Marker marker, bdo.b kind, aun* context, aqu* tag)
+	{
+		switch (state)
+		{
+		case 0:
+			if (offset >= 0)
+			{
+				emb((NativeIterator*)storage);
+			}
+			else
+			{
+				NativeIterator* ptr = (NativeIterator*)(*(int*)storage);
+				if (ptr != null)
+				{
+					emb(ptr);
+					eqw(ptr);
+				}
+			}
+			return;
+		case 1:
+			if (offset >= 0)
+			{
+				elr((fr*)storage);
+			}
+			else
+			{
+				fr* ptr2 = (fr*)(*(int*)storage);
+				if (ptr2 != null)
+				{
+					elr(ptr2);
+					eqw(ptr2);
+				}
+			}
+			return;
+		}
+		if (state >= 2 && state <= 19)
+		{
+			for (int remaining = 20 - state; remaining > 0; remaining--)
+			{
+				ReleaseVoidValue(offset, frame, storage, (apy*)null, kind, 1);
+			}
+		}
+		ReleaseVoidCase(offset, state, frame, storage, default(ah6), kind, null, null);
+	}
+
+	internal unsafe static void ReleaseAwnCase(int offset, int state, id* frame, void* storage, Marker marker, awn.b kind, aun* context, c2* tag)
+	{
+		switch (state)
+		{
+		case 0:
+			if (offset >= 0)
+			{
+				elu((arr*)storage);
+			}
+			else
+			{
+				arr* ptr = (arr*)(*(int*)storage);
+				if (ptr != null)
+				{
+					elu(ptr);
+					eqw(ptr);
+				}
+			}
+			return;
+		case 1:
+			if (offset >= 0)
+			{
+				elr((fr*)storage);
+			}
+			else
+			{
+				fr* ptr2 = (fr*)(*(int*)storage);
+				if (ptr2 != null)
+				{
+					elr(ptr2);
+					eqw(ptr2);
+				}
+			}
+			return;
+		}
+		if (state >= 2 && state <= 19)
+		{
+			for (int remaining = 20 - state; remaining > 0; remaining--)
+			{
+				ReleaseVoidValue(offset, frame, storage, (apy*)null, kind, 1);
+			}
+		}
+		ReleaseVoidCase(offset, state, frame, storage, default(ah6), kind, null, null);
+	}
+
+	internal unsafe static iu* SetIuFromAcf(iu* target, acf* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static a8y* SetA8yFromAse(a8y* target, ase* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static fh* SetFhFromAhv(fh* target, ahv* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static az1* SetAz1FromPl(az1* target, pl* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	internal unsafe static gy* SetGyFromAqi(gy* target, aqi* source)
+	{
+		*(int*)target = (int)source;
+		return target;
+	}
+
+	/// <summary>
+	/// Same inline-or-pointer rule as the case 0 branch of ReleaseBxCase.
+	/// </summary>
+	internal unsafe static void ReleaseHandleValue(int offset, id* frame, void* storage, NativeSequence* tag, bx.c kind, int flag)
+	{
+		if (offset >= 0)
+		{
+			ekn((NativeSequence*)storage);
+			return;
+		}
+		NativeSequence* ptr = (NativeSequence*)(*(int*)storage);
+		if (ptr != null)
+		{
+			ekn(ptr);
+			eqw(ptr);
+		}
+	}
+
+	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, fr* tag, bx.c kind, int flag)
+	{
+		if (offset >= 0)
+		{
+			elr((fr*)storage);
+			return;
+		}
+		fr* ptr = (fr*)(*(int*)storage);
+		if (ptr != null)
+		{
+			elr(ptr);
+			eqw(ptr);
+		}
+	}
+
+	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, bx.c kind, int flag)
+	{
+		fi();
+	}
+
+	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, bx.c kind, bll* context, akc* tag)
+	{
+		fi();
+	}
+
+	/// <summary>
+	/// Returns the result of the release for states 0 and 1, and false for every other state,
+	/// including states outside 0 to 19.
+	/// </summary>
+	internal unsafe static bool TryReleaseAll(int offset, int state, all* owner, void* storage, Marker marker, bx.c kind, aun* context, a5j* tag)
+	{
+		switch (state)
+		{
+		case 0:
+			return a(offset, owner, storage, 0, kind, 1);
+		case 1:
+			return a(offset, owner, storage, 0, kind, 1);
+		case 2:
+		case 3:
+		case 4:
+		case 5:
+		case 6:
+		case 7:
+		case 8:
+		case 9:
+		case 10:
+		case 11:
+		case 12:
+		case 13:
+		case 14:
+		case 15:
+		case 16:
+		case 17:
+		case 18:
+		case 19:
+			break;
+		}
+		return false;
+	}
+
+	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, fr* tag, azz.c kind, int flag)
+	{
+		if (offset >= 0)
+		{
+			elr((fr*)storage);
+			return;
+		}
+		fr* ptr = (fr*)(*(int*)storage);
+		if (ptr != null)
+		{
+			elr(ptr);
+			eqw(ptr);
+		}
+	}
+
+	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, azz.c kind, int flag)
+	{
+		fi();
+	}
+
+	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, azz.c kind, bll* context, akc* tag)
+	{
+		fi();
+	}
+
+	internal unsafe static bool TryReleaseKu(int offset, int state, ku* owner, void* storage, Marker marker, azz.c kind, aun* context, biv* tag)
+	{
+		switch (state)
+		{
+		case 0:
+			return a(offset, owner, storage, 0, kind, 1);
+		case 1:
+			return a(offset, owner, storage, 0, kind, 1);
+		case 2:
+		case 3:
+		case 4:
+		case 5:
+		case 6:
+		case 7:
+		case 8:
+		case 9:
+		case 10:
+		case 11:
+		case 12:
+		case 13:
+		case 14:
+		case 15:
+		case 16:
+		case 17:
+		case 18:
+		case 19:
+			break;
+		}
+		return false;
+	}
+
+	internal unsafe static void ReleaseIteratorValue(int offset, id* frame, void* storage, NativeIterator* tag, bdo.b kind, int flag)
+	{
+		if (offset >= 0)
+		{
+			emb((NativeIterator*)storage);
+			return;
+		}
+		NativeIterator* ptr = (NativeIterator*)(*(int*)storage);
+		if (ptr != null)
+		{
+			emb(ptr);
+			eqw(ptr);
+		}
+	}
+
+	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, fr* tag, bdo.b kind, int flag)
+	{
+		if (offset >= 0)
+		{
+			elr((fr*)storage);
+			return;
+		}
+		fr* ptr = (fr*)(*(int*)storage);
+		if (ptr != null)
+		{
+			elr(ptr);
+			eqw(ptr);
+		}
+	}
+
+	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, bdo.b kind, int flag)
+	{
+		fi();
+	}
+
+	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, bdo.b kind, bll* context, akc* tag)
+	{
+		fi();
+	}
+
+	internal unsafe static bool TryReleaseAbq(int offset, int state, abq* owner, void* storage, Marker marker, bdo.b kind, aun* context, aqu* tag)
+	{
+		switch (state)
+		{
+		case 0:
+			return a(offset, owner, storage, 0, kind, 1);
+		case 1:
+			return a(offset, owner, storage, 0, kind, 1);
+		case 2:
+		case 3:
+		case 4:
+		case 5:
+		case 6:
+		case 7:
+		case 8:
+		case 9:
+		case 10:
+		case 11:
+		case 12:
+		case 13:
+		case 14:
+		case 15:
+		case 16:
+		case 17:
+		case 18:
+		case 19:
+			break;
+		}
+		return false;
+	}
+
+	internal unsafe static void ReleaseArrValue(int offset, id* frame, void* storage, arr* tag, awn.b kind, int flag)
+	{
+		if (offset >= 0)
+		{
+			elu((arr*)storage);
+			return;
+		}
+		arr* ptr = (arr*)(*(int*)storage);
+		if (ptr != null)
+		{
+			elu(ptr);
+			eqw(ptr);
+		}
+	}
+
+	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, fr* tag, awn.b kind, int flag)
+	{
+		if (offset >= 0)
+		{
+			elr((fr*)storage);
+			return;
+		}
+		fr* ptr = (fr*)(*(int*)storage);
+		if (ptr != null)
+		{
+			elr(ptr);
+			eqw(ptr);
+		}
+	}
+
+	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, awn.b kind, int flag)
+	{
+		fi();
+	}
+
+	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, awn.b kind, bll* context, akc* tag)
+	{
+		fi();
+	}
+
+	internal unsafe static bool TryReleaseBlx(int offset, int state, blx* owner, void* storage, Marker marker, awn.b kind, aun* context, c2* tag)
+	{
+		switch (state)
+		{
+		case 0:
+			return a(offset, owner, storage, 0, kind, 1);
+		case 1:
+			return a(offset, owner, storage, 0, kind, 1);
+		case 2:
+		case 3:
+		case 4:
+		case 5:
+		case 6:
+		case 7:
+		case 8:
+		case 9:
+		case 10:
+		case 11:
+		case 12:
+		case 13:
+		case 14:
+		case 15:
+		case 16:
+		case 17:
+		case 18:
+		case 19:
+			break;
+		}
+		return false;
+	}
+}

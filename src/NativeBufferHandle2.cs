@@ -1,0 +1,59 @@
+using System;
+using System.Runtime.InteropServices;
+
+internal class NativeBufferHandle2 : IDisposable
+{
+    private unsafe NativeToken* buffer;
+
+    /// <summary>
+    /// Calls a on the native buffer, then frees its memory with eqw. A null buffer is skipped.
+    /// </summary>
+    private unsafe void FreeBuffer()
+    {
+        NativeToken* current = buffer;
+        if (current != null)
+        {
+            Module1.a(current);
+            Module1.eqw((void*)current);
+        }
+    }
+
+    protected virtual unsafe void DisposeCore([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            NativeToken* current = buffer;
+            if (current != null)
+            {
+                Module1.a(current);
+                Module1.eqw((void*)current);
+            }
+        }
+        else
+        {
+            FreeBuffer();
+        }
+    }
+
+    public void Dispose()
+    {
+        DisposeCore(true);
+        GC.SuppressFinalize(this);
+    }
+
+    /// <summary>
+    /// The buffer must already be allocated, since its pointer is handed to a unchanged.
+    /// </summary>
+    public unsafe void SetBuffer(RawPointer* value)
+    {
+        Module1.a(buffer, value);
+    }
+
+    /// <summary>
+    /// Reads the first pointer-sized word of the buffer; the buffer must not be null.
+    /// </summary>
+    public unsafe RawPointer* GetBufferPointer()
+    {
+        return *(RawPointer**)buffer;
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Runtime.InteropServices;
+
+internal class NativeContextHandle : IDisposable
+{
+    private unsafe NativeCounter* counter;
+
+    /// <summary>
+    /// Calls a on the native counter, then frees its memory with eqw. A null counter is skipped.
+    /// </summary>
+    private unsafe void FreeCounter()
+    {
+        NativeCounter* current = counter;
+        if (current != null)
+        {
+            Module1.a(current);
+            Module1.eqw((void*)current);
+        }
+    }
+
+    /// <summary>
+    /// Reads the first pointer-sized word of the counter; the counter must not be null.
+    /// </summary>
+    public unsafe Handle4* GetContext()
+    {
+        return *(Handle4**)counter;
+    }
+
+    protected virtual unsafe void DisposeCore([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            NativeCounter* current = counter;
+            if (current != null)
+            {
+                Module1.a(current);
+                Module1.eqw((void*)current);
+            }
+        }
+        else
+        {
+            FreeCounter();
+        }
+    }
+
+    public void Dispose()
+    {
+        DisposeCore(true);
+        GC.SuppressFinalize(this);
+    }
+
+    public unsafe void SetContext(Handle4* context)
+    {
+        Module1.a(counter, context);
+    }
+}

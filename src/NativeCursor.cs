@@ -1,0 +1,57 @@
+using System;
+using System.Runtime.CompilerServices;
+
+internal class NativeCursor : IDisposable
+{
+    private unsafe NativeBufferHandle* bufferHandle;
+
+    private unsafe void ReleaseNative()
+    {
+        NativeBufferHandle* handle = bufferHandle;
+        if (handle != null)
+        {
+            Module1.DestroyBufferHandle(handle);
+            Module1.DeleteObject(handle);
+        }
+    }
+
+    /// <summary>
+    /// GetRecordHandle and GetCurrentRecord read the same first field of the handle.
+    /// </summary>
+    public unsafe NativeBuffer* GetRecordHandle()
+    {
+        return *(NativeBuffer**)bufferHandle;
+    }
+
+    public unsafe NativeBuffer* GetCurrentRecord()
+    {
+        return *(NativeBuffer**)bufferHandle;
+    }
+
+    /// <summary>
+    /// Dispose and finalization take the same route, DestroyBufferHandle then DeleteObject.
+    /// bufferHandle stays set afterward, so repeated disposal is not guarded.
+    /// </summary>
+    protected virtual unsafe void DisposeCore(bool disposing)
+    {
+        if (disposing)
+        {
+            NativeBufferHandle* handle = bufferHandle;
+            if (handle != null)
+            {
+                Module1.DestroyBufferHandle(handle);
+                Module1.DeleteObject(handle);
+            }
+        }
+        else
+        {
+            ReleaseNative();
+        }
+    }
+
+    public void Dispose()
+    {
+        DisposeCore(true);
+        GC.SuppressFinalize(this);
+    }
+}

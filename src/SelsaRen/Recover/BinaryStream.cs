@@ -1,0 +1,181 @@
+using System;
+using System.IO;
+
+namespace SelsaRen.Recover
+{
+    public partial class BinaryStream : ByteStreamBase
+    {
+        private IBinarySource m_pImpl;
+        private long m_iPosition;
+
+        public override bool CanRead
+        {
+            get { return true; }
+        }
+
+        public override bool CanSeek
+        {
+            get { return true; }
+        }
+
+        public override bool CanWrite
+        {
+            get { return false; }
+        }
+
+        public override void Flush()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override long Length
+        {
+            get { return m_pImpl.GetLength(); }
+        }
+
+        public override long Position
+        {
+            get { return m_iPosition; }
+            set { throw new NotSupportedException(); }
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            int readed = m_pImpl.ReadAt(buffer, offset, m_iPosition, count);
+            Seek(readed, SeekOrigin.Current);
+            return readed;
+        }
+
+        public override long Seek(long offset, SeekOrigin origin)
+        {
+            switch (origin)
+            {
+                case SeekOrigin.Begin:
+                    m_iPosition = offset;
+                    break;
+                case SeekOrigin.Current:
+                    m_iPosition = m_iPosition + offset;
+                    break;
+                case SeekOrigin.End:
+                    m_iPosition = Length + offset;
+                    break;
+                default:
+                    break;
+            }
+            return m_iPosition;
+        }
+
+        public override void SetLength(long length)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override bool IsNull
+        {
+            get { return m_pImpl.IsNull2(); }
+        }
+
+        internal unsafe BinaryStream(NativeBufferHandle* segment)
+        {
+            m_pImpl = new MemorySource(segment);
+            m_iPosition = 0;
+        }
+
+        internal unsafe BinaryStream(NativeFileHandle* file)
+        {
+            m_pImpl = new HandleSource(file);
+            m_iPosition = 0;
+        }
+
+        internal BinaryStream(DbValue value)
+        {
+            m_pImpl = new ReaderSource(value);
+            m_iPosition = 0;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+        }
+
+        private partial class MemorySource : IBinarySource, IDisposable
+        {
+            public readonly NativeCursor handle;
+
+            public virtual unsafe long GetLength()
+            {
+                return *(uint*)handle.GetRecordHandle();
+            }
+
+            public virtual unsafe bool IsNull2()
+            {
+                return Module1.IsRecordNull(handle.GetRecordHandle());
+            }
+
+            protected virtual void ReleaseResources(bool disposing)
+            {
+                if (disposing)
+                {
+                    ((IDisposable)handle).Dispose();
+                }
+            }
+
+            public void Dispose()
+            {
+                ReleaseResources(true);
+                GC.SuppressFinalize(this);
+            }
+        }
+
+        private partial class HandleSource : IBinarySource, IDisposable
+        {
+            public readonly NativeStream handle;
+
+            public virtual unsafe long GetLength()
+            {
+                NativeStream stream = handle;
+                if (stream.GetTable() == null)
+                {
+                    return 0L;
+                }
+                return *(long*)((byte*)stream.GetTable() + 168);
+            }
+
+            public virtual unsafe bool IsNull2()
+            {
+                NativeStream stream = handle;
+                if (stream.GetTable() == null)
+                {
+                    return false;
+                }
+                return *((byte*)stream.GetTable() + 176) != 0;
+            }
+
+            protected virtual void ReleaseResources(bool disposing)
+            {
+                if (disposing)
+                {
+                    ((IDisposable)handle).Dispose();
+                }
+            }
+
+            public void Dispose()
+            {
+                ReleaseResources(true);
+                GC.SuppressFinalize(this);
+            }
+        }
+
+        private interface IBinarySource
+        {
+            int ReadAt(byte[] buffer, int offset, long position, int count);
+            long GetLength();
+            bool IsNull2();
+        }
+    }
+}

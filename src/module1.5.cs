@@ -1,0 +1,719 @@
+using System;
+using System.Data.SqlTypes;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Threading;
+using SelsaRen.Recover;
+
+internal partial class Module1
+{
+    /// <summary>
+    /// Returns the result of ebl on the same pointer, viewed as a NativeIterator.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool CheckFlag(ax8* state)
+    {
+        return ebl((NativeIterator*)state);
+    }
+
+    /// <summary>
+    /// Hands the record to ekn as a NativeSequence; it has no use after this call.
+    /// </summary>
+    internal static unsafe void ReleaseNative(PackedRecord* record)
+    {
+        ekn((NativeSequence*)record);
+    }
+
+    /// <summary>
+    /// Copies the handle word from source to target. When that word is non-zero, it also calls ekr
+    /// on the field 48 bytes into the handle. A zero handle is copied with no other effect.
+    /// </summary>
+    [SpecialName]
+    internal static unsafe bkc* AssignHandle(bkc* target, bkc* source)
+    {
+        int handle = *(int*)source;
+        *(int*)target = handle;
+        if (handle != 0)
+        {
+            ekr((int*)(handle + 48));
+        }
+        return target;
+    }
+
+    /// <summary>
+    /// Clears two 32-bit words, 8 bytes in all. Returns the same pointer so the call can be
+    /// chained.
+    /// </summary>
+    internal static unsafe aqc* ZeroInit(aqc* value)
+    {
+        *(int*)value = 0;
+        *(int*)((nint)value + 4) = 0;
+        return value;
+    }
+
+    /// <summary>
+    /// Calls ekr on the field at offset 48 of the block, the same offset AssignHandle uses.
+    /// </summary>
+    internal static unsafe void FreeBlock(a12* block)
+    {
+        ekr((int*)((nint)block + 48));
+    }
+
+    internal static unsafe void FreeBuffer(atw* buffer)
+    {
+        ekr((int*)((nint)buffer + 48));
+    }
+
+    internal static unsafe int FreeHandleAt(int* handle)
+    {
+        return ekr(handle);
+    }
+
+    [SpecialName]
+    internal static unsafe NativeRef* AssignRef(NativeRef* target, NativeRef* source)
+    {
+        return target;
+    }
+
+    internal static unsafe void ReleaseRecordHeader(PackedRecord.PackedRecordHeader* header)
+    {
+        ekn((NativeSequence*)header);
+    }
+
+    [SpecialName]
+    internal static unsafe ax8* CopyState(ax8* target, ax8* source)
+    {
+        b((NativeIterator*)target, (NativeIterator*)source);
+        return target;
+    }
+
+    /// <summary>
+    /// A zero word at offset 76 means there is no detail record, and only the base text is
+    /// returned. Otherwise the detail pointer is read from that word, and its parts at offsets 0,
+    /// 28 and 56 are combined with the base text.
+    /// </summary>
+    internal static unsafe sbyte* GetErrorText(a6p* error)
+    {
+        if (*(int*)((nint)error + 76) == 0)
+        {
+            return esz((z0*)error);
+        }
+        a6p.a* detail = (a6p.a*)*(int*)((nint)error + 76);
+        return a(esz((z0*)error), (ax8*)detail, (ax8*)((nint)detail + 28), (NativeIterator*)((nint)detail + 56));
+    }
+
+    internal static unsafe sbyte* GetMessageText(aym* message)
+    {
+        if (*(int*)((nint)message + 76) == 0)
+        {
+            return esz((z0*)message);
+        }
+        return esz((z0*)message);
+    }
+
+    internal static unsafe sbyte* GetStringPtr(a5n* value)
+    {
+        return eqm((NativeIterator*)((nint)value + 12));
+    }
+
+    /// <summary>
+    /// Returns 2 when characters 1 and 2 are ':' and '/'; for example "C:/data" gives 2. For a text
+    /// starting with "//" but not "///", it returns the position of the next '/' found from index
+    /// 2, provided that position is below the length. A text starting with a single '/' gives 0.
+    /// Every other case returns the value stored at dhw, including empty text and a lone "//".
+    /// </summary>
+    internal static unsafe uint GetSchemeLength(NativeIterator* text, uint length)
+    {
+        if (length > 2u && *etf(text, 1u) == ':' && *etf(text, 2u) == '/')
+        {
+            return 2u;
+        }
+        if (length == 2u)
+        {
+            if (*etf(text, 0u) == '/' && *etf(text, 1u) == '/')
+            {
+                return (uint)(*(int*)dhw);
+            }
+        }
+        else if (length > 3u && *etf(text, 0u) == '/' && *etf(text, 1u) == '/' && *etf(text, 2u) != '/')
+        {
+            uint separator = a(text, (sbyte)'/', 2u);
+            uint result;
+            if (separator < length)
+            {
+                result = separator;
+            }
+            else
+            {
+                result = (uint)(*(int*)dhw);
+            }
+            return result;
+        }
+        else if (length == 0u)
+        {
+            return (uint)(*(int*)dhw);
+        }
+        if (*etf(text, 0u) == '/')
+        {
+            return 0u;
+        }
+        return (uint)(*(int*)dhw);
+    }
+
+    /// <summary>
+    /// Both forward and back slashes count, so paths written either way are split alike.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsSeparator(sbyte value)
+    {
+        return value == '/' || value == '\\';
+    }
+
+    internal static unsafe void FreeBinding(NativeTable2* binding)
+    {
+        emb((NativeIterator*)binding);
+    }
+
+    internal static unsafe void ReleaseStream(NativeCursor2* cursor)
+    {
+        a((NativeLayout*)cursor);
+    }
+
+    internal static unsafe void ReleaseContext(NativeRecord* record)
+    {
+        ekn((NativeSequence*)record);
+    }
+
+    internal static unsafe void ReleaseSession(NativeKey* key)
+    {
+        a((NativeIndex*)key);
+    }
+
+    /// <summary>
+    /// Allocates 108 bytes and builds the object from the source, moved back 104 bytes to its
+    /// enclosing object. If the build throws, the finally frees the memory so nothing leaks. When
+    /// the allocation gives null, the result is null. On success the returned pointer is the part
+    /// 104 bytes into the new object.
+    /// </summary>
+    internal static unsafe b9* AllocateOffset(st* source)
+    {
+        st* created;
+        st* memory = (st*)b(108u);
+        bool constructed = false;
+        try
+        {
+            if (memory != null)
+            {
+                created = a(memory, (st*)((nint)source - 104));
+            }
+            else
+            {
+                created = null;
+            }
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                eqw((void*)memory);
+            }
+        }
+        if (created != null)
+        {
+            return (b9*)((nint)created + 104);
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Same steps as AllocateOffset for the by type: 108 bytes, the object shifted by 104, and the
+    /// memory freed if the build throws.
+    /// </summary>
+    internal static unsafe b9* AllocateOffsetBy(by* source)
+    {
+        by* created;
+        by* memory = (by*)b(108u);
+        bool constructed = false;
+        try
+        {
+            if (memory != null)
+            {
+                created = a(memory, (by*)((nint)source - 104));
+            }
+            else
+            {
+                created = null;
+            }
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                eqw((void*)memory);
+            }
+        }
+        if (created != null)
+        {
+            return (b9*)((nint)created + 104);
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Wraps the native file in a stream so SqlXml reads it as it goes, without copying it first.
+    /// </summary>
+    internal static unsafe void SetXmlStream(akg* target, NativeFileHandle* file)
+    {
+        SqlXml xml = new SqlXml(new BinaryStream(file));
+        a(target, xml);
+    }
+
+    /// <summary>
+    /// uint.MaxValue in dh5 means the state is unset.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsStateSet()
+    {
+        return dh5 != uint.MaxValue;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsStateOne()
+    {
+        return dh5 == 1u;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsStateZero()
+    {
+        return dh5 == 0u;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsSecondStateSet()
+    {
+        return dhz != uint.MaxValue;
+    }
+
+    /// <summary>
+    /// True when dh5 is unset, when dhz is set, or when dh5 holds a value other than 0 or 1.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsAnyStateActive()
+    {
+        if (dh5 == uint.MaxValue)
+        {
+            return true;
+        }
+        if (dhz != uint.MaxValue)
+        {
+            return true;
+        }
+        return dh5 != 1u && dh5 != 0u;
+    }
+
+    internal static unsafe int KeepAliveStub(void* value)
+    {
+        GC.KeepAlive(int.MaxValue);
+        return 0;
+    }
+
+    /// <summary>
+    /// True when aw() holds and dg3 is clear, or when av() holds, dg5 is clear and dh2 is zero.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool ShouldUnload()
+    {
+        return aw() && !dg3 || av() && !dg5 && dh2 == 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsShutdownRequested()
+    {
+        return dg4;
+    }
+
+    internal static void ResetFlagV()
+    {
+        dgv = 0;
+    }
+
+    internal static void ResetCounterL()
+    {
+        dgl = 0;
+    }
+
+    internal static void ClearFlagQ()
+    {
+        dgq = false;
+    }
+
+    internal static void ResetFieldY()
+    {
+        dgy = 0;
+    }
+
+    internal static void ResetFieldT()
+    {
+        dgt = 0;
+    }
+
+    internal static void ResetFieldOne()
+    {
+        dg1 = 0;
+    }
+
+    internal static void ResetFieldO()
+    {
+        dgo = 0;
+    }
+
+    internal static unsafe void ReportInitFailure(eb* module)
+    {
+        SetHandleTarget((uh*)module, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        @as();
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe void RegisterUnloadEvents(eb* module)
+    {
+        SetHandleTarget((uh*)module, "The C++ module failed to load during registration for the unload events.\n");
+        a(new EventHandler(OnDomainUnload));
+    }
+
+    internal static void ReleaseGuard()
+    {
+        t();
+    }
+
+    /// <summary>
+    /// Runs w() first, then clears dg3. The dhe step runs only once per set: after b() it zeroes
+    /// dh2 and clears dhe. dg5 is cleared last.
+    /// </summary>
+    internal static unsafe int UnloadCleanup(void* context)
+    {
+        w();
+        dg3 = false;
+        if (dhe)
+        {
+            b();
+            dh2 = 0;
+            dhe = false;
+        }
+        dg5 = false;
+        return 0;
+    }
+
+    /// <summary>
+    /// The Exchange on dgl lets only the first unload event run the body, even if it fires more
+    /// than once. Only the caller that brings dg6 to zero calls aj.
+    /// </summary>
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [PrePrepareMethod]
+    internal static void OnDomainUnload(object sender, EventArgs args)
+    {
+        if (dgv != 0 && Interlocked.Exchange(ref dgl, 1) == 0)
+        {
+            bool last = Interlocked.Decrement(ref dg6) == 0;
+            t();
+            if (last)
+                aj();
+        }
+    }
+
+    /// <summary>
+    /// Undoes the increment made by RegisterModule. A cleanup failure is passed on together with
+    /// the original error instead of hiding it.
+    /// </summary>
+    [DebuggerStepThrough]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    internal static unsafe void OnRegistrationError(eb* module, Exception error)
+    {
+        try
+        {
+            bool last = Interlocked.Decrement(ref dg6) == 0;
+            ReleaseGuard();
+            if (last)
+                aj();
+        }
+        catch (Exception cleanupError)
+        {
+            a(error, cleanupError);
+        }
+        catch
+        {
+            a(error, null);
+        }
+    }
+
+    /// <summary>
+    /// The stage message is stored in the handle first, so a failure reports where loading stopped.
+    /// The increment and the flag are set inside a finally in a constrained region. A thread abort
+    /// therefore cannot leave the count raised with the flag unset, and the catch blocks undo the
+    /// increment only when it really happened.
+    /// </summary>
+    [DebuggerStepThrough]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    internal static unsafe void RegisterModule(eb* module)
+    {
+        bool registered = false;
+        RuntimeHelpers.PrepareConstrainedRegions();
+        try
+        {
+            SetHandleTarget((uh*)module, "The C++ module failed to load.\n");
+            RuntimeHelpers.PrepareConstrainedRegions();
+            try
+            {
+            }
+            finally
+            {
+                Interlocked.Increment(ref dg6);
+                registered = true;
+            }
+            d(module);
+        }
+        catch (Exception error)
+        {
+            if (registered)
+                OnRegistrationError(module, error);
+            a(GetHandleTarget((uh*)module), error);
+        }
+        catch
+        {
+            if (registered)
+                OnRegistrationError(module, null);
+            a(GetHandleTarget((uh*)module), null);
+        }
+    }
+
+    internal static unsafe eb* AllocHandleFor(eb* module)
+    {
+        AllocGCHandle((uh*)module);
+        return module;
+    }
+
+    internal static unsafe void FreeModuleHandle(eb* module)
+    {
+        FreeGCHandle((uh*)module);
+    }
+
+    /// <summary>
+    /// The GCHandle is stored as a 32-bit int, so this layout holds only while pointers are 32 bits
+    /// wide.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal static unsafe uh* AllocGCHandle(uh* handle)
+    {
+        IntPtr pointer = GCHandle.ToIntPtr(GCHandle.Alloc(null));
+        *(int*)handle = pointer.ToInt32();
+        return handle;
+    }
+
+    /// <summary>
+    /// Frees the handle and zeroes the slot, so the stored value is never used again as a live
+    /// handle.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal static unsafe void FreeGCHandle(uh* handle)
+    {
+        IntPtr pointer = new IntPtr(*(int*)handle);
+        GCHandle gcHandle = (GCHandle)pointer;
+        gcHandle.Free();
+        *(int*)handle = 0;
+    }
+
+    /// <summary>
+    /// Replaces the string the handle points at; the error paths later read it back with
+    /// GetHandleTarget.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal static unsafe uh* SetHandleTarget(uh* handle, string target)
+    {
+        IntPtr pointer = new IntPtr(*(int*)handle);
+        GCHandle gcHandle = (GCHandle)pointer;
+        gcHandle.Target = target;
+        return handle;
+    }
+
+    internal static unsafe string GetHandleTarget(uh* handle)
+    {
+        IntPtr pointer = new IntPtr(*(int*)handle);
+        GCHandle gcHandle = (GCHandle)pointer;
+        return ((string)gcHandle.Target);
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe ValueType GetStoredValue()
+    {
+        if (dho != null)
+        {
+            IntPtr pointer = new IntPtr(dho);
+            return GCHandle.FromIntPtr(pointer);
+        }
+        return null;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe void SetStoredValue(object value)
+    {
+        dho = 0;
+        a(value);
+    }
+
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool HasLock()
+    {
+        return ah() != null;
+    }
+
+    /// <summary>
+    /// dhp counts nested scopes. The first caller creates the lock object and resets the count to 0
+    /// before the shared increment, so the first scope leaves dhp at 1.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal static unsafe void EnsureLockObject()
+    {
+        if (HasLock() == false)
+        {
+            object lockObject = new object();
+            dho = 0;
+            a(lockObject);
+            dhp = 0;
+        }
+        dhp = dhp + 1;
+    }
+
+    /// <summary>
+    /// The lock object is released by ag only when the last nested scope exits.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal static void ExitLockScope()
+    {
+        dhp = dhp - 1;
+        if (dhp == 0)
+        {
+            ag();
+        }
+    }
+
+    [DebuggerStepThrough]
+    internal static void EnterMonitor()
+    {
+        System.Threading.Monitor.Enter(ah());
+    }
+
+    [DebuggerStepThrough]
+    internal static void ExitMonitor()
+    {
+        System.Threading.Monitor.Exit(ah());
+    }
+
+    /// <summary>
+    /// Returns false and takes no lock when no lock object exists. Callers should exit only when
+    /// this returned true.
+    /// </summary>
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryEnterMonitor()
+    {
+        bool entered = false;
+        if (HasLock())
+        {
+            System.Threading.Monitor.Enter(ah());
+            entered = true;
+        }
+        return entered;
+    }
+
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryExitMonitor()
+    {
+        bool exited = false;
+        if (HasLock())
+        {
+            System.Threading.Monitor.Exit(ah());
+            exited = true;
+        }
+        return exited;
+    }
+
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool EnsureAndCheckLock()
+    {
+        {
+            EnsureLockObject();
+            return (HasLock());
+        }
+    }
+
+    [DebuggerStepThrough]
+    internal static void DecrementAndRelease()
+    {
+        dhp = dhp - 1;
+        if (dhp == 0)
+            ag();
+    }
+
+    /// <summary>
+    /// 0x80 bytes give 0x20 slots of 4 bytes each. The start and current pointers both begin at the
+    /// encoded block. Returns 0 when no lock object could be ensured.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal static unsafe int InitEncodedPointerA()
+    {
+        bool flag = true;
+        int retVal = 0;
+        if (EnsureAndCheckLock() == flag)
+        {
+            IntPtr ptr2 = Marshal.AllocHGlobal(0x80);
+            dhm = (delegate*<void>*)_encode_pointer(ptr2.ToPointer());
+            dhn = dhm;
+            dhk = 0x20;
+            retVal = 1;
+        }
+        return retVal;
+    }
+
+    /// <summary>
+    /// Sets up the second table of 0x20 four-byte slots. It returns 1 whether or not the setup ran.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal static unsafe int InitEncodedPointerB()
+    {
+        bool flag = true;
+        if (EnsureAndCheckLock() == flag)
+        {
+            IntPtr ptr2 = Marshal.AllocHGlobal(0x80);
+            dhj = (delegate*<void>*)_encode_pointer(ptr2.ToPointer());
+            dhl = dhj;
+            dhi = 0x20;
+        }
+        return 1;
+    }
+
+    [DebuggerStepThrough]
+    internal static ModuleHandle GetModuleHandleOfType()
+    {
+        return (typeof(bki).Module).ModuleHandle;
+    }
+
+    /// <summary>
+    /// The value passed in is used as a metadata token for this module and is resolved to the
+    /// method's real entry point.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal static unsafe delegate*<void*> ResolveFunctionPointer(delegate*<void*> function)
+    {
+        ModuleHandle module = GetModuleHandleOfType();
+        RuntimeMethodHandle method = module.ResolveMethodHandle((int)function);
+        IntPtr functionPointer = method.GetFunctionPointer();
+        return (delegate*<void*>)functionPointer.ToPointer();
+    }
+}
