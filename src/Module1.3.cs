@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
-using Microsoft.VisualC;
 
-internal class Module1
+internal partial class Module1
 {
 	/// <summary>
 	/// Writes the bitwise complement of eight consecutive 16-bit words from source into target;

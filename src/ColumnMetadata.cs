@@ -1,0 +1,7 @@
+/// <summary>
+/// One column of a table.
+/// </summary>
+public abstract class ColumnMetadata
+{
+    public abstract string GetName();
+}

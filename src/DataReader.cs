@@ -1,0 +1,6 @@
+/// <summary>
+/// What DataSource.CreateReader hands out; RecordReader is its one kind.
+/// </summary>
+public abstract class DataReader
+{
+}

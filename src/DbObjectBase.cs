@@ -1,0 +1,6 @@
+/// <summary>
+/// A value held in a batch of records.
+/// </summary>
+public abstract class DbObjectBase
+{
+}

@@ -1,0 +1,1744 @@
+using System.Runtime.InteropServices;
+
+internal struct AllocatorView
+{
+}
+
+internal struct Box
+{
+}
+
+internal struct Box2
+{
+}
+
+internal struct Box28
+{
+}
+
+internal struct Box4
+{
+}
+
+internal struct Box76
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 32)]
+internal struct Bucket32
+{
+}
+
+internal struct BufferView
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1)]
+internal struct ByteCell
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 2)]
+internal struct CallResult
+{
+}
+
+internal struct CellArray
+{
+}
+
+internal struct CellNode
+{
+}
+
+internal struct CellRef
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ColumnRef
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ComponentInfo
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1656)]
+internal struct Config
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct Counter
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct Cursor28
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct Cursor32
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct Cursor32B
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct Cursor76
+{
+}
+
+internal struct CursorBound
+{
+}
+
+internal struct CursorInfo
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct CursorInt
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct CursorRef
+{
+}
+
+internal struct Disposable
+{
+}
+
+internal struct ElementHolder
+{
+}
+
+internal struct EmptyRef
+{
+}
+
+internal struct EntryArray
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct EntryCollection
+{
+}
+
+internal struct EntryRef
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct Flag
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1)]
+internal struct FlagCell
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct FlagHolder
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct GcHandleSlot
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct GcHandleSlotB
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 2)]
+internal struct HalfFloat
+{
+}
+
+internal struct Handle
+{
+    internal struct HandleRef
+    {
+    }
+}
+
+internal struct Handle2
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct Handle4
+{
+}
+
+internal struct Header
+{
+}
+
+internal struct HeaderBlock
+{
+}
+
+internal struct IndexNode
+{
+}
+
+internal struct IndexRef
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct Int64Box
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct IntBox
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct IntCell
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct IntPair
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct IntRef
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct IntSlot
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct IntValue
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ItemCollection
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct ItemHandle
+{
+}
+
+internal struct ItemList
+{
+}
+
+internal struct ItemListView
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ItemRange
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ItemSlot
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 12)]
+internal struct List
+{
+    internal struct Cursor
+    {
+    }
+    internal struct Cursor2
+    {
+    }
+}
+
+internal struct ListCursor
+{
+}
+
+internal struct ListRef
+{
+    internal struct ListIterator
+    {
+    }
+    internal struct ListKey
+    {
+    }
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct LongCell
+{
+}
+
+internal struct LongHolder
+{
+}
+
+internal struct LookupKey
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ManagedString
+{
+}
+
+internal struct Marker
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeBlock
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct NativeBuffer
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeBuffer3
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeBufferHandle
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeCacheCore
+{
+}
+
+internal struct NativeCell
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeCommand
+{
+}
+
+internal struct NativeCount
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeCounter
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeFileHandle
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct NativeFlag
+{
+}
+
+internal struct NativeGuard
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeHeader
+{
+}
+
+internal struct NativeIndex
+{
+}
+
+internal struct NativeIterator
+{
+}
+
+internal struct NativeLabel
+{
+}
+
+internal struct NativeLayout
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct NativeLink
+{
+}
+
+internal struct NativeMarker
+{
+}
+
+internal struct NativeObject
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct NativeRange
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct NativeRecord2
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeResult
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeRow
+{
+}
+
+internal struct NativeSequence
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeSessionCore
+{
+}
+
+internal struct NativeSlot
+{
+}
+
+internal struct NativeStub
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 177)]
+internal struct NativeTable
+{
+}
+
+internal struct NativeTicket
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct NativeToken
+{
+}
+
+internal struct NodeArray
+{
+}
+
+internal struct NodeArrayView
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct NodeCollection
+{
+}
+
+internal struct NodeLink
+{
+}
+
+internal struct NodeRef
+{
+    internal struct NodeIterator
+    {
+    }
+    internal struct NodeKey
+    {
+    }
+}
+
+internal struct ObjectHeader
+{
+}
+
+internal struct ObjectPool
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct OffsetRef
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1)]
+internal struct Optional
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1)]
+internal struct OptionalStorage
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct OwnedHandle
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct OwnedPointer
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 12)]
+internal struct Owner
+{
+}
+
+internal struct Pinned
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct PointerOffset
+{
+}
+
+internal struct ProgressCore
+{
+    internal struct ProgressCoreEntry
+    {
+    }
+}
+
+internal struct QueueLink
+{
+}
+
+internal struct QueueNode
+{
+}
+
+internal struct QueueRef
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct RangeRef
+{
+}
+
+internal struct RawHandle
+{
+}
+
+internal struct RawPointer
+{
+}
+
+internal struct RecordArray
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct RecordHolder
+{
+}
+
+internal struct RecordView
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ReferenceSlot
+{
+}
+
+internal struct ReleasableA
+{
+}
+
+internal struct ReleasableB
+{
+}
+
+internal struct ReleaseHolder
+{
+}
+
+internal struct ReleaseTarget
+{
+}
+
+internal struct Resource
+{
+}
+
+internal struct RowBound
+{
+}
+
+internal struct RowRef
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1)]
+internal struct SegmentRef
+{
+}
+
+internal struct Slot32
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct SmartPointer
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct Table32
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct Table32B
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct Table76
+{
+}
+
+internal struct TableBound
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct TableInt
+{
+}
+
+internal struct TableLink
+{
+}
+
+internal struct TableLinkInfo
+{
+}
+
+internal struct TableNode
+{
+}
+
+internal struct TableRef
+{
+}
+
+internal struct TempSlot
+{
+}
+
+internal struct Text2
+{
+}
+
+internal struct TextBlock
+{
+}
+
+internal struct TextView
+{
+}
+
+internal struct TreeNode
+{
+}
+
+internal struct TreeRef
+{
+}
+
+internal struct ValueCopy
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ValueSlot
+{
+}
+
+internal struct VariantValue
+{
+}
+
+internal struct a02
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct a08
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct a0e
+{
+}
+
+internal struct a0q
+{
+}
+
+internal struct a12
+{
+}
+
+internal struct a1b
+{
+}
+
+internal struct a1d
+{
+}
+
+internal struct a1m
+{
+}
+
+internal struct a23
+{
+}
+
+internal struct a2r
+{
+}
+
+internal struct a2x
+{
+}
+
+internal struct a3d
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct a3v
+{
+}
+
+internal struct a49
+{
+}
+
+internal struct a4k
+{
+}
+
+internal struct a4q
+{
+}
+
+internal struct a5
+{
+}
+
+internal struct a54
+{
+}
+
+internal struct a5j
+{
+}
+
+internal struct a5k
+{
+}
+
+internal struct a5n
+{
+}
+
+internal struct a5o
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct a6i
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 80)]
+internal struct a6p
+{
+    internal struct a
+    {
+    }
+}
+
+internal struct a7c
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct a7u
+{
+}
+
+internal struct a8k
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct a8y
+{
+}
+
+internal struct a9g
+{
+}
+
+internal struct a9p
+{
+}
+
+internal struct aaj
+{
+}
+
+internal struct aat
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ab1
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ab4
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct ab8
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct abq
+{
+}
+
+internal struct ac2
+{
+}
+
+internal struct ac7
+{
+}
+
+internal struct aca
+{
+}
+
+internal struct acf
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct acm
+{
+}
+
+internal struct ad1
+{
+}
+
+internal struct ad2
+{
+}
+
+internal struct adx
+{
+}
+
+internal struct aef
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct af
+{
+}
+
+internal struct af8
+{
+}
+
+internal struct afl
+{
+}
+
+internal struct afn
+{
+}
+
+internal struct afs
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct afu
+{
+}
+
+internal struct ah6
+{
+}
+
+internal struct aha
+{
+}
+
+internal struct ahj
+{
+}
+
+internal struct ahs
+{
+}
+
+internal struct ahv
+{
+}
+
+internal struct aip
+{
+}
+
+internal struct aj2
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 120)]
+internal struct ajq
+{
+}
+
+internal struct ajz
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ak1
+{
+}
+
+internal struct akc
+{
+}
+
+internal struct akg
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct akm
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct akx
+{
+}
+
+internal struct akz
+{
+}
+
+internal struct al4
+{
+}
+
+internal struct al5
+{
+}
+
+internal struct al7
+{
+}
+
+internal struct al9
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct all
+{
+}
+
+internal struct an3
+{
+}
+
+internal struct an8
+{
+}
+
+internal struct anc
+{
+}
+
+internal struct anj
+{
+}
+
+internal struct ans
+{
+}
+
+internal struct aoz
+{
+}
+
+internal struct apa
+{
+}
+
+internal struct apf
+{
+}
+
+internal struct aph
+{
+}
+
+internal struct apk
+{
+}
+
+internal struct apr
+{
+}
+
+internal struct apy
+{
+}
+
+internal struct aqa
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct aqc
+{
+}
+
+internal struct aqi
+{
+}
+
+internal struct aqu
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ar0
+{
+}
+
+internal struct arh
+{
+}
+
+internal struct arn
+{
+}
+
+internal struct arr
+{
+}
+
+internal struct as3
+{
+}
+
+internal struct asa
+{
+}
+
+internal struct ase
+{
+}
+
+internal struct at7
+{
+}
+
+internal struct ato
+{
+    internal struct a
+    {
+    }
+}
+
+internal struct atw
+{
+}
+
+internal struct au4
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct aua
+{
+}
+
+internal struct auf
+{
+}
+
+internal struct aui
+{
+}
+
+internal struct aun
+{
+}
+
+internal struct av0
+{
+}
+
+internal struct av1
+{
+}
+
+internal struct av4
+{
+}
+
+internal struct avy
+{
+}
+
+internal struct awb
+{
+}
+
+internal struct awg
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct awn
+{
+    internal struct b
+    {
+    }
+}
+
+internal struct ax8
+{
+}
+
+internal struct axc
+{
+}
+
+internal struct axx
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ay4
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 80)]
+internal struct aym
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct az1
+{
+}
+
+internal struct az9
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct azz
+{
+    internal struct c
+    {
+    }
+}
+
+internal struct b2
+{
+}
+
+internal struct b9
+{
+}
+
+internal struct ba8
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct bab
+{
+}
+
+internal struct bbd
+{
+}
+
+internal struct bbj
+{
+}
+
+internal struct bbm
+{
+    internal struct a
+    {
+    }
+}
+
+internal struct bc2
+{
+}
+
+internal struct bc4
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct bc9
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct bcc
+{
+}
+
+internal struct bcf
+{
+}
+
+internal struct bck
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1)]
+internal struct bda
+{
+}
+
+internal struct bdd
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 180)]
+internal struct bdm
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct bdo
+{
+    internal struct b
+    {
+    }
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct be4
+{
+}
+
+internal struct bf4
+{
+}
+
+internal struct bf8
+{
+}
+
+internal struct bfs
+{
+}
+
+internal struct bfw
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct bfx
+{
+    internal struct a
+    {
+    }
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct bfz
+{
+}
+
+internal struct bg8
+{
+}
+
+internal struct bgu
+{
+}
+
+internal struct bgy
+{
+}
+
+internal struct bgz
+{
+}
+
+internal struct bhn
+{
+}
+
+internal struct bin
+{
+}
+
+internal struct biv
+{
+}
+
+internal struct biw
+{
+}
+
+internal struct bj8
+{
+}
+
+internal struct bja
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct bkc
+{
+}
+
+internal struct bkd
+{
+}
+
+internal struct bkf
+{
+}
+
+internal struct bki
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct bli
+{
+}
+
+internal struct bll
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct blx
+{
+}
+
+internal struct bmv
+{
+}
+
+internal struct bu
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct bx
+{
+    internal struct c
+    {
+    }
+}
+
+internal struct by
+{
+}
+
+internal struct c2
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1)]
+internal struct cp
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct cq
+{
+}
+
+internal struct cs
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 12)]
+internal struct cx
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct cy
+{
+}
+
+internal struct d6
+{
+}
+
+internal struct e0
+{
+}
+
+internal struct e5
+{
+}
+
+internal struct eb
+{
+}
+
+internal struct es
+{
+}
+
+internal struct ev
+{
+}
+
+internal struct f6
+{
+}
+
+internal struct f9
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct fa
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct fh
+{
+}
+
+internal struct fm
+{
+}
+
+internal struct fq
+{
+}
+
+internal struct fr
+{
+}
+
+internal struct fy
+{
+}
+
+internal struct g6
+{
+}
+
+internal struct gs
+{
+}
+
+internal struct gv
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct gx
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct gy
+{
+}
+
+internal struct h6
+{
+}
+
+internal struct ha
+{
+}
+
+internal struct hv
+{
+}
+
+internal struct id
+{
+}
+
+internal struct ij
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct iu
+{
+}
+
+internal struct iy
+{
+}
+
+internal struct jx
+{
+}
+
+internal struct k5
+{
+}
+
+internal struct kc
+{
+}
+
+internal struct kl
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ku
+{
+}
+
+internal struct l3
+{
+}
+
+internal struct lk
+{
+}
+
+internal struct m9
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct mb
+{
+}
+
+internal struct mg
+{
+}
+
+internal struct mx
+{
+}
+
+internal struct nd
+{
+}
+
+internal struct ne
+{
+}
+
+internal struct nz
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct o2
+{
+}
+
+internal struct o3
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct ot
+{
+}
+
+internal struct pl
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct qb
+{
+}
+
+internal struct qc
+{
+}
+
+internal struct rl
+{
+}
+
+internal struct rp
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1)]
+internal struct sf
+{
+}
+
+internal struct so
+{
+}
+
+internal struct st
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct sw
+{
+}
+
+internal struct td
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct u8
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct uh
+{
+}
+
+internal struct uj
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1)]
+internal struct ur
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct vd
+{
+}
+
+internal struct vj
+{
+}
+
+internal struct vu
+{
+}
+
+internal struct vz
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 1)]
+internal struct w2
+{
+}
+
+internal struct wu
+{
+}
+
+internal struct xb
+{
+}
+
+internal struct xg
+{
+}
+
+internal struct xk
+{
+}
+
+internal struct yb
+{
+}
+
+internal struct ye
+{
+}
+
+internal struct ym
+{
+}
+
+internal struct yt
+{
+}
+
+internal struct z0
+{
+}
+
+internal struct zy
+{
+    internal struct Node
+    {
+    }
+}
