@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using SelsaRen.Recover;
 
 public sealed partial class BulkWriter : IDisposable
 {
@@ -15,6 +17,44 @@ public sealed partial class BulkWriter : IDisposable
         foreach (LogSource source in sources)
         {
             Write(manager, source.SourceType, source.SourceName);
+        }
+    }
+
+    /// <summary>
+    /// The database must be readable on the manager's server.
+    /// </summary>
+    private static void Write(ConnectionManager manager, PatchStamp server, string database)
+    {
+        try
+        {
+            manager.Server.Tables(database);
+        }
+        catch (SqlServerException exception)
+        {
+            throw new ConnectionException(exception.Message, server, database);
+        }
+    }
+
+    /// <summary>
+    /// An online source names a database on the manager's server; a backup or a detached file
+    /// names a file on this machine, which must be readable.
+    /// </summary>
+    private static void Write(ConnectionManager manager, LogSourceType type, string name)
+    {
+        try
+        {
+            if (type == LogSourceType.Online)
+            {
+                manager.Server.Tables(name);
+            }
+            else
+            {
+                File.OpenRead(name).Dispose();
+            }
+        }
+        catch (Exception exception) when (exception is SqlServerException || exception is IOException || exception is UnauthorizedAccessException)
+        {
+            throw new SourceException(exception.Message, type, name);
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.CompilerServices;
 
 public sealed partial class ComponentFactory : IDisposable
@@ -11,6 +12,41 @@ public sealed partial class ComponentFactory : IDisposable
 
         public void LogInfo(string g, params object[] h)
         {
+        }
+
+        public void LogNotice(string g, params object[] h)
+        {
+            Write(ImportMode.Option3, g, h);
+        }
+
+        public void LogWarning(string g, params object[] h)
+        {
+            Write(ImportMode.Option4, g, h);
+        }
+
+        public void LogError(string g, params object[] h)
+        {
+            Write(ImportMode.Option5, g, h);
+        }
+
+        public void LogFatal(string g, params object[] h)
+        {
+            Write(ImportMode.Option6, g, h);
+        }
+
+        /// <summary>
+        /// Hands the finished text to the LogMessage handlers, and appends it to the log file when
+        /// a log path is set.
+        /// </summary>
+        private static void Write(ImportMode level, string format, object[] args)
+        {
+            string text = string.Format(format, args);
+            EngineState.RaiseLogMessage(level, text);
+            string path = EngineState.GetLogPath();
+            if (path != null)
+            {
+                File.AppendAllText(path, text + Environment.NewLine);
+            }
         }
 
         public void Log(ImportMode g, string h, params object[] i)
@@ -138,6 +174,14 @@ public sealed partial class ComponentFactory : IDisposable
         valueStore = null;
         logger = new ComponentFactory.LogWriter();
         InitializeEngine();
+    }
+
+    /// <summary>
+    /// Starts the engine; after this, options and log handlers can no longer change.
+    /// </summary>
+    private static void InitializeEngine()
+    {
+        EngineState.MarkInitialized();
     }
 
     private ComponentFactory()

@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -81,9 +82,101 @@ public sealed partial class ConnectionManager : NativeResourceBase
         }
     }
 
+    /// <summary>
+    /// Opens the connection on the server. A refused login throws CredentialsException; a missing
+    /// server or database throws ConnectionException.
+    /// </summary>
+    public ConnectionManager(ConnectionSettings connectionSettings)
+    {
+        settings = connectionSettings;
+        contextHandle = new NativeContextHandle(this);
+        bufferHandle = new NativeBufferHandle2(this);
+    }
+
     internal unsafe Handle4* GetContextPointer()
     {
         return contextHandle.GetContext();
+    }
+
+    /// <summary>
+    /// The open connection, held by the context through a GCHandle.
+    /// </summary>
+    internal unsafe SqlServerConnection Server
+    {
+        get
+        {
+            return (SqlServerConnection)GCHandle.FromIntPtr(*(IntPtr*)GetContextPointer()).Target;
+        }
+    }
+
+    internal override unsafe NativeCounter* AllocateContext(NativeCounter* counter)
+    {
+        SqlServerConnection connection;
+        try
+        {
+            connection = SqlServerConnection.Open(BuildConnectionString(settings));
+        }
+        catch (SqlServerException exception)
+        {
+            if (exception.Number == SqlServerException.LoginFailed)
+            {
+                throw new CredentialsException(exception);
+            }
+            throw new ConnectionException(exception.Message, default(PatchStamp), settings.Database);
+        }
+        SourceSchema.LearnCollations(connection.Collations());
+        Handle4* context = (Handle4*)Module1.AllocateMemory((uint)sizeof(Handle4));
+        *(IntPtr*)context = GCHandle.ToIntPtr(GCHandle.Alloc(connection));
+        *(Handle4**)counter = context;
+        return counter;
+    }
+
+    /// <summary>
+    /// The session record of the open connection: connected, in the open state.
+    /// </summary>
+    internal override unsafe NativeToken* AllocateBuffer(NativeToken* token)
+    {
+        RawPointer* session = (RawPointer*)Module1.AllocateMemory((uint)sizeof(RawPointer));
+        *(int*)((byte*)session + 176) = (int)SessionState.Open;
+        *((byte*)session + 229) = 1;
+        *(RawPointer**)token = session;
+        return token;
+    }
+
+    private static void e(ConnectionSettings connectionSettings, StringBuilder builder)
+    {
+        DbConnectionStringBuilder.AppendKeyValuePair(builder, "Data Source", connectionSettings.Server);
+    }
+
+    private static void d(ConnectionSettings connectionSettings, StringBuilder builder)
+    {
+        DbConnectionStringBuilder.AppendKeyValuePair(builder, "Initial Catalog", connectionSettings.Database);
+    }
+
+    private static void c(ConnectionSettings connectionSettings, StringBuilder builder)
+    {
+        if (connectionSettings.IntegratedSecurity)
+        {
+            DbConnectionStringBuilder.AppendKeyValuePair(builder, "Integrated Security", "SSPI");
+        }
+        else
+        {
+            DbConnectionStringBuilder.AppendKeyValuePair(builder, "User ID", connectionSettings.UserName);
+            DbConnectionStringBuilder.AppendKeyValuePair(builder, "Password", connectionSettings.Password);
+        }
+    }
+
+    private static void b(ConnectionSettings connectionSettings, StringBuilder builder)
+    {
+        DbConnectionStringBuilder.AppendKeyValuePair(builder, "Application Name", connectionSettings.Application);
+    }
+
+    /// <summary>
+    /// OLE DB Services -1 keeps every service, pooling among them; -2 leaves pooling out.
+    /// </summary>
+    private static void a(ConnectionSettings connectionSettings, StringBuilder builder)
+    {
+        DbConnectionStringBuilder.AppendKeyValuePair(builder, "OLE DB Services", connectionSettings.Pooling ? "-1" : "-2");
     }
 
     /// <summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Data;
 using System.Runtime.CompilerServices;
 
 public sealed partial class DataSource : NativeResourceBase, IDataSource
@@ -5,6 +7,75 @@ public sealed partial class DataSource : NativeResourceBase, IDataSource
     private ConnectionManager connection;
 
     private unsafe NativeCommand* command;
+
+    private ConnectionSource[] sources;
+
+    /// <summary>
+    /// Opens each source's database on the manager's connection. The command's result counts the
+    /// sources opened (ResultKind) and the tables they hold (ResultCount).
+    /// </summary>
+    private unsafe DataSource(ConnectionManager e, ConnectionSource[] f)
+    {
+        connection = e;
+        sources = f;
+        int tables = 0;
+        foreach (ConnectionSource source in f)
+        {
+            try
+            {
+                tables += e.Server.Tables(source.Database).Rows.Count;
+            }
+            catch (SqlServerException exception)
+            {
+                throw new ConnectionException(exception.Message, source.Server, source.Database);
+            }
+        }
+        NativeResult* result = (NativeResult*)Module1.AllocateMemory((uint)sizeof(NativeResult));
+        *(short*)result = (short)f.Length;
+        *(int*)((byte*)result + 4) = tables;
+        command = (NativeCommand*)Module1.AllocateMemory((uint)sizeof(NativeCommand));
+        *(NativeResult**)command = result;
+    }
+
+    internal ConnectionSource[] Sources
+    {
+        get { return sources; }
+    }
+
+    /// <summary>
+    /// The tables of the sources, each made once and kept by object id until it is disposed.
+    /// </summary>
+    public ColumnSet[] GetTables()
+    {
+        List<ColumnSet> tables = new List<ColumnSet>();
+        foreach (ConnectionSource source in sources)
+        {
+            foreach (DataRow row in connection.Server.Tables(source.Database).Rows)
+            {
+                int objectId = (int)row["object_id"];
+                tables.Add((ColumnSet)GetHandle(objectId, () => new ColumnSet(this, source.Database, row, connection.Server.Columns(source.Database, objectId))));
+            }
+        }
+        return tables.ToArray();
+    }
+
+    public ulong GetRowCount(ColumnSet table)
+    {
+        return connection.Server.RowCount(table.Database, table.ObjectId);
+    }
+
+    /// <summary>
+    /// A data source's context and session are its connection's own kind.
+    /// </summary>
+    internal override unsafe NativeCounter* AllocateContext(NativeCounter* counter)
+    {
+        return connection.AllocateContext(counter);
+    }
+
+    internal override unsafe NativeToken* AllocateBuffer(NativeToken* token)
+    {
+        return connection.AllocateBuffer(token);
+    }
 
     public ConnectionManager Connection
     {

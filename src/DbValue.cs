@@ -1,4 +1,7 @@
 using System;
+using System.Data.SqlTypes;
+using System.Globalization;
+using SelsaRen.Recover;
 
 public sealed partial class DbValue : DbObjectBase, IDisposable
 {
@@ -21,6 +24,71 @@ public sealed partial class DbValue : DbObjectBase, IDisposable
     private object value;
 
     private bool isNull;
+
+    /// <summary>
+    /// A binary value becomes SqlBytes over its bytes, which live in this value's native buffer.
+    /// </summary>
+    internal DbValue(ColumnMetadata column, RecordCollection records, object value)
+    {
+        this.column = column;
+        this.records = records;
+        byte[] bytes = value as byte[];
+        buffer = new NativeBuffer2(bytes);
+        this.value = bytes != null ? new SqlBytes(new BinaryStream(this)) : value;
+        isNull = value == null;
+    }
+
+    private static bool AreEqual(DbValue i, DbValue j)
+    {
+        if ((object)i == null || (object)j == null)
+        {
+            return (object)i == (object)j;
+        }
+        if (i.isNull || j.isNull)
+        {
+            return i.isNull && j.isNull;
+        }
+        if (i.value is SqlBytes)
+        {
+            return j.value is SqlBytes && i.ToString() == j.ToString();
+        }
+        return i.value.Equals(j.value);
+    }
+
+    /// <summary>
+    /// The value as a T-SQL literal. A date that its column's type cannot hold gives
+    /// InvalidValueText.
+    /// </summary>
+    public override string ToString()
+    {
+        if (isNull)
+        {
+            return NullText;
+        }
+        if (value is SqlBytes)
+        {
+            return "0x" + Convert.ToHexString(((SqlBytes)value).Value);
+        }
+        if (value is DateTime)
+        {
+            DateTime date = (DateTime)value;
+            NullColumnValue typed = column as NullColumnValue;
+            if (typed != null && ((typed.DataType == TokenKind.Code61 && date.Year < 1753) || (typed.DataType == TokenKind.Code58 && (date.Year < 1900 || date > new DateTime(2079, 6, 6)))))
+            {
+                return InvalidValueText;
+            }
+            return "'" + date.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) + "'";
+        }
+        if (value is bool)
+        {
+            return (bool)value ? "1" : "0";
+        }
+        if (value is string || value is Guid)
+        {
+            return "N'" + value.ToString().Replace("'", "''") + "'";
+        }
+        return Convert.ToString(value, CultureInfo.InvariantCulture);
+    }
 
     public static bool NotEquals(DbValue i, DbValue j)
     {

@@ -9,6 +9,95 @@ public sealed partial class LogInstaller : IDisposable
     private string[] components;
 
     /// <summary>
+    /// The components that the library installs on a server.
+    /// </summary>
+    private static readonly string[] ComponentNames = { "SelsaRen.Recover.LogReader", "SelsaRen.Recover.PageReader" };
+
+    internal LogInstaller(ConnectionManager manager)
+    {
+        connection = manager;
+        session = new NativeSession(manager);
+        components = ComponentNames;
+    }
+
+    /// <summary>
+    /// Only a login that may install passes.
+    /// </summary>
+    private void PrepareInstall()
+    {
+        Run(() => session.Server.RequireSysadmin());
+    }
+
+    private void InstallWithDefaultLogon()
+    {
+        InstallWithLogon(null, null, null);
+    }
+
+    /// <summary>
+    /// Installs every component under a logon: j is its name, k its password and l its domain,
+    /// which prefixes the name as domain\name where given.
+    /// </summary>
+    private void InstallWithLogon(string j, string k, string l)
+    {
+        string logon = string.IsNullOrEmpty(l) || j == null ? j : l + "\\" + j;
+        foreach (string component in components)
+        {
+            Run(() => session.Server.Install(component, logon, k));
+        }
+    }
+
+    private void UninstallWithDefaultLogon()
+    {
+        foreach (string component in components)
+        {
+            Run(() => session.Server.Uninstall(component));
+        }
+    }
+
+    /// <summary>
+    /// Components are removed whatever logon they run under, so the logon is not needed here.
+    /// </summary>
+    private void UninstallWithLogon(string j, string k, string l)
+    {
+        UninstallWithDefaultLogon();
+    }
+
+    /// <summary>
+    /// Ends the removal by asking the server what it still holds: none of the library's components
+    /// may be left.
+    /// </summary>
+    private void FinishUninstall()
+    {
+        foreach (string component in components)
+        {
+            if (session.Server.Components().ContainsKey(component))
+            {
+                throw new ServerComponentInstallException(new InvalidOperationException(component + " is still installed."));
+            }
+        }
+    }
+
+    /// <summary>
+    /// A refusal for want of the right is an InstallPermissionException; any other refusal is a
+    /// ServerComponentInstallException. Each wraps the server's own answer.
+    /// </summary>
+    private static void Run(Action step)
+    {
+        try
+        {
+            step();
+        }
+        catch (SqlServerException exception)
+        {
+            if (exception.Number == SqlServerException.PermissionDenied)
+            {
+                throw new InstallPermissionException(exception);
+            }
+            throw new ServerComponentInstallException(exception);
+        }
+    }
+
+    /// <summary>
     /// The legacy and current install entry points run the same steps: preparation first, then
     /// install with the default logon.
     /// </summary>

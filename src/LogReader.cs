@@ -14,6 +14,15 @@ public sealed class LogReader : IDisposable
     private bool registered;
 
     /// <summary>
+    /// The config block starts zeroed: nothing stores a licence in it.
+    /// </summary>
+    internal unsafe LogReader(ConnectionManager manager)
+    {
+        this.manager = manager;
+        config = (Config*)Module1.AllocateMemory((uint)sizeof(Config));
+    }
+
+    /// <summary>
     /// Sets config to null after freeing it, so the properties cannot read the freed block through
     /// the field.
     /// </summary>

@@ -1,9 +1,28 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 
 internal class NativeBuffer2 : IDisposable
 {
     private unsafe NativeBlock* nativeBlock;
+
+    /// <summary>
+    /// The block holds a record of the value's bytes: their length at 0 and a pointer to them at
+    /// 8, which is null for a null value. The bytes follow the record's 16-byte head.
+    /// </summary>
+    internal unsafe NativeBuffer2(byte[] bytes)
+    {
+        int length = bytes == null ? 0 : bytes.Length;
+        NativeRow* row = (NativeRow*)Module1.AllocateMemory((uint)(16 + length));
+        *(uint*)row = (uint)length;
+        if (bytes != null)
+        {
+            Marshal.Copy(bytes, 0, (IntPtr)((byte*)row + 16), length);
+            *(byte**)((byte*)row + 8) = (byte*)row + 16;
+        }
+        nativeBlock = (NativeBlock*)Module1.AllocateMemory((uint)sizeof(NativeBlock));
+        *(NativeRow**)nativeBlock = row;
+    }
 
     private unsafe void ReleaseNative()
     {

@@ -5,6 +5,11 @@ internal class NativeBufferHandle2 : IDisposable
 {
     private unsafe NativeToken* buffer;
 
+    internal unsafe NativeBufferHandle2(NativeResourceBase owner)
+    {
+        buffer = owner.AllocateBuffer((NativeToken*)Module1.AllocateMemory((uint)sizeof(NativeToken)));
+    }
+
     /// <summary>
     /// Calls a on the native buffer, then frees its memory with eqw. A null buffer is skipped.
     /// </summary>

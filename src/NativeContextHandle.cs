@@ -6,6 +6,23 @@ internal class NativeContextHandle : IDisposable
     private unsafe NativeCounter* counter;
 
     /// <summary>
+    /// The owner fills the counter's memory with its context; if it throws, the memory is freed.
+    /// </summary>
+    internal unsafe NativeContextHandle(NativeResourceBase owner)
+    {
+        NativeCounter* memory = (NativeCounter*)Module1.AllocateMemory((uint)sizeof(NativeCounter));
+        try
+        {
+            counter = owner.AllocateContext(memory);
+        }
+        catch
+        {
+            Module1.eqw((void*)memory);
+            throw;
+        }
+    }
+
+    /// <summary>
     /// Calls a on the native counter, then frees its memory with eqw. A null counter is skipped.
     /// </summary>
     private unsafe void FreeCounter()

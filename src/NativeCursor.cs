@@ -5,6 +5,12 @@ internal class NativeCursor : IDisposable
 {
     private unsafe NativeBufferHandle* bufferHandle;
 
+    internal unsafe NativeCursor(NativeBuffer* record)
+    {
+        bufferHandle = (NativeBufferHandle*)Module1.AllocateMemory((uint)sizeof(NativeBufferHandle));
+        *(NativeBuffer**)bufferHandle = record;
+    }
+
     private unsafe void ReleaseNative()
     {
         NativeBufferHandle* handle = bufferHandle;

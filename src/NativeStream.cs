@@ -5,6 +5,11 @@ internal class NativeStream : IDisposable
 {
     private unsafe NativeFileHandle* fileHandle;
 
+    internal unsafe NativeStream(NativeFileHandle* file)
+    {
+        fileHandle = file;
+    }
+
     private unsafe void ReleaseNative()
     {
         NativeFileHandle* handle = fileHandle;

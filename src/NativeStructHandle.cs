@@ -1,9 +1,27 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 
 internal class NativeStructHandle : IDisposable
 {
     private unsafe NativeDescriptor* descriptor;
+
+    /// <summary>
+    /// The descriptor holds a GCHandle to the row's values in its first word.
+    /// </summary>
+    internal unsafe NativeStructHandle(object[] row)
+    {
+        descriptor = (NativeDescriptor*)Module1.AllocateMemory((uint)sizeof(NativeDescriptor));
+        *(IntPtr*)descriptor = GCHandle.ToIntPtr(GCHandle.Alloc(row));
+    }
+
+    internal unsafe object[] Row
+    {
+        get
+        {
+            return (object[])GCHandle.FromIntPtr(*(IntPtr*)descriptor).Target;
+        }
+    }
 
     private unsafe void ReleaseNative()
     {

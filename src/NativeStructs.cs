@@ -29,6 +29,7 @@ internal struct Bucket32
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 40)]
 internal struct BufferView
 {
 }
@@ -38,7 +39,7 @@ internal struct ByteCell
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 2)]
+[StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct CallResult
 {
 }
@@ -60,7 +61,7 @@ internal struct ColumnRef
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct ComponentInfo
 {
 }
@@ -113,10 +114,12 @@ internal struct CursorRef
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct Disposable
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 32)]
 internal struct ElementHolder
 {
 }
@@ -125,15 +128,17 @@ internal struct EmptyRef
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 12)]
 internal struct EntryArray
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct EntryCollection
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 32)]
 internal struct EntryRef
 {
 }
@@ -168,8 +173,10 @@ internal struct HalfFloat
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct Handle
 {
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
     internal struct HandleRef
     {
     }
@@ -235,7 +242,7 @@ internal struct IntValue
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct ItemCollection
 {
 }
@@ -245,6 +252,7 @@ internal struct ItemHandle
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct ItemList
 {
 }
@@ -253,12 +261,12 @@ internal struct ItemListView
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct ItemRange
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct ItemSlot
 {
 }
@@ -269,6 +277,7 @@ internal struct List
     internal struct Cursor
     {
     }
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
     internal struct Cursor2
     {
     }
@@ -278,11 +287,14 @@ internal struct ListCursor
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct ListRef
 {
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
     internal struct ListIterator
     {
     }
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
     internal struct ListKey
     {
     }
@@ -293,6 +305,7 @@ internal struct LongCell
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 80)]
 internal struct LongHolder
 {
 }
@@ -315,7 +328,7 @@ internal struct NativeBlock
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 16)]
+[StructLayout(LayoutKind.Sequential, Size = 76)]
 internal struct NativeBuffer
 {
 }
@@ -344,6 +357,7 @@ internal struct NativeCommand
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 76)]
 internal struct NativeCount
 {
 }
@@ -351,6 +365,10 @@ internal struct NativeCount
 [StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct NativeCounter
 {
+    internal static unsafe void Release(NativeCounter* counter)
+    {
+        Module1.a(counter);
+    }
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
@@ -367,7 +385,7 @@ internal struct NativeGuard
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 8)]
+[StructLayout(LayoutKind.Sequential, Size = 72)]
 internal struct NativeHeader
 {
 }
@@ -388,7 +406,7 @@ internal struct NativeLayout
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct NativeLink
 {
 }
@@ -401,7 +419,7 @@ internal struct NativeObject
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 76)]
 internal struct NativeRange
 {
 }
@@ -421,6 +439,7 @@ internal struct NativeRow
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 28)]
 internal struct NativeSequence
 {
 }
@@ -438,7 +457,7 @@ internal struct NativeStub
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 177)]
+[StructLayout(LayoutKind.Sequential, Size = 184)]
 internal struct NativeTable
 {
 }
@@ -450,8 +469,13 @@ internal struct NativeTicket
 [StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct NativeToken
 {
+    internal static unsafe void Release(NativeToken* token)
+    {
+        Module1.a(token);
+    }
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 12)]
 internal struct NodeArray
 {
 }
@@ -460,7 +484,7 @@ internal struct NodeArrayView
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct NodeCollection
 {
 }
@@ -469,20 +493,25 @@ internal struct NodeLink
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct NodeRef
 {
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
     internal struct NodeIterator
     {
     }
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
     internal struct NodeKey
     {
     }
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct ObjectHeader
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 2144)]
 internal struct ObjectPool
 {
 }
@@ -492,12 +521,12 @@ internal struct OffsetRef
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 1)]
+[StructLayout(LayoutKind.Sequential, Size = 80)]
 internal struct Optional
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 1)]
+[StructLayout(LayoutKind.Sequential, Size = 80)]
 internal struct OptionalStorage
 {
 }
@@ -526,8 +555,10 @@ internal struct PointerOffset
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct ProgressCore
 {
+    [StructLayout(LayoutKind.Sequential, Size = 16)]
     internal struct ProgressCoreEntry
     {
     }
@@ -545,7 +576,7 @@ internal struct QueueRef
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct RangeRef
 {
 }
@@ -554,10 +585,12 @@ internal struct RawHandle
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 232)]
 internal struct RawPointer
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 12)]
 internal struct RecordArray
 {
 }
@@ -576,22 +609,27 @@ internal struct ReferenceSlot
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct ReleasableA
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct ReleasableB
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct ReleaseHolder
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct ReleaseTarget
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct Resource
 {
 }
@@ -604,11 +642,12 @@ internal struct RowRef
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 1)]
+[StructLayout(LayoutKind.Sequential, Size = 32)]
 internal struct SegmentRef
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 32)]
 internal struct Slot32
 {
 }
@@ -658,18 +697,22 @@ internal struct TableRef
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 12)]
 internal struct TempSlot
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 40)]
 internal struct Text2
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 40)]
 internal struct TextBlock
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 40)]
 internal struct TextView
 {
 }
@@ -691,6 +734,7 @@ internal struct ValueSlot
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct VariantValue
 {
 }
@@ -754,6 +798,7 @@ internal struct a49
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 84)]
 internal struct a4k
 {
 }
@@ -808,6 +853,7 @@ internal struct a7u
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 84)]
 internal struct a8k
 {
 }
@@ -976,6 +1022,7 @@ internal struct akx
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 84)]
 internal struct akz
 {
 }
@@ -988,10 +1035,12 @@ internal struct al5
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 40)]
 internal struct al7
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct al9
 {
 }
@@ -1075,6 +1124,7 @@ internal struct arh
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 84)]
 internal struct arn
 {
 }
@@ -1095,12 +1145,14 @@ internal struct ase
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 40)]
 internal struct at7
 {
 }
 
 internal struct ato
 {
+    [StructLayout(LayoutKind.Sequential, Size = 28)]
     internal struct a
     {
     }
@@ -1163,6 +1215,7 @@ internal struct awn
     }
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 28)]
 internal struct ax8
 {
 }
@@ -1229,6 +1282,7 @@ internal struct bbj
 
 internal struct bbm
 {
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
     internal struct a
     {
     }
@@ -1306,6 +1360,7 @@ internal struct bfw
 [StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct bfx
 {
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
     internal struct a
     {
     }
@@ -1332,6 +1387,7 @@ internal struct bgz
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 40)]
 internal struct bhn
 {
 }
@@ -1365,6 +1421,7 @@ internal struct bkd
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 136)]
 internal struct bkf
 {
 }
@@ -1493,10 +1550,12 @@ internal struct fy
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 52)]
 internal struct g6
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 12)]
 internal struct gs
 {
 }
@@ -1515,6 +1574,7 @@ internal struct gy
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 76)]
 internal struct h6
 {
 }
@@ -1586,6 +1646,7 @@ internal struct mg
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 84)]
 internal struct mx
 {
 }
@@ -1598,6 +1659,7 @@ internal struct ne
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 52)]
 internal struct nz
 {
 }
@@ -1637,7 +1699,7 @@ internal struct rp
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 1)]
+[StructLayout(LayoutKind.Sequential, Size = 20)]
 internal struct sf
 {
 }
@@ -1655,6 +1717,7 @@ internal struct sw
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct td
 {
 }
@@ -1720,6 +1783,7 @@ internal struct yb
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 12)]
 internal struct ye
 {
 }
@@ -1738,6 +1802,7 @@ internal struct z0
 
 internal struct zy
 {
+    [StructLayout(LayoutKind.Sequential, Size = 20)]
     internal struct Node
     {
     }

@@ -3,6 +3,55 @@ using System.Runtime.InteropServices;
 
 public sealed partial class NullColumnValue : ColumnMetadata, IDisposable
 {
+    private static string NullName;
+    private static NullColumnValue instance;
+
+    private int column_id;
+    private int ordinal;
+    private string name;
+    private string type_name;
+    private bool is_nullable;
+    private bool is_computed;
+    private byte system_type_id;
+    private int user_type_id;
+    private int max_length;
+    private int precision;
+    private int leaf_offset;
+    private int null_bit;
+    private int scale;
+    private int column_offset;
+    private int variable_index;
+    private int partition_ordinal;
+    private int collation_id;
+    private bool is_sparse;
+    private bool is_filestream;
+    private bool is_rowguid;
+    private bool is_dropped;
+
+    /// <summary>
+    /// A column as the server's catalog gives it; what the catalog does not give stays at its
+    /// default.
+    /// </summary>
+    internal NullColumnValue( int columnId, int columnOrdinal, string columnName, string typeName, byte systemTypeId, int userTypeId, int maxLength, int columnPrecision, int columnScale, bool isNullable, int collationId )
+    {
+        column_id = columnId;
+        ordinal = columnOrdinal;
+        name = columnName;
+        type_name = typeName;
+        system_type_id = systemTypeId;
+        user_type_id = userTypeId;
+        max_length = maxLength;
+        precision = columnPrecision;
+        scale = columnScale;
+        is_nullable = isNullable;
+        collation_id = collationId;
+    }
+
+    public override string GetName()
+    {
+        return name;
+    }
+
     public int ColumnId
     {
         get

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 
 public sealed partial class ProgressMonitor : IDisposable
 {
@@ -14,6 +15,64 @@ public sealed partial class ProgressMonitor : IDisposable
     private unsafe ProgressCore* core;
 
     private unsafe ProgressCore.ProgressCoreEntry* coreEntry;
+
+    private NativeResourceBase resource;
+
+    /// <summary>
+    /// Joins the resource's list of monitors: the core is the list, the entry holds a GCHandle to
+    /// this monitor at 0 and the next entry at 8.
+    /// </summary>
+    internal unsafe ProgressMonitor(NativeResourceBase f)
+    {
+        resource = f;
+        using (new MonitorLock(f))
+        {
+            if (f.progress == null)
+            {
+                f.progress = (ProgressCore*)Module1.AllocateMemory((uint)sizeof(ProgressCore));
+            }
+            core = f.progress;
+            coreEntry = (ProgressCore.ProgressCoreEntry*)Module1.AllocateMemory((uint)sizeof(ProgressCore.ProgressCoreEntry));
+            *(IntPtr*)coreEntry = GCHandle.ToIntPtr(GCHandle.Alloc(this));
+            *(ProgressCore.ProgressCoreEntry**)((byte*)coreEntry + 8) = *(ProgressCore.ProgressCoreEntry**)core;
+            *(ProgressCore.ProgressCoreEntry**)core = coreEntry;
+        }
+    }
+
+    /// <summary>
+    /// Leaves the resource's list and frees the entry, and the list when it is left empty.
+    /// </summary>
+    private unsafe void DestroyCore()
+    {
+        using (new MonitorLock(resource))
+        {
+            if (coreEntry == null)
+            {
+                return;
+            }
+            ProgressCore.ProgressCoreEntry** link = (ProgressCore.ProgressCoreEntry**)core;
+            while (*link != coreEntry)
+            {
+                link = (ProgressCore.ProgressCoreEntry**)((byte*)*link + 8);
+            }
+            *link = *(ProgressCore.ProgressCoreEntry**)((byte*)coreEntry + 8);
+            GCHandle.FromIntPtr(*(IntPtr*)coreEntry).Free();
+            Module1.FreeMemory(coreEntry);
+            coreEntry = null;
+            if (*(ProgressCore.ProgressCoreEntry**)core == null)
+            {
+                Module1.FreeMemory(core);
+                resource.progress = null;
+            }
+            core = null;
+        }
+    }
+
+    internal bool Report(double share, ulong rows, uint source)
+    {
+        OnProgress(this, share, rows, source);
+        return OnCancelRequested();
+    }
 
     private void ReleaseCore()
     {

@@ -7,6 +7,34 @@ public sealed class RecordCollection : BatchView, IDisposable
     private ReadOptions m_pSourcePageDir;
     private SortedDictionary<int, DbObjectBase> m_aHashtable;
 
+    internal RecordCollection(ReadOptions table)
+    {
+        m_pSourcePageDir = table;
+        m_aHashtable = new SortedDictionary<int, DbObjectBase>();
+    }
+
+    internal void Add(int columnId, DbObjectBase value)
+    {
+        m_aHashtable.Add(columnId, value);
+    }
+
+    /// <summary>
+    /// The value of the column of that name in the table; null where the table has none.
+    /// </summary>
+    [System.Runtime.CompilerServices.IndexerName("Item")]
+    public DbObjectBase this[string name]
+    {
+        get
+        {
+            foreach (KeyValuePair<int, DbObjectBase> pair in m_aHashtable)
+            {
+                if (m_pSourcePageDir.GetColumn(pair.Key).GetName() == name)
+                    return pair.Value;
+            }
+            return null;
+        }
+    }
+
     public int Count
     {
         get { return m_aHashtable.Count; }

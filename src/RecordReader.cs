@@ -37,6 +37,100 @@ public partial class RecordReader : DataReader
     private readonly SwapQueue<RecordCollection> sequence_cache;
 
     /// <summary>
+    /// How many records each of the two queues holds before its writer waits.
+    /// </summary>
+    private const int QueueCapacity = 1024;
+
+    /// <summary>
+    /// Public ordinals follow the table's columns in column id order.
+    /// </summary>
+    internal RecordReader( DataSource source, ReadOptions table )
+    {
+        provider = source;
+        options = table;
+        ordinals = new SortedDictionary<int, int>();
+        ordinals_by_name = new SortedDictionary<string, int>();
+        List<int> columnIds = new List<int>( ( ( ColumnSet ) table ).ColumnIds );
+        columnIds.Sort();
+        foreach ( int columnId in columnIds )
+        {
+            ordinals_by_name[ table.GetColumn( columnId ).GetName() ] = ordinals.Count;
+            ordinals.Add( ordinals.Count, columnId );
+        }
+        provider_activity = new GuidSet();
+        sequence_activity = new GuidSet();
+        batch_activity = new GuidSet();
+        cache_activity = new GuidSet();
+        provider_cache = new SwapQueue<NativeStructHandle>( QueueCapacity );
+        sequence_cache = new SwapQueue<RecordCollection>( QueueCapacity );
+        StartThreads();
+    }
+
+    /// <summary>
+    /// Provider thread: queues the table's rows from the server, reporting progress to the data
+    /// source's monitors after each, until the rows end or a monitor asks to cancel; then a null.
+    /// </summary>
+    private void ReadProvider()
+    {
+        try
+        {
+            DataSource source = ( DataSource ) provider;
+            ColumnSet table = ( ColumnSet ) options;
+            uint sourceOrdinal = ( uint ) Array.FindIndex( source.Sources, s => s.Database == table.Database );
+            ulong total = source.GetRowCount( table );
+            ulong rows = 0;
+            foreach ( object[] row in source.Connection.Server.Rows( table.Database, table.ObjectId ) )
+            {
+                provider_cache.Enqueue( new NativeStructHandle( row ) );
+                rows++;
+                if ( source.ReportProgress( total == 0 ? 1.0 : ( double ) rows / total, rows, sourceOrdinal ) )
+                {
+                    break;
+                }
+            }
+        }
+        catch ( Exception ex )
+        {
+            provider_exception = ex;
+        }
+        finally
+        {
+            provider_cache.Enqueue( null );
+        }
+    }
+
+    /// <summary>
+    /// Sequence thread: turns each queued record into a batch, then queues a null. After an error
+    /// the provider's queue is still read to its end, so the provider can finish.
+    /// </summary>
+    private void ReadSequence()
+    {
+        NativeStructHandle record;
+        try
+        {
+            while ( ( record = provider_cache.Dequeue() ) != null )
+            {
+                using ( LazyBatch batch = new LazyBatch( this, record ) )
+                {
+                    sequence_cache.Enqueue( batch.GetBatch() );
+                }
+            }
+        }
+        catch ( Exception ex )
+        {
+            sequence_exception = ex;
+            while ( ( record = provider_cache.Dequeue() ) != null )
+            {
+                record.Dispose();
+            }
+        }
+        finally
+        {
+            sequence_cache.Enqueue( null );
+        }
+    }
+
+    /// <summary>
     /// Finalizer path: runs the same native release as DisposeBuffer but leaves the managed caches
     /// alone, since they may already be collected.
     /// </summary>
@@ -385,6 +479,28 @@ public partial class RecordReader : DataReader
         private readonly NativeStructHandle handle;
         private ReadOptions options;
         private Exception exception = null;
+
+        internal LazyBatch( RecordReader reader, NativeStructHandle handle )
+        {
+            this.reader = reader;
+            this.handle = handle;
+            options = reader.options;
+            activity = new GuidSet();
+        }
+
+        /// <summary>
+        /// One row: each column id to its value, taken from the row in ordinal order.
+        /// </summary>
+        private void Load()
+        {
+            object[] row = handle.Row;
+            RecordCollection records = new RecordCollection( options );
+            foreach ( KeyValuePair<int, int> pair in reader.ordinals )
+            {
+                records.Add( pair.Value, new DbValue( options.GetColumn( pair.Value ), records, row[ pair.Key ] ) );
+            }
+            batch = records;
+        }
 
         /// <summary>
         /// A batch already loaded counts as a provider record; one loaded here on demand counts as

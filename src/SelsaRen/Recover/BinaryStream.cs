@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace SelsaRen.Recover
 {
@@ -80,7 +81,7 @@ namespace SelsaRen.Recover
             get { return m_pImpl.IsNull2(); }
         }
 
-        internal unsafe BinaryStream(NativeBufferHandle* segment)
+        internal unsafe BinaryStream(NativeBuffer* segment)
         {
             m_pImpl = new MemorySource(segment);
             m_iPosition = 0;
@@ -103,9 +104,36 @@ namespace SelsaRen.Recover
             base.Dispose(disposing);
         }
 
+        /// <summary>
+        /// Copies up to count bytes from position on into buffer at offset, and says how many.
+        /// </summary>
+        private static unsafe int Copy(byte* data, long length, byte[] buffer, int offset, long position, int count)
+        {
+            if (position >= length || count <= 0)
+            {
+                return 0;
+            }
+            int copied = (int)Math.Min(count, length - position);
+            Marshal.Copy((IntPtr)(data + position), buffer, offset, copied);
+            return copied;
+        }
+
         private partial class MemorySource : IBinarySource, IDisposable
         {
             public readonly NativeCursor handle;
+
+            internal unsafe MemorySource(NativeBuffer* record)
+            {
+                handle = new NativeCursor(record);
+            }
+
+            /// <summary>
+            /// The record's bytes are pointed to from 8, after their length at 0.
+            /// </summary>
+            public virtual unsafe int ReadAt(byte[] buffer, int offset, long position, int count)
+            {
+                return Copy(*(byte**)((byte*)handle.GetRecordHandle() + 8), GetLength(), buffer, offset, position, count);
+            }
 
             public virtual unsafe long GetLength()
             {
@@ -135,6 +163,23 @@ namespace SelsaRen.Recover
         private partial class HandleSource : IBinarySource, IDisposable
         {
             public readonly NativeStream handle;
+
+            internal unsafe HandleSource(NativeFileHandle* file)
+            {
+                handle = new NativeStream(file);
+            }
+
+            /// <summary>
+            /// The table points to its bytes from 0; their length is at 168.
+            /// </summary>
+            public virtual unsafe int ReadAt(byte[] buffer, int offset, long position, int count)
+            {
+                if (handle.GetTable() == null)
+                {
+                    return 0;
+                }
+                return Copy(*(byte**)handle.GetTable(), GetLength(), buffer, offset, position, count);
+            }
 
             public virtual unsafe long GetLength()
             {
@@ -168,6 +213,34 @@ namespace SelsaRen.Recover
             {
                 ReleaseResources(true);
                 GC.SuppressFinalize(this);
+            }
+        }
+
+        /// <summary>
+        /// Reads the bytes of a value from the value's own native buffer.
+        /// </summary>
+        private class ReaderSource : IBinarySource
+        {
+            private readonly DbValue value;
+
+            internal ReaderSource(DbValue value)
+            {
+                this.value = value;
+            }
+
+            public unsafe int ReadAt(byte[] buffer, int offset, long position, int count)
+            {
+                return Copy(*(byte**)((byte*)value.GetBufferPointer() + 8), GetLength(), buffer, offset, position, count);
+            }
+
+            public unsafe long GetLength()
+            {
+                return *(uint*)value.GetBufferPointer();
+            }
+
+            public bool IsNull2()
+            {
+                return value.IsNull;
             }
         }
 
