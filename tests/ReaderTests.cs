@@ -36,7 +36,8 @@ public class ReaderTests
             byte[] bytes = new byte[3];
             Assert.Equal(3, reader.GetBytes(3, 1, bytes, 0, 3));
             Assert.Equal(new byte[] { 2, 3, 4 }, bytes);
-            Assert.Equal(2, reader.GetBytes(3, 3, bytes, 1, 10));
+            Assert.Equal(2, reader.GetBytes(3, 3, bytes, 0, 3));
+            Assert.Equal(new byte[] { 4, 5, 4 }, bytes);
             Assert.Same(items, ((RecordCollection)reader.CurrentBatch).SourcePageDir);
 
             Assert.True(reader.Read2());
