@@ -210,4 +210,18 @@ internal partial class Module1
 			*(int*)cache = 0;
 		}
 	}
+
+	internal unsafe static void DestroySequence(NativeSequence* sequence)
+	{
+		ekn(sequence);
+	}
+
+	/// <summary>
+	/// Shutting the engine down runs now, last first, the teardown that its parts registered to run
+	/// at exit.
+	/// </summary>
+	internal static void ShutdownNative()
+	{
+		RunExitHandlers();
+	}
 }

@@ -168,7 +168,7 @@ internal struct GcHandleSlotB
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 2)]
+[StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct HalfFloat
 {
 }
@@ -195,6 +195,7 @@ internal struct Header
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 72)]
 internal struct HeaderBlock
 {
 }
@@ -390,10 +391,12 @@ internal struct NativeHeader
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct NativeIndex
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 28)]
 internal struct NativeIterator
 {
 }
@@ -402,6 +405,7 @@ internal struct NativeLabel
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct NativeLayout
 {
 }
@@ -757,6 +761,7 @@ internal struct a0q
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 52)]
 internal struct a12
 {
 }
@@ -823,6 +828,7 @@ internal struct a5k
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 40)]
 internal struct a5n
 {
 }
@@ -844,6 +850,7 @@ internal struct a6p
     }
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct a7c
 {
 }
@@ -899,6 +906,7 @@ internal struct abq
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct ac2
 {
 }
@@ -986,6 +994,7 @@ internal struct aip
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 40)]
 internal struct aj2
 {
 }
@@ -1008,6 +1017,7 @@ internal struct akc
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct akg
 {
 }
@@ -1129,6 +1139,7 @@ internal struct arn
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 76)]
 internal struct arr
 {
 }
@@ -1158,6 +1169,7 @@ internal struct ato
     }
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 52)]
 internal struct atw
 {
 }
@@ -1207,7 +1219,7 @@ internal struct awg
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 80)]
 internal struct awn
 {
     internal struct b
@@ -1247,7 +1259,7 @@ internal struct az9
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 80)]
 internal struct azz
 {
     internal struct c
@@ -1328,7 +1340,7 @@ internal struct bdm
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 32)]
 internal struct bdo
 {
     internal struct b
@@ -1379,6 +1391,7 @@ internal struct bgu
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 3)]
 internal struct bgy
 {
 }
@@ -1392,6 +1405,7 @@ internal struct bhn
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct bin
 {
 }
@@ -1444,6 +1458,7 @@ internal struct blx
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 9)]
 internal struct bmv
 {
 }
@@ -1452,7 +1467,7 @@ internal struct bu
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 32)]
 internal struct bx
 {
     internal struct c
@@ -1460,6 +1475,7 @@ internal struct bx
     }
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 108)]
 internal struct by
 {
 }
@@ -1468,7 +1484,7 @@ internal struct c2
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 1)]
+[StructLayout(LayoutKind.Sequential, Size = 32)]
 internal struct cp
 {
 }
@@ -1487,7 +1503,7 @@ internal struct cx
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct cy
 {
 }
@@ -1504,6 +1520,7 @@ internal struct e5
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct eb
 {
 }
@@ -1542,6 +1559,7 @@ internal struct fq
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 internal struct fr
 {
 }
@@ -1687,6 +1705,7 @@ internal struct qb
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 6)]
 internal struct qc
 {
 }
@@ -1704,10 +1723,12 @@ internal struct sf
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct so
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 108)]
 internal struct st
 {
 }
@@ -1750,6 +1771,7 @@ internal struct vj
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 11)]
 internal struct vu
 {
 }
@@ -1758,7 +1780,7 @@ internal struct vz
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 1)]
+[StructLayout(LayoutKind.Sequential, Size = 32)]
 internal struct w2
 {
 }
@@ -1796,6 +1818,7 @@ internal struct yt
 {
 }
 
+[StructLayout(LayoutKind.Sequential, Size = 76)]
 internal struct z0
 {
 }

@@ -1,0 +1,934 @@
+using System;
+using System.Data.SqlTypes;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using SelsaRen.Recover;
+
+/// <summary>
+/// Helpers for Module1.3.cs and module1.5.cs: the native string types, the boost-style variant
+/// visitors and value writer, the exception copies and texts, and the module's start-up and exit
+/// state (the C++/CLI start-up: LanguageSupport, DefaultDomain, CurrentDomain, AtExitLock and the
+/// onexit tables).
+/// </summary>
+internal partial class Module1
+{
+	// ---- Module start-up and exit state ----
+
+	/// <summary>CurrentDomain: Initialized, Uninitialized and IsDefaultDomain.</summary>
+	internal static int dgv;
+	internal static int dgl;
+	internal static bool dgq;
+
+	/// <summary>
+	/// CurrentDomain progress of the vtable, native, per-process and per-appdomain steps:
+	/// 0 not started, 1 started, 2 finished.
+	/// </summary>
+	internal static int dgy;
+	internal static int dgt;
+	internal static int dg1;
+	internal static int dgo;
+
+	/// <summary>
+	/// DefaultDomain: InitializedPerProcess, Entered, InitializedNative and
+	/// InitializedNativeFromCCTOR.
+	/// </summary>
+	internal static bool dg3;
+	internal static bool dg4;
+	internal static bool dg5;
+	internal static bool dhe;
+
+	/// <summary>The number of domains that have loaded the module.</summary>
+	internal static int dg6;
+
+	/// <summary>Native start-up state: 0 uninitialized, 1 initializing, 2 initialized.</summary>
+	internal static int dh2;
+
+	/// <summary>The DllMain and vcclrit reasons; uint.MaxValue means none.</summary>
+	internal static uint dh5 = uint.MaxValue;
+	internal static uint dhz = uint.MaxValue;
+
+	/// <summary>
+	/// The per-process (dhm start, dhn end, dhk slots) and per-appdomain (dhj, dhl, dhi) onexit
+	/// tables. Start and end are encoded; each slot is a 32-bit encoded function pointer.
+	/// </summary>
+	internal static unsafe delegate*<void>* dhm;
+	internal static unsafe delegate*<void>* dhn;
+	internal static int dhk;
+	internal static unsafe delegate*<void>* dhj;
+	internal static unsafe delegate*<void>* dhl;
+	internal static int dhi;
+
+	/// <summary>The exit lock: a GCHandle kept as a 32-bit int, and its reference count.</summary>
+	internal static int dho;
+	internal static int dhp;
+
+	/// <summary>Points at std::string::npos.</summary>
+	internal static unsafe uint* dhw = NewNpos();
+
+	/// <summary>
+	/// The module's initializer and terminator tables; the helpers of this library start lazily,
+	/// so they hold no entries.
+	/// </summary>
+	private static readonly unsafe delegate*<void>[] vtableInitializers = new delegate*<void>[0];
+	private static readonly unsafe delegate*<void>[] nativeInitializers = new delegate*<void>[0];
+	private static readonly unsafe delegate*<void>[] perProcessInitializers = new delegate*<void>[0];
+	private static readonly unsafe delegate*<void>[] perAppDomainInitializers = new delegate*<void>[0];
+	private static readonly unsafe delegate*<void>[] nativeTerminators = new delegate*<void>[0];
+
+	/// <summary>DefaultDomain hasNative and hasPerProcess: -1 true, 0 false, 2 not yet known.</summary>
+	private static int hasNativeState = 2;
+	private static int hasPerProcessState = 2;
+
+	private static readonly int pointerCookie = Environment.TickCount | 1;
+
+	private unsafe static uint* NewNpos()
+	{
+		uint* npos = (uint*)AllocateMemory(4u);
+		*npos = uint.MaxValue;
+		return npos;
+	}
+
+	internal unsafe static void* _encode_pointer(void* pointer)
+	{
+		return (void*)((nint)pointer ^ pointerCookie);
+	}
+
+	internal unsafe static void* _decode_pointer(void* pointer)
+	{
+		return (void*)((nint)pointer ^ pointerCookie);
+	}
+
+	private unsafe static bool HasEntries(delegate*<void>[] table)
+	{
+		foreach (delegate*<void> function in table)
+		{
+			if (function != null)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private unsafe static void RunInitializers(delegate*<void>[] table)
+	{
+		foreach (delegate*<void> function in table)
+		{
+			if (function != null)
+			{
+				function();
+			}
+		}
+	}
+
+	/// <summary>DefaultDomain::HasNative.</summary>
+	internal unsafe static bool av()
+	{
+		if (hasNativeState == 2)
+		{
+			hasNativeState = HasEntries(nativeInitializers) ? -1 : 0;
+		}
+		return hasNativeState == -1;
+	}
+
+	/// <summary>DefaultDomain::HasPerProcess.</summary>
+	internal unsafe static bool aw()
+	{
+		if (hasPerProcessState == 2)
+		{
+			hasPerProcessState = HasEntries(vtableInitializers) || HasEntries(perProcessInitializers) ? -1 : 0;
+		}
+		return hasPerProcessState == -1;
+	}
+
+	/// <summary>
+	/// DefaultDomain::Initialize: runs the no-op callback in the default domain, which is the
+	/// current one.
+	/// </summary>
+	internal unsafe static void @as()
+	{
+		int result = KeepAliveStub(null);
+		if (result < 0)
+		{
+			Marshal.ThrowExceptionForHR(result);
+		}
+	}
+
+	/// <summary>
+	/// LanguageSupport::_Initialize: the vtable, default-domain, native, per-process and
+	/// per-appdomain steps, each naming itself in the module's message first, then the unload
+	/// handler.
+	/// </summary>
+	internal unsafe static void d(eb* module)
+	{
+		dgq = AppDomain.CurrentDomain.IsDefaultAppDomain();
+		dg4 = dgq || dg4;
+		if (!IsAnyStateActive())
+		{
+			throw new InvalidOperationException("The C++ module cannot be initialized under the loader lock.");
+		}
+
+		SetHandleTarget((uh*)module, "The C++ module failed to load during vtable initialization.\n");
+		dgy = 1;
+		RunInitializers(vtableInitializers);
+		dgy = 2;
+
+		// ShouldUnload is DefaultDomain::NeedsInitialization.
+		if (ShouldUnload())
+		{
+			ReportInitFailure(module);
+		}
+
+		if (dgq && !dg5)
+		{
+			SetHandleTarget((uh*)module, "The C++ module failed to load during native initialization.\n");
+			dgt = 1;
+			dg5 = true;
+			if (dh2 == 0)
+			{
+				dh2 = 1;
+				RunInitializers(nativeInitializers);
+				dh2 = 2;
+				dhe = true;
+			}
+			dgt = 2;
+		}
+
+		if (dgq && !dg3)
+		{
+			SetHandleTarget((uh*)module, "The C++ module failed to load during process initialization.\n");
+			dg1 = 1;
+			InitEncodedPointerA();
+			RunInitializers(perProcessInitializers);
+			dg3 = true;
+			dg1 = 2;
+		}
+
+		SetHandleTarget((uh*)module, "The C++ module failed to load during appdomain initialization.\n");
+		dgo = 1;
+		InitEncodedPointerB();
+		RunInitializers(perAppDomainInitializers);
+		dgo = 2;
+
+		dgv = 1;
+		RegisterUnloadEvents(module);
+	}
+
+	/// <summary>ModuleUninitializer::AddHandler: the handler runs when the domain or process ends.</summary>
+	internal static void a(EventHandler handler)
+	{
+		AppDomain.CurrentDomain.DomainUnload += handler;
+		AppDomain.CurrentDomain.ProcessExit += handler;
+	}
+
+	/// <summary>DefaultDomain::UninitializeDefaultDomain, run only once the default domain was entered.</summary>
+	internal unsafe static void aj()
+	{
+		if (IsShutdownRequested())
+		{
+			UnloadCleanup(null);
+		}
+	}
+
+	/// <summary>The per-appdomain exit callback: runs that onexit table, then drops the exit lock.</summary>
+	internal unsafe static void t()
+	{
+		if (dhi == 0)
+		{
+			return;
+		}
+		try
+		{
+			RunExitTable(ref dhj, ref dhl);
+		}
+		finally
+		{
+			FreeExitTable(ref dhj, ref dhl, ref dhi);
+			DecrementAndRelease();
+		}
+	}
+
+	/// <summary>The per-process exit callback: runs that onexit table, then drops the exit lock.</summary>
+	internal unsafe static void w()
+	{
+		if (dhk == 0)
+		{
+			return;
+		}
+		try
+		{
+			RunExitTable(ref dhm, ref dhn);
+		}
+		finally
+		{
+			FreeExitTable(ref dhm, ref dhn, ref dhk);
+			DecrementAndRelease();
+		}
+	}
+
+	/// <summary>_cexit: runs the native terminators.</summary>
+	internal unsafe static void b()
+	{
+		for (int index = nativeTerminators.Length - 1; index >= 0; index--)
+		{
+			delegate*<void> function = nativeTerminators[index];
+			if (function != null)
+			{
+				function();
+			}
+		}
+	}
+
+	/// <summary>
+	/// Calls the table's functions last first. A slot is cleared before its call, and the bounds
+	/// are read again after each call, since a call may register more functions.
+	/// </summary>
+	private unsafe static void RunExitTable(ref delegate*<void>* encodedBegin, ref delegate*<void>* encodedEnd)
+	{
+		int* begin = (int*)_decode_pointer(encodedBegin);
+		int* end = (int*)_decode_pointer(encodedEnd);
+		if (begin == (int*)-1 || begin == null || end == null)
+		{
+			return;
+		}
+		int encodedNull = (int)_encode_pointer(null);
+		int* savedBegin = begin;
+		int* savedEnd = end;
+		while (true)
+		{
+			while (--end >= begin && (*end == 0 || *end == encodedNull))
+			{
+			}
+			if (end < begin)
+			{
+				break;
+			}
+			delegate*<void> function = (delegate*<void>)_decode_pointer((void*)*end);
+			*end = encodedNull;
+			function();
+			int* newBegin = (int*)_decode_pointer(encodedBegin);
+			int* newEnd = (int*)_decode_pointer(encodedEnd);
+			if (newBegin != savedBegin || newEnd != savedEnd)
+			{
+				begin = savedBegin = newBegin;
+				end = savedEnd = newEnd;
+			}
+		}
+	}
+
+	private unsafe static void FreeExitTable(ref delegate*<void>* encodedBegin, ref delegate*<void>* encodedEnd, ref int size)
+	{
+		int* begin = (int*)_decode_pointer(encodedBegin);
+		if (begin != (int*)-1 && begin != null)
+		{
+			Marshal.FreeHGlobal((IntPtr)begin);
+		}
+		encodedBegin = (delegate*<void>*)_encode_pointer(null);
+		encodedEnd = encodedBegin;
+		size = 0;
+	}
+
+	/// <summary>ThrowModuleLoadException.</summary>
+	internal static void a(string message, Exception innerException)
+	{
+		throw new FileLoadException(message, innerException);
+	}
+
+	/// <summary>ThrowNestedModuleLoadException: the cleanup failure is reported with the original error.</summary>
+	internal static void a(Exception innerException, Exception nestedException)
+	{
+		string message = "A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n";
+		if (nestedException != null)
+		{
+			message += nestedException.Message;
+		}
+		throw new FileLoadException(message, innerException ?? nestedException);
+	}
+
+	/// <summary>
+	/// AtExitLock::_lock_Set: allocates the handle on first use, later only retargets it. A zero dho
+	/// means no handle.
+	/// </summary>
+	internal static void a(object value)
+	{
+		if (dho == 0)
+		{
+			dho = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToInt32();
+		}
+		else
+		{
+			GCHandle handle = GCHandle.FromIntPtr(new IntPtr(dho));
+			handle.Target = value;
+		}
+	}
+
+	/// <summary>AtExitLock::_lock_Get.</summary>
+	internal static object ah()
+	{
+		if (dho == 0)
+		{
+			return null;
+		}
+		return GCHandle.FromIntPtr(new IntPtr(dho)).Target;
+	}
+
+	/// <summary>AtExitLock::_lock_Destruct.</summary>
+	internal static void ag()
+	{
+		if (dho != 0)
+		{
+			GCHandle.FromIntPtr(new IntPtr(dho)).Free();
+			dho = 0;
+		}
+	}
+
+	// ---- Native strings (VC9 layout, 28 bytes) ----
+	// std::string (NativeIterator, ax8) and std::wstring (NativeSequence): the 16-byte buffer or
+	// the 32-bit heap pointer at +4, the length at +20 and the capacity at +24. The text is inline
+	// while the capacity is below 16 bytes' worth of characters.
+
+	private unsafe static uint InlineCapacity(int charSize)
+	{
+		return (uint)(16 / charSize - 1);
+	}
+
+	private unsafe static byte* StringData(void* text, int charSize)
+	{
+		if (*(uint*)((byte*)text + 24) <= InlineCapacity(charSize))
+		{
+			return (byte*)text + 4;
+		}
+		return (byte*)(*(int*)((byte*)text + 4));
+	}
+
+	private unsafe static void StringInit(void* text, int charSize)
+	{
+		*(uint*)((byte*)text + 24) = InlineCapacity(charSize);
+		*(uint*)((byte*)text + 20) = 0u;
+		new Span<byte>((byte*)text + 4, charSize).Clear();
+	}
+
+	private unsafe static void StringRelease(void* text, int charSize)
+	{
+		if (*(uint*)((byte*)text + 24) > InlineCapacity(charSize))
+		{
+			eqw((void*)(*(int*)((byte*)text + 4)));
+		}
+		StringInit(text, charSize);
+	}
+
+	/// <summary>Appends count characters, growing the heap block by half its capacity or more.</summary>
+	private unsafe static void StringAppend(void* text, byte* data, uint count, int charSize)
+	{
+		uint size = *(uint*)((byte*)text + 20);
+		uint capacity = *(uint*)((byte*)text + 24);
+		uint maxSize = charSize == 1 ? 0xFFFFFFFEu : 0x7FFFFFFEu;
+		if (count > maxSize - size)
+		{
+			ThrowLengthError();
+		}
+		uint newSize = size + count;
+		if (newSize > capacity)
+		{
+			uint newCapacity = newSize | InlineCapacity(charSize);
+			if (newCapacity < capacity + capacity / 2 && capacity + capacity / 2 <= maxSize)
+			{
+				newCapacity = capacity + capacity / 2;
+			}
+			byte* block = (byte*)b((newCapacity + 1) * (uint)charSize);
+			Buffer.MemoryCopy(StringData(text, charSize), block, (newCapacity + 1) * (uint)charSize, (size + 1) * (uint)charSize);
+			if (capacity > InlineCapacity(charSize))
+			{
+				eqw((void*)(*(int*)((byte*)text + 4)));
+			}
+			*(int*)((byte*)text + 4) = (int)block;
+			*(uint*)((byte*)text + 24) = newCapacity;
+		}
+		byte* target = StringData(text, charSize);
+		Buffer.MemoryCopy(data, target + size * (uint)charSize, (long)count * charSize, (long)count * charSize);
+		new Span<byte>(target + newSize * (uint)charSize, charSize).Clear();
+		*(uint*)((byte*)text + 20) = newSize;
+	}
+
+	private unsafe static void StringAppend(NativeIterator* text, sbyte* value)
+	{
+		StringAppend(text, (byte*)value, (uint)MemoryMarshal.CreateReadOnlySpanFromNullTerminated((byte*)value).Length, 1);
+	}
+
+	private unsafe static void StringAppend(NativeIterator* text, string value)
+	{
+		byte[] bytes = Encoding.UTF8.GetBytes(value);
+		fixed (byte* data = bytes)
+		{
+			StringAppend(text, data, (uint)bytes.Length, 1);
+		}
+	}
+
+	private unsafe static bool StringEquals(void* left, void* right, int charSize)
+	{
+		uint size = *(uint*)((byte*)left + 20);
+		if (size != *(uint*)((byte*)right + 20))
+		{
+			return false;
+		}
+		return new ReadOnlySpan<byte>(StringData(left, charSize), (int)size * charSize).SequenceEqual(new ReadOnlySpan<byte>(StringData(right, charSize), (int)size * charSize));
+	}
+
+	/// <summary>~wstring.</summary>
+	internal unsafe static void ekn(NativeSequence* text)
+	{
+		StringRelease(text, 2);
+	}
+
+	/// <summary>wstring copy constructor.</summary>
+	internal unsafe static void elw(NativeSequence* target, NativeSequence* source)
+	{
+		StringInit(target, 2);
+		StringAppend(target, StringData(source, 2), *(uint*)((byte*)source + 20), 2);
+	}
+
+	/// <summary>~string.</summary>
+	internal unsafe static void emb(NativeIterator* text)
+	{
+		StringRelease(text, 1);
+	}
+
+	/// <summary>string copy constructor.</summary>
+	internal unsafe static void b(NativeIterator* target, NativeIterator* source)
+	{
+		StringInit(target, 1);
+		StringAppend(target, StringData(source, 1), *(uint*)((byte*)source + 20), 1);
+	}
+
+	/// <summary>string::c_str.</summary>
+	internal unsafe static sbyte* eqm(NativeIterator* text)
+	{
+		return (sbyte*)StringData(text, 1);
+	}
+
+	/// <summary>string::empty.</summary>
+	internal unsafe static bool ebl(NativeIterator* text)
+	{
+		return *(uint*)((byte*)text + 20) == 0u;
+	}
+
+	/// <summary>string::operator[]; a position past the length is an invalid parameter.</summary>
+	internal unsafe static sbyte* etf(NativeIterator* text, uint position)
+	{
+		if (*(uint*)((byte*)text + 20) < position)
+		{
+			InvalidParameter();
+		}
+		return (sbyte*)StringData(text, 1) + position;
+	}
+
+	/// <summary>string::find(char, position); npos when not found.</summary>
+	internal unsafe static uint a(NativeIterator* text, sbyte value, uint position)
+	{
+		uint size = *(uint*)((byte*)text + 20);
+		sbyte* data = (sbyte*)StringData(text, 1);
+		for (uint index = position; index < size; index++)
+		{
+			if (data[index] == value)
+			{
+				return index;
+			}
+		}
+		return *dhw;
+	}
+
+	// ---- Exceptions ----
+
+	/// <summary>
+	/// system_error::what: the runtime_error text (the string at +12), then ": " and the message
+	/// of the error code at +40, kept in the string at +48. If building it fails, the plain
+	/// runtime_error text is returned.
+	/// </summary>
+	internal unsafe static sbyte* esz(z0* error)
+	{
+		NativeIterator* what = (NativeIterator*)((byte*)error + 48);
+		sbyte* baseText = eqm((NativeIterator*)((byte*)error + 12));
+		if (ebl(what))
+		{
+			try
+			{
+				StringAppend(what, baseText);
+				if (!ebl(what))
+				{
+					StringAppend(what, ": ");
+				}
+				StringAppend(what, Marshal.GetPInvokeErrorMessage(*(int*)((byte*)error + 40)));
+			}
+			catch (Exception)
+			{
+				return baseText;
+			}
+		}
+		return eqm(what);
+	}
+
+	/// <summary>
+	/// filesystem_error::what: the base text followed by the quoted first and second paths, kept
+	/// in what. If building it fails, the base text is returned.
+	/// </summary>
+	internal unsafe static sbyte* a(sbyte* baseText, ax8* path1, ax8* path2, NativeIterator* what)
+	{
+		try
+		{
+			if (ebl(what))
+			{
+				StringAppend(what, baseText);
+				if (!ebl((NativeIterator*)path1))
+				{
+					StringAppend(what, ": \"");
+					StringAppend(what, eqm((NativeIterator*)path1));
+					StringAppend(what, "\"");
+				}
+				if (!ebl((NativeIterator*)path2))
+				{
+					StringAppend(what, ", \"");
+					StringAppend(what, eqm((NativeIterator*)path2));
+					StringAppend(what, "\"");
+				}
+			}
+			return eqm(what);
+		}
+		catch (Exception)
+		{
+			return baseText;
+		}
+	}
+
+	/// <summary>
+	/// Copy-constructs a 108-byte cloned exception: the filesystem error (std::exception words,
+	/// runtime_error string at +12, error code at +40, what string at +48, shared detail pointer at
+	/// +76), the boost::exception part at +84 (error-info pointer at +88, thrown function, file and
+	/// line) and the clone_base at +104.
+	/// </summary>
+	private unsafe static void CopyClonedError(byte* target, byte* source)
+	{
+		*(int*)target = *(int*)source;
+		int doFree = *(int*)(source + 8);
+		int message = *(int*)(source + 4);
+		if (doFree != 0 && message != 0)
+		{
+			int length = MemoryMarshal.CreateReadOnlySpanFromNullTerminated((byte*)message).Length;
+			byte* copy = (byte*)b((uint)length + 1u);
+			Buffer.MemoryCopy((byte*)message, copy, length + 1, length + 1);
+			message = (int)copy;
+		}
+		*(int*)(target + 4) = message;
+		*(int*)(target + 8) = doFree;
+		b((NativeIterator*)(target + 12), (NativeIterator*)(source + 12));
+		*(long*)(target + 40) = *(long*)(source + 40);
+		b((NativeIterator*)(target + 48), (NativeIterator*)(source + 48));
+		CopySharedPointer(target + 76, source + 76);
+		*(int*)(target + 84) = *(int*)(source + 84);
+		AssignHandle((bkc*)(target + 88), (bkc*)(source + 88));
+		*(int*)(target + 92) = *(int*)(source + 92);
+		*(int*)(target + 96) = *(int*)(source + 96);
+		*(int*)(target + 100) = *(int*)(source + 100);
+		*(int*)(target + 104) = *(int*)(source + 104);
+	}
+
+	internal unsafe static st* a(st* target, st* source)
+	{
+		CopyClonedError((byte*)target, (byte*)source);
+		return target;
+	}
+
+	internal unsafe static by* a(by* target, by* source)
+	{
+		CopyClonedError((byte*)target, (byte*)source);
+		return target;
+	}
+
+	// ---- Shared pointers: the object at +0, the count block at +4 (vtable, uses, weak uses) ----
+
+	private unsafe static void CopySharedPointer(byte* target, byte* source)
+	{
+		*(int*)target = *(int*)source;
+		int counts = *(int*)(source + 4);
+		*(int*)(target + 4) = counts;
+		if (counts != 0)
+		{
+			Interlocked.Increment(ref *(int*)(counts + 4));
+		}
+	}
+
+	/// <summary>
+	/// Drops one use; the last use frees the object, and the last weak use the count block.
+	/// </summary>
+	private unsafe static void ReleaseSharedPointer(void* pointer)
+	{
+		int counts = *(int*)((byte*)pointer + 4);
+		if (counts == 0)
+		{
+			return;
+		}
+		if (Interlocked.Decrement(ref *(int*)(counts + 4)) == 0)
+		{
+			eqw((void*)(*(int*)pointer));
+			if (Interlocked.Decrement(ref *(int*)(counts + 8)) == 0)
+			{
+				eqw((void*)counts);
+			}
+		}
+	}
+
+	internal unsafe static void a(NativeLayout* stream)
+	{
+		ReleaseSharedPointer(stream);
+	}
+
+	internal unsafe static void a(NativeIndex* session)
+	{
+		ReleaseSharedPointer(session);
+	}
+
+	/// <summary>~fr: a shared reference to a large value kept outside the row.</summary>
+	internal unsafe static void elr(fr* value)
+	{
+		ReleaseSharedPointer(value);
+	}
+
+	/// <summary>
+	/// ~arr: a byte buffer (length, data pointer, capacity, 64 inline bytes at +12); only a
+	/// capacity above 64 owns a heap block.
+	/// </summary>
+	internal unsafe static void elu(arr* value)
+	{
+		if (64u < *(uint*)((byte*)value + 8))
+		{
+			eqw((void*)(*(int*)((byte*)value + 4)));
+		}
+	}
+
+	/// <summary>The small-buffer header: data pointer, capacity, 64 inline bytes.</summary>
+	internal unsafe static void b(HeaderBlock* header)
+	{
+		if (64u < *(uint*)((byte*)header + 4))
+		{
+			eqw((void*)(*(int*)header));
+		}
+	}
+
+	/// <summary>
+	/// Placement delete: called when a construction in place throws. The memory belongs to the
+	/// enclosing object, so there is nothing to free.
+	/// </summary>
+	internal unsafe static void b(void* block, void* place)
+	{
+	}
+
+	// ---- Variants: the index at +0 (negative for a heap backup), the content at +4 ----
+
+	/// <summary>The visitor reached an alternative that the variant cannot hold.</summary>
+	internal static void fi()
+	{
+		throw new InvalidOperationException("The variant holds no valid alternative.");
+	}
+
+	private unsafe static void* VariantContent(void* variant)
+	{
+		if (*(int*)variant >= 0)
+		{
+			return (byte*)variant + 4;
+		}
+		return (void*)(*(int*)((byte*)variant + 4));
+	}
+
+	private unsafe static void* VisitedContent(int which, void* storage)
+	{
+		if (which >= 0)
+		{
+			return storage;
+		}
+		return (void*)(*(int*)storage);
+	}
+
+	private unsafe static bool SharedEquals(void* left, void* right)
+	{
+		return *(int*)left == *(int*)right;
+	}
+
+	private unsafe static bool BufferEquals(void* left, void* right)
+	{
+		uint length = *(uint*)left;
+		if (length != *(uint*)right)
+		{
+			return false;
+		}
+		byte* leftData = (byte*)(*(int*)((byte*)left + 4));
+		byte* rightData = (byte*)(*(int*)((byte*)right + 4));
+		return new ReadOnlySpan<byte>(leftData, (int)length).SequenceEqual(new ReadOnlySpan<byte>(rightData, (int)length));
+	}
+
+	/// <summary>
+	/// The equality visitor: owner refers to the comparer, which refers to the left variant. Both
+	/// sides hold the same alternative: 0 a wide string, 1 a shared large value.
+	/// </summary>
+	internal unsafe static bool a(int which, all* owner, void* storage, int tag, bx.c kind, int flag)
+	{
+		bx* left = (bx*)(*(int*)(*(int*)owner));
+		void* right = VisitedContent(which, storage);
+		if (ReadBxIndex(left) == 0)
+		{
+			return StringEquals(VariantContent(left), right, 2);
+		}
+		return SharedEquals(VariantContent(left), right);
+	}
+
+	/// <summary>Alternatives: 0 a byte buffer, 1 a shared large value.</summary>
+	internal unsafe static bool a(int which, ku* owner, void* storage, int tag, azz.c kind, int flag)
+	{
+		azz* left = (azz*)(*(int*)(*(int*)owner));
+		void* right = VisitedContent(which, storage);
+		if (ReadAzzIndex(left) == 0)
+		{
+			return BufferEquals(VariantContent(left), right);
+		}
+		return SharedEquals(VariantContent(left), right);
+	}
+
+	/// <summary>Alternatives: 0 a narrow string, 1 a shared large value.</summary>
+	internal unsafe static bool a(int which, abq* owner, void* storage, int tag, bdo.b kind, int flag)
+	{
+		bdo* left = (bdo*)(*(int*)(*(int*)owner));
+		void* right = VisitedContent(which, storage);
+		if (ReadBdoIndex(left) == 0)
+		{
+			return StringEquals(VariantContent(left), right, 1);
+		}
+		return SharedEquals(VariantContent(left), right);
+	}
+
+	/// <summary>Alternatives: 0 a byte buffer, 1 a shared large value.</summary>
+	internal unsafe static bool a(int which, blx* owner, void* storage, int tag, awn.b kind, int flag)
+	{
+		awn* left = (awn*)(*(int*)(*(int*)owner));
+		void* right = VisitedContent(which, storage);
+		if (ReadAwnIndex(left) == 0)
+		{
+			return BufferEquals(VariantContent(left), right);
+		}
+		return SharedEquals(VariantContent(left), right);
+	}
+
+	// ---- The value writer: a GCHandle (32-bit) whose target receives the managed value ----
+
+	private unsafe static void SetWriterValue(akg* writer, object value)
+	{
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)writer);
+		handle.Target = value;
+	}
+
+	private unsafe static DateTime ReadDate(byte* value)
+	{
+		int days = value[0] | value[1] << 8 | value[2] << 16;
+		return new DateTime(1, 1, 1).AddDays(days);
+	}
+
+	/// <summary>date: a 3-byte day number from 0001-01-01.</summary>
+	internal unsafe static void a(akg* writer, bgy* value)
+	{
+		SetWriterValue(writer, ReadDate((byte*)value));
+	}
+
+	/// <summary>datetime2: the date, then the time at +3.</summary>
+	internal unsafe static void a(akg* writer, bmv* value)
+	{
+		SetWriterValue(writer, ReadDate((byte*)value).AddTicks(b((qc*)((byte*)value + 3))));
+	}
+
+	/// <summary>time.</summary>
+	internal unsafe static void a(akg* writer, qc* value)
+	{
+		SetWriterValue(writer, TimeSpan.FromTicks(b(value)));
+	}
+
+	/// <summary>datetimeoffset: the UTC datetime2, then the offset in minutes at +9.</summary>
+	internal unsafe static void a(akg* writer, vu* value)
+	{
+		DateTime utc = ReadDate((byte*)value).AddTicks(b((qc*)((byte*)value + 3)));
+		TimeSpan offset = TimeSpan.FromMinutes(*(short*)((byte*)value + 9));
+		SetWriterValue(writer, new DateTimeOffset(utc.Add(offset), offset));
+	}
+
+	/// <summary>smalldatetime: minutes since midnight, then days since 1900-01-01.</summary>
+	internal unsafe static void a(akg* writer, so* value)
+	{
+		DateTime day = new DateTime(1900, 1, 1).AddDays(*(ushort*)((byte*)value + 2));
+		SetWriterValue(writer, day.AddMinutes(*(ushort*)value));
+	}
+
+	internal unsafe static void a(akg* writer, long value)
+	{
+		SetWriterValue(writer, value);
+	}
+
+	internal unsafe static void a(akg* writer, bool value)
+	{
+		SetWriterValue(writer, value);
+	}
+
+	internal unsafe static void a(akg* writer, int value)
+	{
+		SetWriterValue(writer, value);
+	}
+
+	internal unsafe static void a(akg* writer, short value)
+	{
+		SetWriterValue(writer, value);
+	}
+
+	/// <summary>money: ten-thousandths, the high 32 bits first.</summary>
+	internal unsafe static void a(akg* writer, bin* value)
+	{
+		long units = (long)*(int*)value << 32 | *(uint*)((byte*)value + 4);
+		SetWriterValue(writer, units / 10000m);
+	}
+
+	/// <summary>datetime: 1/300 second ticks since midnight, then days since 1900-01-01.</summary>
+	internal unsafe static void a(akg* writer, a7c* value)
+	{
+		DateTime day = new DateTime(1900, 1, 1).AddDays(*(int*)((byte*)value + 4));
+		SetWriterValue(writer, day.AddTicks(*(uint*)value * TimeSpan.TicksPerSecond / 300));
+	}
+
+	/// <summary>uniqueidentifier.</summary>
+	internal unsafe static void a(akg* writer, ac2* value)
+	{
+		SetWriterValue(writer, new Guid(new ReadOnlySpan<byte>(value, 16)));
+	}
+
+	internal unsafe static void a(akg* writer, NativeSequence* value)
+	{
+		SetWriterValue(writer, new string((char*)StringData(value, 2), 0, *(int*)((byte*)value + 20)));
+	}
+
+	/// <summary>Binary data, copied out of the byte buffer.</summary>
+	internal unsafe static void a(akg* writer, arr* value)
+	{
+		byte[] bytes = new ReadOnlySpan<byte>((byte*)(*(int*)((byte*)value + 4)), *(int*)value).ToArray();
+		SetWriterValue(writer, bytes);
+	}
+
+	internal unsafe static void a(akg* writer, SqlXml value)
+	{
+		SetWriterValue(writer, value);
+	}
+
+	/// <summary>
+	/// A large value kept outside the row is written as a stream over its own file handle, which
+	/// shares the reference and is released when the stream is disposed.
+	/// </summary>
+	internal unsafe static void a(fr* value, akg* writer)
+	{
+		NativeFileHandle* file = (NativeFileHandle*)AllocateMemory(8u);
+		CopySharedPointer((byte*)file, (byte*)value);
+		SetWriterValue(writer, new SqlBytes(new BinaryStream(file)));
+	}
+}
