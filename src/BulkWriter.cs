@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using SelsaRen.Recover;
 
@@ -21,13 +22,13 @@ public sealed partial class BulkWriter : IDisposable
     }
 
     /// <summary>
-    /// The database must be readable on the manager's server.
+    /// The database must be readable on the manager's server; its catalog of tables is returned.
     /// </summary>
-    private static void Write(ConnectionManager manager, PatchStamp server, string database)
+    internal static DataTable Write(ConnectionManager manager, PatchStamp server, string database)
     {
         try
         {
-            manager.Server.Tables(database);
+            return manager.Server.Tables(database);
         }
         catch (SqlServerException exception)
         {

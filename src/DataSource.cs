@@ -21,14 +21,7 @@ public sealed partial class DataSource : NativeResourceBase, IDataSource
         int tables = 0;
         foreach (ConnectionSource source in f)
         {
-            try
-            {
-                tables += e.Server.Tables(source.Database).Rows.Count;
-            }
-            catch (SqlServerException exception)
-            {
-                throw new ConnectionException(exception.Message, source.Server, source.Database);
-            }
+            tables += BulkWriter.Write(e, source.Server, source.Database).Rows.Count;
         }
         NativeResult* result = (NativeResult*)Module1.AllocateMemory((uint)sizeof(NativeResult));
         *(short*)result = (short)f.Length;
