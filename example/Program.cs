@@ -104,12 +104,12 @@ internal static class Program
                 RecordReader reader = (RecordReader)source.CreateReader(table);
                 while (reader.Read2())
                 {
-                    Console.Write(" ");
+                    string record = " ";
                     for (int ordinal = 0; ordinal < table.Columns.Count; ordinal++)
                     {
-                        Console.Write(" {0}={1}", reader.GetName(ordinal), reader[ordinal]);
+                        record += string.Format(" {0}={1}", reader.GetName(ordinal), reader[ordinal]);
                     }
-                    Console.WriteLine();
+                    Console.WriteLine(record);
                     if (table.TableName == "Orders" && !((DbValue)reader["Receipt"]).IsNull)
                     {
                         byte[] receipt = new byte[2];

@@ -81,7 +81,10 @@ public partial class RecordReader : DataReader
             ulong rows = 0;
             foreach ( object[] row in source.Connection.Server.Rows( table.Database, table.ObjectId ) )
             {
-                provider_cache.Enqueue( new NativeStructHandle( row ) );
+                if ( !provider_cache.Enqueue( new NativeStructHandle( row ) ) )
+                {
+                    break;
+                }
                 rows++;
                 if ( source.ReportProgress( total == 0 ? 1.0 : ( double ) rows / total, rows, sourceOrdinal ) )
                 {

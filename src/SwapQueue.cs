@@ -8,6 +8,7 @@ internal class SwapQueue<T> : IDisposable
     private object syncRoot;
     private Queue<T> writeQueue;
     private int capacity;
+    private volatile bool released;
 
     public SwapQueue(int capacity)
     {
@@ -18,12 +19,19 @@ internal class SwapQueue<T> : IDisposable
         this.capacity = capacity;
     }
 
-    public void Enqueue(T item)
+    /// <summary>
+    /// False once the queue has been released: the item is disposed instead of queued.
+    /// </summary>
+    public bool Enqueue(T item)
     {
         using (MonitorLock monitor = new MonitorLock(syncRoot))
         {
             writeQueue.Enqueue(item);
-            if (writeQueue.Count == 1)
+            if (released)
+            {
+                Release(writeQueue);
+            }
+            else if (writeQueue.Count == 1)
             {
                 monitor.Pulse();
             }
@@ -31,18 +39,27 @@ internal class SwapQueue<T> : IDisposable
             {
                 monitor.Wait();
             }
+            return !released;
         }
     }
 
+    /// <summary>
+    /// Once the queue has been released, disposes what the reader still holds and returns the default.
+    /// </summary>
     public T Dequeue()
     {
-        if (readQueue.Count == 0)
+        if (readQueue.Count == 0 || released)
         {
             using (MonitorLock monitor = new MonitorLock(syncRoot))
             {
-                while (writeQueue.Count == 0)
+                while (writeQueue.Count == 0 && !released)
                 {
                     monitor.Wait();
+                }
+                if (released)
+                {
+                    Release(readQueue);
+                    return default(T);
                 }
                 readQueue = writeQueue;
                 writeQueue = new Queue<T>();
@@ -52,8 +69,25 @@ internal class SwapQueue<T> : IDisposable
         return readQueue.Dequeue();
     }
 
+    /// <summary>
+    /// Disposes the items not yet swapped to the reader and wakes both sides for good.
+    /// </summary>
     protected virtual void ReleaseResources(bool disposing)
     {
+        using (MonitorLock monitor = new MonitorLock(syncRoot))
+        {
+            released = true;
+            Release(writeQueue);
+            monitor.PulseAll();
+        }
+    }
+
+    private static void Release(Queue<T> items)
+    {
+        while (items.Count > 0)
+        {
+            (items.Dequeue() as IDisposable)?.Dispose();
+        }
     }
 
     public void Dispose()

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
 using Xunit;
 
 public class ProgressTests
@@ -8,14 +7,7 @@ public class ProgressTests
 
     public ProgressTests()
     {
-        DataSet numbers = new DataSet("Numbers");
-        DataTable table = numbers.Tables.Add("Counts");
-        table.Columns.Add("N", typeof(int));
-        for (int n = 0; n < 10; n++)
-        {
-            table.Rows.Add(n);
-        }
-        server.Add(numbers);
+        server.Add(TestServer.Numbers(10));
     }
 
     private int ReadAll(DataSource source)

@@ -2,6 +2,8 @@ using System;
 using System.Data.SqlTypes;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Xunit;
 
 public class ReaderTests
@@ -73,6 +75,21 @@ public class ReaderTests
             reader.Dispose();
             return 0;
         });
+    }
+
+    [Fact]
+    public void DisposingBeforeTheLastRowEndsBothWorkers()
+    {
+        server.Add(TestServer.Numbers(4000));
+        using (ConnectionManager manager = server.Connect())
+        using (DataSource source = ComponentFactory.CreateDataSource(manager, new[] { new ConnectionSource { Database = "Numbers" } }))
+        {
+            RecordReader reader = (RecordReader)source.CreateReader(source.GetTables()[0]);
+            Assert.True(reader.Read2());
+            Thread[] workers = new[] { "provider_thread", "sequence_thread" }.Select(name => (Thread)typeof(RecordReader).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader)).ToArray();
+            reader.Dispose();
+            Assert.All(workers, worker => Assert.True(worker.Join(TimeSpan.FromSeconds(30))));
+        }
     }
 
     [Fact]

@@ -71,6 +71,21 @@ internal sealed class TestServer
         return shop;
     }
 
+    /// <summary>
+    /// Numbers: one table, Counts, with an int column N holding 0 to count - 1.
+    /// </summary>
+    public static DataSet Numbers(int count)
+    {
+        DataSet numbers = new DataSet("Numbers");
+        DataTable table = numbers.Tables.Add("Counts");
+        table.Columns.Add("N", typeof(int));
+        for (int n = 0; n < count; n++)
+        {
+            table.Rows.Add(n);
+        }
+        return numbers;
+    }
+
     public ConnectionManager Connect(string login = "sa", string password = Password, string database = "master")
     {
         return new ConnectionManager(new ConnectionManager.ConnectionSettings { Server = Folder, Database = database, IntegratedSecurity = false, UserName = login, Password = password });
