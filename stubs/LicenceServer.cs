@@ -58,6 +58,10 @@ internal sealed class LicenceServer : IDisposable
         catch (ObjectDisposedException)
         {
         }
+        catch (InvalidOperationException)
+        {
+            // Stopped before the next accept began.
+        }
     }
 
     public void Dispose()
