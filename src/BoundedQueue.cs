@@ -20,7 +20,7 @@ internal class BoundedQueue<T> : IDisposable
     {
         using (MonitorLock monitor = new MonitorLock(queue))
         {
-            while (queue.Count == capacity - 1)
+            while (queue.Count == capacity)
             {
                 waitingWriters++;
                 monitor.Wait();

@@ -53,7 +53,7 @@ internal class MonitorLock : IDisposable
 
     public void TryAcquire()
     {
-        if (state != LockState.Trying)
+        if (state != LockState.Locked)
         {
             if (Monitor.TryEnter(syncRoot))
             {
