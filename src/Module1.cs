@@ -436,7 +436,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool HalfsEqual(HalfFloat* left, HalfFloat* right)
     {
-        return CompareHalf(left, right) != 0;
+        return CompareHalf(left, right) == 0;
     }
 
     [SpecialName]

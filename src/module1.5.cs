@@ -137,7 +137,7 @@ internal partial class Module1
                 return (uint)(*(int*)dhw);
             }
         }
-        else if (length > 3u && *etf(text, 0u) == '/' && *etf(text, 1u) == '/' && *etf(text, 2u) != '/')
+        else if (length > 2u && *etf(text, 0u) == '/' && *etf(text, 1u) == '/' && *etf(text, 2u) != '/')
         {
             uint separator = a(text, (sbyte)'/', 2u);
             uint result;
@@ -549,7 +549,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe ValueType GetStoredValue()
     {
-        if (dho != null)
+        if (dho != 0)
         {
             IntPtr pointer = new IntPtr(dho);
             return GCHandle.FromIntPtr(pointer);

@@ -78,4 +78,16 @@ public class EngineTests
 
         Assert.Equal(new KeyValuePair<ImportMode, string>(ImportMode.Option4, "page 7 torn"), Assert.Single(seen));
     }
+
+    [Fact]
+    public unsafe void EqualHalvesCompareEqualAndAnEmptyHandleSlotGivesNull()
+    {
+        ushort* left = stackalloc ushort[8];
+        ushort* right = stackalloc ushort[8];
+        left[7] = right[7] = 5;
+        Assert.True(Module1.HalfsEqual((HalfFloat*)left, (HalfFloat*)right));
+        right[7] = 6;
+        Assert.False(Module1.HalfsEqual((HalfFloat*)left, (HalfFloat*)right));
+        Assert.Null(Module1.GetStoredValue());
+    }
 }
