@@ -127,9 +127,12 @@ internal partial class Module1
 		*(NativeBuffer**)handle = null;
 	}
 
+	/// <summary>
+	/// A file handle shares its table as a shared pointer: releasing it drops one use.
+	/// </summary>
 	internal unsafe static void DestroyFileHandle(NativeFileHandle* handle)
 	{
-		FreeMemory(*(NativeTable**)handle);
+		ReleaseSharedPointer(handle);
 		*(NativeTable**)handle = null;
 	}
 

@@ -18,6 +18,7 @@ internal class NativeCursor : IDisposable
         {
             Module1.DestroyBufferHandle(handle);
             Module1.DeleteObject(handle);
+            bufferHandle = null;
         }
     }
 
@@ -36,7 +37,7 @@ internal class NativeCursor : IDisposable
 
     /// <summary>
     /// Dispose and finalization take the same route, DestroyBufferHandle then DeleteObject.
-    /// bufferHandle stays set afterward, so repeated disposal is not guarded.
+    /// bufferHandle is cleared afterward, so a repeated disposal releases nothing.
     /// </summary>
     protected virtual unsafe void DisposeCore(bool disposing)
     {
@@ -47,6 +48,7 @@ internal class NativeCursor : IDisposable
             {
                 Module1.DestroyBufferHandle(handle);
                 Module1.DeleteObject(handle);
+                bufferHandle = null;
             }
         }
         else

@@ -17,6 +17,7 @@ internal class NativeStream : IDisposable
         {
             Module1.DestroyFileHandle(handle);
             Module1.DeleteObject(handle);
+            fileHandle = null;
         }
     }
 
@@ -34,7 +35,7 @@ internal class NativeStream : IDisposable
     }
 
     /// <summary>
-    /// Either path destroys and deletes fileHandle. The field is not cleared afterward.
+    /// Either path destroys and deletes fileHandle, then clears the field.
     /// </summary>
     protected virtual unsafe void DisposeCore(bool disposing)
     {
@@ -45,6 +46,7 @@ internal class NativeStream : IDisposable
             {
                 Module1.DestroyFileHandle(handle);
                 Module1.DeleteObject(handle);
+                fileHandle = null;
             }
         }
         else

@@ -26,7 +26,6 @@ namespace SelsaRen.Recover
 
         public override void Flush()
         {
-            throw new NotSupportedException();
         }
 
         public override long Length
@@ -37,7 +36,7 @@ namespace SelsaRen.Recover
         public override long Position
         {
             get { return m_iPosition; }
-            set { throw new NotSupportedException(); }
+            set { Seek(value, SeekOrigin.Begin); }
         }
 
         public override int Read(byte[] buffer, int offset, int count)
@@ -101,6 +100,10 @@ namespace SelsaRen.Recover
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                (m_pImpl as IDisposable)?.Dispose();
+            }
             base.Dispose(disposing);
         }
 
