@@ -139,13 +139,12 @@ public partial class RecordReader : DataReader
     /// </summary>
     private unsafe void FinalizeBuffer()
     {
-        // The pointer is not cleared afterwards, so calling this together with DisposeBuffer would
-        // release the same buffer twice.
         NativeBuffer3* pValue = native_buffer;
         if ( pValue != null )
         {
             Module1.DestroyBuffer3( pValue );
             Module1.DeleteNative( ( void* ) pValue );
+            native_buffer = null;
         }
     }
 
@@ -160,6 +159,7 @@ public partial class RecordReader : DataReader
         {
             Module1.DestroyBuffer3( pValue );
             Module1.DeleteNative( ( void* ) pValue );
+            native_buffer = null;
         }
     }
 
@@ -309,11 +309,15 @@ public partial class RecordReader : DataReader
 
     /// <summary>
     /// Returns the next batch queued by the sequence thread; a null dequeue means production has
-    /// finished.
+    /// finished, and later calls return false.
     /// </summary>
     [ return: MarshalAs( UnmanagedType.U1 ) ]
     public virtual bool Read2()
     {
+        if ( sequence_thread == null )
+        {
+            return false;
+        }
         RecordCollection result = sequence_cache.Dequeue();
 
         if ( result != null )

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 public class ReaderTests
@@ -40,6 +41,9 @@ public class ReaderTests
             Assert.Equal(new byte[] { 2, 3, 4 }, bytes);
             Assert.Equal(2, reader.GetBytes(3, 3, bytes, 0, 3));
             Assert.Equal(new byte[] { 4, 5, 4 }, bytes);
+            Stream photo = ((SqlBytes)((DbValue)reader[3]).GetValue()).Stream;
+            photo.Position = 1;
+            Assert.Equal(2, photo.ReadByte());
             Assert.Same(items, ((RecordCollection)reader.CurrentBatch).SourcePageDir);
 
             Assert.True(reader.Read2());
@@ -52,6 +56,9 @@ public class ReaderTests
             Assert.Equal(0, empty.Length);
 
             Assert.False(reader.Read2());
+            Task<bool> again = Task.Run(reader.Read2);
+            Assert.True(again.Wait(TimeSpan.FromSeconds(30)));
+            Assert.False(again.Result);
             Assert.True(reader.IsClosed);
             Assert.Null(reader.CurrentBatch);
             reader.Dispose();
@@ -90,6 +97,21 @@ public class ReaderTests
             reader.Dispose();
             Assert.All(workers, worker => Assert.True(worker.Join(TimeSpan.FromSeconds(30))));
         }
+    }
+
+    [Fact]
+    public void ALockTakenAgainIsHeldOnceAndAQueueOfOneTakesItsItem()
+    {
+        object syncRoot = new object();
+        using (MonitorLock monitor = new MonitorLock(syncRoot))
+        {
+            monitor.TryAcquire();
+        }
+        Assert.False(Monitor.IsEntered(syncRoot));
+
+        BoundedQueue<int> queue = new BoundedQueue<int>(1);
+        Assert.True(Task.Run(() => queue.Enqueue(7)).Wait(TimeSpan.FromSeconds(30)));
+        Assert.Equal(7, queue.Dequeue());
     }
 
     [Fact]
