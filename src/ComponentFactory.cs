@@ -6,32 +6,32 @@ public sealed partial class ComponentFactory : IDisposable
 {
     public sealed partial class LogWriter : IDisposable
     {
-        public void LogDebug(string g, params object[] h)
+        public void LogDebug(string format, params object[] args)
         {
         }
 
-        public void LogInfo(string g, params object[] h)
+        public void LogInfo(string format, params object[] args)
         {
         }
 
-        public void LogNotice(string g, params object[] h)
+        public void LogNotice(string format, params object[] args)
         {
-            Write(ImportMode.Option3, g, h);
+            Write(ImportMode.Option3, format, args);
         }
 
-        public void LogWarning(string g, params object[] h)
+        public void LogWarning(string format, params object[] args)
         {
-            Write(ImportMode.Option4, g, h);
+            Write(ImportMode.Option4, format, args);
         }
 
-        public void LogError(string g, params object[] h)
+        public void LogError(string format, params object[] args)
         {
-            Write(ImportMode.Option5, g, h);
+            Write(ImportMode.Option5, format, args);
         }
 
-        public void LogFatal(string g, params object[] h)
+        public void LogFatal(string format, params object[] args)
         {
-            Write(ImportMode.Option6, g, h);
+            Write(ImportMode.Option6, format, args);
         }
 
         /// <summary>
@@ -49,33 +49,33 @@ public sealed partial class ComponentFactory : IDisposable
             }
         }
 
-        public void Log(ImportMode g, string h, params object[] i)
+        public void Log(ImportMode level, string format, params object[] args)
         {
             // Levels 1 and 2 are dropped. Values outside 1 to 6 are logged as errors, preceded by
             // a note naming the unknown level.
-            switch ((int)g)
+            switch ((int)level)
             {
                 case 1:
                     break;
                 case 2:
                     break;
                 case 3:
-                    LogNotice(h, i);
+                    LogNotice(format, args);
                     break;
                 case 4:
-                    LogWarning(h, i);
+                    LogWarning(format, args);
                     break;
                 case 5:
-                    LogError(h, i);
+                    LogError(format, args);
                     break;
                 case 6:
-                    LogFatal(h, i);
+                    LogFatal(format, args);
                     break;
                 default:
                     // The note is a preformatted string, so an empty argument array is passed.
                     object[] noArgs = new object[0];
-                    LogError(string.Format("Unknown log level {0}, assuming error", g), noArgs);
-                    LogError(h, i);
+                    LogError(string.Format("Unknown log level {0}, assuming error", level), noArgs);
+                    LogError(format, args);
                     break;
             }
         }
@@ -117,26 +117,26 @@ public sealed partial class ComponentFactory : IDisposable
 
     private static ComponentFactory.LogWriter logger;
 
-    public static LogReader CreateLoader(ConnectionManager g)
+    public static LogReader CreateLoader(ConnectionManager manager)
     {
-        return new LogReader(g);
+        return new LogReader(manager);
     }
 
-    public static LogInstaller CreateInstaller(ConnectionManager g)
+    public static LogInstaller CreateInstaller(ConnectionManager manager)
     {
-        return new LogInstaller(g);
+        return new LogInstaller(manager);
     }
 
-    public static ProgressMonitor CreateMonitor(NativeResourceBase g)
+    public static ProgressMonitor CreateMonitor(NativeResourceBase resource)
     {
-        return new ProgressMonitor(g);
+        return new ProgressMonitor(resource);
     }
 
-    public static DataSource CreateDataSource(ConnectionManager g, ConnectionSource[] h)
+    public static DataSource CreateDataSource(ConnectionManager manager, ConnectionSource[] sources)
     {
         // Only CreateDataSource ensures initialization before it calls into the engine.
         EnsureInitialized();
-        return DataSource.Create(g, h);
+        return DataSource.Create(manager, sources);
     }
 
     public static ComponentFactory.LogWriter Logger

@@ -68,7 +68,7 @@ public sealed partial class ConnectionManager : NativeResourceBase
 
     public delegate void MessageHandler(ConnectionManager sender, string message);
 
-    private readonly NativeBufferHandle2 bufferHandle;
+    private readonly ResourceBufferHandle bufferHandle;
 
     private readonly NativeContextHandle contextHandle;
 
@@ -90,7 +90,7 @@ public sealed partial class ConnectionManager : NativeResourceBase
     {
         settings = connectionSettings;
         contextHandle = new NativeContextHandle(this);
-        bufferHandle = new NativeBufferHandle2(this);
+        bufferHandle = new ResourceBufferHandle(this);
     }
 
     internal unsafe Handle4* GetContextPointer()
@@ -143,17 +143,17 @@ public sealed partial class ConnectionManager : NativeResourceBase
         return token;
     }
 
-    private static void e(ConnectionSettings connectionSettings, StringBuilder builder)
+    private static void AppendServer(ConnectionSettings connectionSettings, StringBuilder builder)
     {
         DbConnectionStringBuilder.AppendKeyValuePair(builder, "Data Source", connectionSettings.Server);
     }
 
-    private static void d(ConnectionSettings connectionSettings, StringBuilder builder)
+    private static void AppendDatabase(ConnectionSettings connectionSettings, StringBuilder builder)
     {
         DbConnectionStringBuilder.AppendKeyValuePair(builder, "Initial Catalog", connectionSettings.Database);
     }
 
-    private static void c(ConnectionSettings connectionSettings, StringBuilder builder)
+    private static void AppendCredentials(ConnectionSettings connectionSettings, StringBuilder builder)
     {
         if (connectionSettings.IntegratedSecurity)
         {
@@ -166,7 +166,7 @@ public sealed partial class ConnectionManager : NativeResourceBase
         }
     }
 
-    private static void b(ConnectionSettings connectionSettings, StringBuilder builder)
+    private static void AppendApplicationName(ConnectionSettings connectionSettings, StringBuilder builder)
     {
         DbConnectionStringBuilder.AppendKeyValuePair(builder, "Application Name", connectionSettings.Application);
     }
@@ -174,7 +174,7 @@ public sealed partial class ConnectionManager : NativeResourceBase
     /// <summary>
     /// OLE DB Services -1 keeps every service, pooling among them; -2 leaves pooling out.
     /// </summary>
-    private static void a(ConnectionSettings connectionSettings, StringBuilder builder)
+    private static void AppendServices(ConnectionSettings connectionSettings, StringBuilder builder)
     {
         DbConnectionStringBuilder.AppendKeyValuePair(builder, "OLE DB Services", connectionSettings.Pooling ? "-1" : "-2");
     }
@@ -187,11 +187,11 @@ public sealed partial class ConnectionManager : NativeResourceBase
     {
         StringBuilder stringBuilder = new StringBuilder();
         stringBuilder.Append("Provider=sqloledb;Query Timeout=0;KeepConnectionOpen=True;");
-        e(connectionSettings, stringBuilder);
-        d(connectionSettings, stringBuilder);
-        c(connectionSettings, stringBuilder);
-        b(connectionSettings, stringBuilder);
-        a(connectionSettings, stringBuilder);
+        AppendServer(connectionSettings, stringBuilder);
+        AppendDatabase(connectionSettings, stringBuilder);
+        AppendCredentials(connectionSettings, stringBuilder);
+        AppendApplicationName(connectionSettings, stringBuilder);
+        AppendServices(connectionSettings, stringBuilder);
         return stringBuilder.ToString();
     }
 

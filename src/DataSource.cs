@@ -14,17 +14,17 @@ public sealed partial class DataSource : NativeResourceBase, IDataSource
     /// Opens each source's database on the manager's connection. The command's result counts the
     /// sources opened (ResultKind) and the tables they hold (ResultCount).
     /// </summary>
-    private unsafe DataSource(ConnectionManager e, ConnectionSource[] f)
+    private unsafe DataSource(ConnectionManager manager, ConnectionSource[] sources)
     {
-        connection = e;
-        sources = f;
+        connection = manager;
+        this.sources = sources;
         int tables = 0;
-        foreach (ConnectionSource source in f)
+        foreach (ConnectionSource source in sources)
         {
-            tables += BulkWriter.Write(e, source.Server, source.Database).Rows.Count;
+            tables += BulkWriter.Write(manager, source.Server, source.Database).Rows.Count;
         }
         NativeResult* result = (NativeResult*)Module1.AllocateMemory((uint)sizeof(NativeResult));
-        *(short*)result = (short)f.Length;
+        *(short*)result = (short)sources.Length;
         *(int*)((byte*)result + 4) = tables;
         command = (NativeCommand*)Module1.AllocateMemory((uint)sizeof(NativeCommand));
         *(NativeResult**)command = result;
@@ -94,14 +94,14 @@ public sealed partial class DataSource : NativeResourceBase, IDataSource
         get { return Module1.GetResultCount(*(NativeResult**)command); }
     }
 
-    public DataReader CreateReader(ReadOptions e)
+    public DataReader CreateReader(ReadOptions options)
     {
-        return new RecordReader(this, e);
+        return new RecordReader(this, options);
     }
 
-    internal static DataSource Create(ConnectionManager e, ConnectionSource[] f)
+    internal static DataSource Create(ConnectionManager manager, ConnectionSource[] sources)
     {
-        return new DataSource(e, f);
+        return new DataSource(manager, sources);
     }
 
     /// <summary>

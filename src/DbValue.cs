@@ -15,7 +15,7 @@ public sealed partial class DbValue : DbObjectBase, IDisposable
 
     private static string InvalidValueText = "NULL/*INVALID VALUE*/";
 
-    private readonly NativeBuffer2 buffer;
+    private readonly NativeByteBuffer buffer;
 
     private ColumnMetadata column;
 
@@ -33,26 +33,26 @@ public sealed partial class DbValue : DbObjectBase, IDisposable
         this.column = column;
         this.records = records;
         byte[] bytes = value as byte[];
-        buffer = new NativeBuffer2(bytes);
+        buffer = new NativeByteBuffer(bytes);
         this.value = bytes != null ? new SqlBytes(new BinaryStream(this)) : value;
         isNull = value == null;
     }
 
-    private static bool AreEqual(DbValue i, DbValue j)
+    private static bool AreEqual(DbValue left, DbValue right)
     {
-        if ((object)i == null || (object)j == null)
+        if ((object)left == null || (object)right == null)
         {
-            return (object)i == (object)j;
+            return (object)left == (object)right;
         }
-        if (i.isNull || j.isNull)
+        if (left.isNull || right.isNull)
         {
-            return i.isNull && j.isNull;
+            return left.isNull && right.isNull;
         }
-        if (i.value is SqlBytes)
+        if (left.value is SqlBytes)
         {
-            return j.value is SqlBytes && i.ToString() == j.ToString();
+            return right.value is SqlBytes && left.ToString() == right.ToString();
         }
-        return i.value.Equals(j.value);
+        return left.value.Equals(right.value);
     }
 
     /// <summary>
@@ -90,9 +90,9 @@ public sealed partial class DbValue : DbObjectBase, IDisposable
         return Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
-    public static bool NotEquals(DbValue i, DbValue j)
+    public static bool NotEquals(DbValue left, DbValue right)
     {
-        return !AreEqual(i, j);
+        return !AreEqual(left, right);
     }
 
     public bool IsNull

@@ -16,7 +16,7 @@ public sealed class EngineState
         public ushort Port;
     }
 
-    public delegate void LogHandler(ImportMode p0, string p1);
+    public delegate void LogHandler(ImportMode level, string message);
 
     private static object syncRoot = new object();
 
@@ -31,7 +31,7 @@ public sealed class EngineState
     /// <summary>
     /// Options can be changed only before initialization. After MarkInitialized this throws.
     /// </summary>
-    public static void Configure(EngineState.EngineOptions f)
+    public static void Configure(EngineState.EngineOptions options)
     {
         using (new MonitorLock(syncRoot))
         {
@@ -41,15 +41,15 @@ public sealed class EngineState
                 // initialization.
                 throw new RecoverException("SelsaRen Recover engine is already initialized for this process.");
             }
-            options = f;
+            EngineState.options = options;
         }
     }
 
-    public static void SetLogPath(string f)
+    public static void SetLogPath(string path)
     {
         using (new MonitorLock(syncRoot))
         {
-            logPath = f;
+            logPath = path;
         }
     }
 
@@ -84,7 +84,7 @@ public sealed class EngineState
     }
 
     [SpecialName]
-    public static void RaiseLogMessage(ImportMode f, string g)
+    public static void RaiseLogMessage(ImportMode level, string message)
     {
         // Handlers run while syncRoot is held. A handler that subscribes or configures on another
         // thread can therefore block until it returns.
@@ -92,7 +92,7 @@ public sealed class EngineState
         {
             if (logHandler != null)
             {
-                logHandler(f, g);
+                logHandler(level, message);
             }
         }
     }
@@ -120,7 +120,7 @@ public sealed class EngineState
         }
     }
 
-    internal static unsafe void RaiseLogChars(LogCode f, char* g)
+    internal static unsafe void RaiseLogChars(LogCode code, char* text)
     {
         // The unlocked check skips building the string when nobody listens. RaiseLogMessage checks
         // again under the lock.
@@ -128,7 +128,7 @@ public sealed class EngineState
         {
             // LogCode is cast straight to ImportMode, so the two must keep matching numeric
             // values.
-            RaiseLogMessage((ImportMode)f, new string(g));
+            RaiseLogMessage((ImportMode)code, new string(text));
         }
     }
 

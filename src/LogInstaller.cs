@@ -34,15 +34,15 @@ public sealed partial class LogInstaller : IDisposable
     }
 
     /// <summary>
-    /// Installs every component under a logon: j is its name, k its password and l its domain,
-    /// which prefixes the name as domain\name where given.
+    /// Installs every component under a logon: its name, password and domain, which prefixes the
+    /// name as domain\name where given.
     /// </summary>
-    private void InstallWithLogon(string j, string k, string l)
+    private void InstallWithLogon(string name, string password, string domain)
     {
-        string logon = string.IsNullOrEmpty(l) || j == null ? j : l + "\\" + j;
+        string logon = string.IsNullOrEmpty(domain) || name == null ? name : domain + "\\" + name;
         foreach (string component in components)
         {
-            Run(() => session.Server.Install(component, logon, k));
+            Run(() => session.Server.Install(component, logon, password));
         }
     }
 
@@ -57,7 +57,7 @@ public sealed partial class LogInstaller : IDisposable
     /// <summary>
     /// Components are removed whatever logon they run under, so the logon is not needed here.
     /// </summary>
-    private void UninstallWithLogon(string j, string k, string l)
+    private void UninstallWithLogon(string name, string password, string domain)
     {
         UninstallWithDefaultLogon();
     }
@@ -132,17 +132,17 @@ public sealed partial class LogInstaller : IDisposable
     }
 
     /// <summary>
-    /// j, k and l are passed through unchanged to InstallWithLogon, after PrepareInstall.
+    /// The name, password and domain are passed through unchanged to InstallWithLogon, after PrepareInstall.
     /// </summary>
-    public void InstallComponentsWithServerLogon2(string j, string k, string l)
+    public void InstallComponentsWithServerLogon2(string name, string password, string domain)
     {
         PrepareInstall();
-        InstallWithLogon(j, k, l);
+        InstallWithLogon(name, password, domain);
     }
 
-    public void UninstallComponentsWithServerLogon2(string j, string k, string l)
+    public void UninstallComponentsWithServerLogon2(string name, string password, string domain)
     {
-        UninstallWithLogon(j, k, l);
+        UninstallWithLogon(name, password, domain);
         FinishUninstall();
     }
 

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 public sealed partial class ProgressMonitor : IDisposable
 {
-    public delegate void ProgressHandler(ProgressMonitor p0, double p1, ulong p2, uint p3);
+    public delegate void ProgressHandler(ProgressMonitor monitor, double share, ulong rows, uint source);
 
     public delegate bool CancelCheck();
 
@@ -22,16 +22,16 @@ public sealed partial class ProgressMonitor : IDisposable
     /// Joins the resource's list of monitors: the core is the list, the entry holds a GCHandle to
     /// this monitor at 0 and the next entry at 8.
     /// </summary>
-    internal unsafe ProgressMonitor(NativeResourceBase f)
+    internal unsafe ProgressMonitor(NativeResourceBase resource)
     {
-        resource = f;
-        using (new MonitorLock(f))
+        this.resource = resource;
+        using (new MonitorLock(resource))
         {
-            if (f.progress == null)
+            if (resource.progress == null)
             {
-                f.progress = (ProgressCore*)Module1.AllocateMemory((uint)sizeof(ProgressCore));
+                resource.progress = (ProgressCore*)Module1.AllocateMemory((uint)sizeof(ProgressCore));
             }
-            core = f.progress;
+            core = resource.progress;
             coreEntry = (ProgressCore.ProgressCoreEntry*)Module1.AllocateMemory((uint)sizeof(ProgressCore.ProgressCoreEntry));
             *(IntPtr*)coreEntry = GCHandle.ToIntPtr(GCHandle.Alloc(this));
             *(ProgressCore.ProgressCoreEntry**)((byte*)coreEntry + 8) = *(ProgressCore.ProgressCoreEntry**)core;
@@ -86,14 +86,14 @@ public sealed partial class ProgressMonitor : IDisposable
     public event ProgressMonitor.ProgressHandler ProgressChanged { [MethodImpl(MethodImplOptions.Synchronized)] add { progressHandler = (ProgressHandler)(object)Delegate.Combine(progressHandler, value); } [MethodImpl(MethodImplOptions.Synchronized)] remove { progressHandler = (ProgressHandler)(object)Delegate.Remove(progressHandler, value); } }
 
     [SpecialName]
-    protected void OnProgress(ProgressMonitor f, double g, ulong h, uint i)
+    protected void OnProgress(ProgressMonitor monitor, double share, ulong rows, uint source)
     {
         // Copying to a local first avoids a race with an unsubscribe between the null check and
         // the call.
         ProgressMonitor.ProgressHandler handler = progressHandler;
         if (handler != null)
         {
-            handler(f, g, h, i);
+            handler(monitor, share, rows, source);
         }
     }
 

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-internal class NativeBuffer2 : IDisposable
+internal class NativeByteBuffer : IDisposable
 {
     private unsafe NativeBlock* nativeBlock;
 
@@ -10,7 +10,7 @@ internal class NativeBuffer2 : IDisposable
     /// The block holds a record of the value's bytes: their length at 0 and a pointer to them at
     /// 8, which is null for a null value. The bytes follow the record's 16-byte head.
     /// </summary>
-    internal unsafe NativeBuffer2(byte[] bytes)
+    internal unsafe NativeByteBuffer(byte[] bytes)
     {
         int length = bytes == null ? 0 : bytes.Length;
         NativeRow* row = (NativeRow*)Module1.AllocateMemory((uint)(16 + length));

@@ -1,11 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
 
-internal class NativeBufferHandle2 : IDisposable
+internal class ResourceBufferHandle : IDisposable
 {
     private unsafe NativeToken* buffer;
 
-    internal unsafe NativeBufferHandle2(NativeResourceBase owner)
+    internal unsafe ResourceBufferHandle(NativeResourceBase owner)
     {
         buffer = owner.AllocateBuffer((NativeToken*)Module1.AllocateMemory((uint)sizeof(NativeToken)));
     }
