@@ -162,7 +162,7 @@ internal partial class Module1
 	/// values are mapped back, so 5 and -6 both give 5. The result is never negative, and
 	/// int.MinValue gives int.MaxValue without overflow.
 	/// </summary>
-	internal unsafe static int ReadBxIndex(bx* source)
+	internal unsafe static int ReadBxIndex(NVarCharVariant* source)
 	{
 		int value = *(int*)source;
 		if (value < 0)
@@ -172,7 +172,7 @@ internal partial class Module1
 		return value;
 	}
 
-	internal unsafe static int ReadAzzIndex(azz* source)
+	internal unsafe static int ReadAzzIndex(VarBinaryVariant* source)
 	{
 		int value = *(int*)source;
 		if (value < 0)
@@ -182,7 +182,7 @@ internal partial class Module1
 		return value;
 	}
 
-	internal unsafe static int ReadBdoIndex(bdo* source)
+	internal unsafe static int ReadBdoIndex(VarCharVariant* source)
 	{
 		int value = *(int*)source;
 		if (value < 0)
@@ -192,7 +192,7 @@ internal partial class Module1
 		return value;
 	}
 
-	internal unsafe static int ReadAwnIndex(awn* source)
+	internal unsafe static int ReadAwnIndex(XmlVariant* source)
 	{
 		int value = *(int*)source;
 		if (value < 0)
@@ -206,25 +206,25 @@ internal partial class Module1
 	/// Stores the low 32 bits of the source pointer's address, not the value it points to. This
 	/// keeps the whole address only in a 32-bit process.
 	/// </summary>
-	internal unsafe static af* SetAfFromBx(af* target, bx* source)
+	internal unsafe static af* SetAfFromBx(af* target, NVarCharVariant* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static sw* SetSwFromAzz(sw* target, azz* source)
+	internal unsafe static sw* SetSwFromAzz(sw* target, VarBinaryVariant* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static ab1* SetAb1FromBdo(ab1* target, bdo* source)
+	internal unsafe static ab1* SetAb1FromBdo(ab1* target, VarCharVariant* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static fa* SetFaFromAwn(fa* target, awn* source)
+	internal unsafe static fa* SetFaFromAwn(fa* target, XmlVariant* source)
 	{
 		*(int*)target = (int)source;
 		return target;
@@ -277,7 +277,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void SetBxValue(bx* target, int value)
+	internal unsafe static void SetBxValue(NVarCharVariant* target, int value)
 	{
 		*(int*)target = value;
 	}
@@ -285,7 +285,7 @@ internal partial class Module1
 	/// <summary>
 	/// A negative slot marks the complemented form that the Read...Index helpers decode.
 	/// </summary>
-	internal unsafe static bool IsBxNegative(bx* source)
+	internal unsafe static bool IsBxNegative(NVarCharVariant* source)
 	{
 		return *(int*)source < 0;
 	}
@@ -300,32 +300,32 @@ internal partial class Module1
 		return value;
 	}
 
-	internal unsafe static void SetAzzValue(azz* target, int value)
+	internal unsafe static void SetAzzValue(VarBinaryVariant* target, int value)
 	{
 		*(int*)target = value;
 	}
 
-	internal unsafe static bool IsAzzNegative(azz* source)
+	internal unsafe static bool IsAzzNegative(VarBinaryVariant* source)
 	{
 		return *(int*)source < 0;
 	}
 
-	internal unsafe static void SetBdoValue(bdo* target, int value)
+	internal unsafe static void SetBdoValue(VarCharVariant* target, int value)
 	{
 		*(int*)target = value;
 	}
 
-	internal unsafe static bool IsBdoNegative(bdo* source)
+	internal unsafe static bool IsBdoNegative(VarCharVariant* source)
 	{
 		return *(int*)source < 0;
 	}
 
-	internal unsafe static void SetAwnValue(awn* target, int value)
+	internal unsafe static void SetAwnValue(XmlVariant* target, int value)
 	{
 		*(int*)target = value;
 	}
 
-	internal unsafe static bool IsAwnNegative(awn* source)
+	internal unsafe static bool IsAwnNegative(XmlVariant* source)
 	{
 		return *(int*)source < 0;
 	}
@@ -364,27 +364,27 @@ internal partial class Module1
 		return value;
 	}
 
-	internal unsafe static void WriteBgy(akg* writer, bgy* value)
+	internal unsafe static void WriteBgy(ValueWriter* writer, DateValue* value)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteBmv(akg* writer, bmv* value)
+	internal unsafe static void WriteBmv(ValueWriter* writer, DateTime2Value* value)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteQc(akg* writer, qc* value)
+	internal unsafe static void WriteQc(ValueWriter* writer, TimeValue* value)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteVu(akg* writer, vu* value)
+	internal unsafe static void WriteVu(ValueWriter* writer, DateTimeOffsetValue* value)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteSo(akg* writer, so* value)
+	internal unsafe static void WriteSo(ValueWriter* writer, SmallDateTimeValue* value)
 	{
 		a(writer, value);
 	}
@@ -392,44 +392,44 @@ internal partial class Module1
 	/// <summary>
 	/// The value is dereferenced here, so value must not be null; context is not used.
 	/// </summary>
-	internal unsafe static void WriteLongRef(akg* writer, long* value, cy* context)
+	internal unsafe static void WriteLongRef(ValueWriter* writer, long* value, cy* context)
 	{
 		a(writer, *value);
 	}
 
-	internal unsafe static void WriteBoolRef(akg* writer, bool* value, cy* context)
+	internal unsafe static void WriteBoolRef(ValueWriter* writer, bool* value, cy* context)
 	{
 		// Treats any nonzero byte as true, not only 1.
 		a(writer, *(byte*)value != 0);
 	}
 
-	internal unsafe static void WriteBinRef(akg* writer, bin* value, cy* context)
+	internal unsafe static void WriteBinRef(ValueWriter* writer, MoneyValue* value, cy* context)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteIntRef(akg* writer, int* value, cy* context)
+	internal unsafe static void WriteIntRef(ValueWriter* writer, int* value, cy* context)
 	{
 		int number = *value;
 		a(writer, number);
 	}
 
-	internal unsafe static void WriteA7cRef(akg* writer, a7c* value, cy* context)
+	internal unsafe static void WriteA7cRef(ValueWriter* writer, DateTimeValue* value, cy* context)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteHandleRef(akg* writer, NativeSequence* value, cy* context)
+	internal unsafe static void WriteHandleRef(ValueWriter* writer, NativeSequence* value, cy* context)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteShortRef(akg* writer, short* value, cy* context)
+	internal unsafe static void WriteShortRef(ValueWriter* writer, short* value, cy* context)
 	{
 		a(writer, *value);
 	}
 
-	internal unsafe static void WriteAc2Ref(akg* writer, ac2* value, cy* context)
+	internal unsafe static void WriteAc2Ref(ValueWriter* writer, UniqueIdentifierValue* value, cy* context)
 	{
 		a(writer, value);
 	}
@@ -437,7 +437,7 @@ internal partial class Module1
 	/// <summary>
 	/// Widens the byte to int before writing, so writes of 0 to 255 go through the int overload.
 	/// </summary>
-	internal unsafe static void WriteByteRef(akg* writer, byte* value, cy* context)
+	internal unsafe static void WriteByteRef(ValueWriter* writer, byte* value, cy* context)
 	{
 		int number = (int)(*value);
 		a(writer, number);
@@ -518,167 +518,167 @@ internal partial class Module1
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAhs(b2* target, ahs* source)
+	internal unsafe static b2* ReturnB2ForAhs(b2* target, BigIntColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForBj8(b2* target, bj8* source)
+	internal unsafe static b2* ReturnB2ForBj8(b2* target, BinaryColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForJx(b2* target, jx* source)
+	internal unsafe static b2* ReturnB2ForJx(b2* target, BitColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAs3(b2* target, as3* source)
+	internal unsafe static b2* ReturnB2ForAs3(b2* target, CharColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAfn(b2* target, afn* source)
+	internal unsafe static b2* ReturnB2ForAfn(b2* target, DateColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForFm(b2* target, fm* source)
+	internal unsafe static b2* ReturnB2ForFm(b2* target, DateTimeColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAqa(b2* target, aqa* source)
+	internal unsafe static b2* ReturnB2ForAqa(b2* target, DateTime2Column* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForHv(b2* target, hv* source)
+	internal unsafe static b2* ReturnB2ForHv(b2* target, DateTimeOffsetColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForA02(b2* target, a02* source)
+	internal unsafe static b2* ReturnB2ForA02(b2* target, DecimalColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAn8(b2* target, an8* source)
+	internal unsafe static b2* ReturnB2ForAn8(b2* target, FloatColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static void WriteFrRef(akg* writer, fr* value, cy* context)
+	internal unsafe static void WriteFrRef(ValueWriter* writer, OutOfRowValueRef* value, cy* context)
 	{
 		a(value, writer);
 	}
 
-	internal unsafe static b2* ReturnB2ForAwb(b2* target, awb* source)
+	internal unsafe static b2* ReturnB2ForAwb(b2* target, ImageColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAef(b2* target, aef* source)
+	internal unsafe static b2* ReturnB2ForAef(b2* target, IntColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForA54(b2* target, a54* source)
+	internal unsafe static b2* ReturnB2ForA54(b2* target, MoneyColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAv1(b2* target, av1* source)
+	internal unsafe static b2* ReturnB2ForAv1(b2* target, NCharColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAc7(b2* target, ac7* source)
+	internal unsafe static b2* ReturnB2ForAc7(b2* target, NTextColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForUj(b2* target, uj* source)
+	internal unsafe static b2* ReturnB2ForUj(b2* target, NumericColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAuf(b2* target, auf* source)
+	internal unsafe static b2* ReturnB2ForAuf(b2* target, NVarCharColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForGv(b2* target, gv* source)
+	internal unsafe static b2* ReturnB2ForGv(b2* target, RealColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAns(b2* target, ans* source)
+	internal unsafe static b2* ReturnB2ForAns(b2* target, SmallDateTimeColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForBa8(b2* target, ba8* source)
+	internal unsafe static b2* ReturnB2ForBa8(b2* target, SmallIntColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForYm(b2* target, ym* source)
+	internal unsafe static b2* ReturnB2ForYm(b2* target, SmallMoneyColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForA2x(b2* target, a2x* source)
+	internal unsafe static b2* ReturnB2ForA2x(b2* target, SqlVariantColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForArh(b2* target, arh* source)
+	internal unsafe static b2* ReturnB2ForArh(b2* target, TextColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForE5(b2* target, e5* source)
+	internal unsafe static b2* ReturnB2ForE5(b2* target, TimeColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForWu(b2* target, wu* source)
+	internal unsafe static b2* ReturnB2ForWu(b2* target, TimestampColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForYt(b2* target, yt* source)
+	internal unsafe static b2* ReturnB2ForYt(b2* target, TinyIntColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForBc2(b2* target, bc2* source)
+	internal unsafe static b2* ReturnB2ForBc2(b2* target, UniqueIdentifierColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForA1b(b2* target, a1b* source)
+	internal unsafe static b2* ReturnB2ForA1b(b2* target, VarBinaryColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForXg(b2* target, xg* source)
+	internal unsafe static b2* ReturnB2ForXg(b2* target, VarCharColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForApk(b2* target, apk* source)
+	internal unsafe static b2* ReturnB2ForApk(b2* target, UdtColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static void WriteArrRef(akg* writer, arr* value, cy* context)
+	internal unsafe static void WriteArrRef(ValueWriter* writer, ByteBuffer* value, cy* context)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static b2* ReturnB2ForAjz(b2* target, ajz* source)
+	internal unsafe static b2* ReturnB2ForAjz(b2* target, XmlColumn* source)
 	{
 		return target;
 	}
@@ -688,7 +688,7 @@ internal partial class Module1
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForBkf(b2* target, bkf* source)
+	internal unsafe static b2* ReturnB2ForBkf(b2* target, ValueHandleTable* source)
 	{
 		return target;
 	}
@@ -871,7 +871,7 @@ internal partial class Module1
 	/// and only its destructor runs. A negative offset means storage holds a 32-bit pointer to the
 	/// object: it is destroyed and freed, and a null pointer is skipped.
 	/// </summary>
-	internal unsafe static void ReleaseBxCase(int offset, int state, id* frame, void* storage, Marker marker, bx.c kind, aun* context, a5j* tag)
+	internal unsafe static void ReleaseBxCase(int offset, int state, id* frame, void* storage, Marker marker, NVarCharVariant.c kind, aun* context, a5j* tag)
 	{
 		switch (state)
 		{
@@ -893,11 +893,11 @@ internal partial class Module1
 		case 1:
 			if (offset >= 0)
 			{
-				elr((fr*)storage);
+				elr((OutOfRowValueRef*)storage);
 			}
 			else
 			{
-				fr* ptr2 = (fr*)(*(int*)storage);
+				OutOfRowValueRef* ptr2 = (OutOfRowValueRef*)(*(int*)storage);
 				if (ptr2 != null)
 				{
 					elr(ptr2);
@@ -919,7 +919,7 @@ internal partial class Module1
 		ReleaseVoidCase(offset, state, frame, storage, default(ah6), kind, null, null);
 	}
 
-	internal unsafe static void ReleaseBdoCase(int offset, int state, id* frame, void* storage, Marker marker, bdo.b kind, aun* context, aqu* tag)
+	internal unsafe static void ReleaseBdoCase(int offset, int state, id* frame, void* storage, Marker marker, VarCharVariant.b kind, aun* context, aqu* tag)
 	{
 		switch (state)
 		{
@@ -941,11 +941,11 @@ internal partial class Module1
 		case 1:
 			if (offset >= 0)
 			{
-				elr((fr*)storage);
+				elr((OutOfRowValueRef*)storage);
 			}
 			else
 			{
-				fr* ptr2 = (fr*)(*(int*)storage);
+				OutOfRowValueRef* ptr2 = (OutOfRowValueRef*)(*(int*)storage);
 				if (ptr2 != null)
 				{
 					elr(ptr2);
@@ -964,18 +964,18 @@ internal partial class Module1
 		ReleaseVoidCase(offset, state, frame, storage, default(ah6), kind, null, null);
 	}
 
-	internal unsafe static void ReleaseAwnCase(int offset, int state, id* frame, void* storage, Marker marker, awn.b kind, aun* context, c2* tag)
+	internal unsafe static void ReleaseAwnCase(int offset, int state, id* frame, void* storage, Marker marker, XmlVariant.b kind, aun* context, c2* tag)
 	{
 		switch (state)
 		{
 		case 0:
 			if (offset >= 0)
 			{
-				elu((arr*)storage);
+				elu((ByteBuffer*)storage);
 			}
 			else
 			{
-				arr* ptr = (arr*)(*(int*)storage);
+				ByteBuffer* ptr = (ByteBuffer*)(*(int*)storage);
 				if (ptr != null)
 				{
 					elu(ptr);
@@ -986,11 +986,11 @@ internal partial class Module1
 		case 1:
 			if (offset >= 0)
 			{
-				elr((fr*)storage);
+				elr((OutOfRowValueRef*)storage);
 			}
 			else
 			{
-				fr* ptr2 = (fr*)(*(int*)storage);
+				OutOfRowValueRef* ptr2 = (OutOfRowValueRef*)(*(int*)storage);
 				if (ptr2 != null)
 				{
 					elr(ptr2);
@@ -1042,7 +1042,7 @@ internal partial class Module1
 	/// <summary>
 	/// Same inline-or-pointer rule as the case 0 branch of ReleaseBxCase.
 	/// </summary>
-	internal unsafe static void ReleaseHandleValue(int offset, id* frame, void* storage, NativeSequence* tag, bx.c kind, int flag)
+	internal unsafe static void ReleaseHandleValue(int offset, id* frame, void* storage, NativeSequence* tag, NVarCharVariant.c kind, int flag)
 	{
 		if (offset >= 0)
 		{
@@ -1057,14 +1057,14 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, fr* tag, bx.c kind, int flag)
+	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, NVarCharVariant.c kind, int flag)
 	{
 		if (offset >= 0)
 		{
-			elr((fr*)storage);
+			elr((OutOfRowValueRef*)storage);
 			return;
 		}
-		fr* ptr = (fr*)(*(int*)storage);
+		OutOfRowValueRef* ptr = (OutOfRowValueRef*)(*(int*)storage);
 		if (ptr != null)
 		{
 			elr(ptr);
@@ -1072,12 +1072,12 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, bx.c kind, int flag)
+	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, NVarCharVariant.c kind, int flag)
 	{
 		fi();
 	}
 
-	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, bx.c kind, bll* context, akc* tag)
+	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, NVarCharVariant.c kind, bll* context, akc* tag)
 	{
 		fi();
 	}
@@ -1086,7 +1086,7 @@ internal partial class Module1
 	/// Returns the result of the release for states 0 and 1, and false for every other state,
 	/// including states outside 0 to 19.
 	/// </summary>
-	internal unsafe static bool TryReleaseAll(int offset, int state, all* owner, void* storage, Marker marker, bx.c kind, aun* context, a5j* tag)
+	internal unsafe static bool TryReleaseAll(int offset, int state, all* owner, void* storage, Marker marker, NVarCharVariant.c kind, aun* context, a5j* tag)
 	{
 		switch (state)
 		{
@@ -1117,14 +1117,14 @@ internal partial class Module1
 		return false;
 	}
 
-	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, fr* tag, azz.c kind, int flag)
+	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, VarBinaryVariant.c kind, int flag)
 	{
 		if (offset >= 0)
 		{
-			elr((fr*)storage);
+			elr((OutOfRowValueRef*)storage);
 			return;
 		}
-		fr* ptr = (fr*)(*(int*)storage);
+		OutOfRowValueRef* ptr = (OutOfRowValueRef*)(*(int*)storage);
 		if (ptr != null)
 		{
 			elr(ptr);
@@ -1132,17 +1132,17 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, azz.c kind, int flag)
+	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, VarBinaryVariant.c kind, int flag)
 	{
 		fi();
 	}
 
-	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, azz.c kind, bll* context, akc* tag)
+	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, VarBinaryVariant.c kind, bll* context, akc* tag)
 	{
 		fi();
 	}
 
-	internal unsafe static bool TryReleaseKu(int offset, int state, ku* owner, void* storage, Marker marker, azz.c kind, aun* context, biv* tag)
+	internal unsafe static bool TryReleaseKu(int offset, int state, ku* owner, void* storage, Marker marker, VarBinaryVariant.c kind, aun* context, biv* tag)
 	{
 		switch (state)
 		{
@@ -1173,7 +1173,7 @@ internal partial class Module1
 		return false;
 	}
 
-	internal unsafe static void ReleaseIteratorValue(int offset, id* frame, void* storage, NativeIterator* tag, bdo.b kind, int flag)
+	internal unsafe static void ReleaseIteratorValue(int offset, id* frame, void* storage, NativeIterator* tag, VarCharVariant.b kind, int flag)
 	{
 		if (offset >= 0)
 		{
@@ -1188,14 +1188,14 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, fr* tag, bdo.b kind, int flag)
+	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, VarCharVariant.b kind, int flag)
 	{
 		if (offset >= 0)
 		{
-			elr((fr*)storage);
+			elr((OutOfRowValueRef*)storage);
 			return;
 		}
-		fr* ptr = (fr*)(*(int*)storage);
+		OutOfRowValueRef* ptr = (OutOfRowValueRef*)(*(int*)storage);
 		if (ptr != null)
 		{
 			elr(ptr);
@@ -1203,17 +1203,17 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, bdo.b kind, int flag)
+	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, VarCharVariant.b kind, int flag)
 	{
 		fi();
 	}
 
-	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, bdo.b kind, bll* context, akc* tag)
+	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, VarCharVariant.b kind, bll* context, akc* tag)
 	{
 		fi();
 	}
 
-	internal unsafe static bool TryReleaseAbq(int offset, int state, abq* owner, void* storage, Marker marker, bdo.b kind, aun* context, aqu* tag)
+	internal unsafe static bool TryReleaseAbq(int offset, int state, abq* owner, void* storage, Marker marker, VarCharVariant.b kind, aun* context, aqu* tag)
 	{
 		switch (state)
 		{
@@ -1244,14 +1244,14 @@ internal partial class Module1
 		return false;
 	}
 
-	internal unsafe static void ReleaseArrValue(int offset, id* frame, void* storage, arr* tag, awn.b kind, int flag)
+	internal unsafe static void ReleaseArrValue(int offset, id* frame, void* storage, ByteBuffer* tag, XmlVariant.b kind, int flag)
 	{
 		if (offset >= 0)
 		{
-			elu((arr*)storage);
+			elu((ByteBuffer*)storage);
 			return;
 		}
-		arr* ptr = (arr*)(*(int*)storage);
+		ByteBuffer* ptr = (ByteBuffer*)(*(int*)storage);
 		if (ptr != null)
 		{
 			elu(ptr);
@@ -1259,14 +1259,14 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, fr* tag, awn.b kind, int flag)
+	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, XmlVariant.b kind, int flag)
 	{
 		if (offset >= 0)
 		{
-			elr((fr*)storage);
+			elr((OutOfRowValueRef*)storage);
 			return;
 		}
-		fr* ptr = (fr*)(*(int*)storage);
+		OutOfRowValueRef* ptr = (OutOfRowValueRef*)(*(int*)storage);
 		if (ptr != null)
 		{
 			elr(ptr);
@@ -1274,17 +1274,17 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, awn.b kind, int flag)
+	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, XmlVariant.b kind, int flag)
 	{
 		fi();
 	}
 
-	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, awn.b kind, bll* context, akc* tag)
+	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, XmlVariant.b kind, bll* context, akc* tag)
 	{
 		fi();
 	}
 
-	internal unsafe static bool TryReleaseBlx(int offset, int state, blx* owner, void* storage, Marker marker, awn.b kind, aun* context, c2* tag)
+	internal unsafe static bool TryReleaseBlx(int offset, int state, blx* owner, void* storage, Marker marker, XmlVariant.b kind, aun* context, c2* tag)
 	{
 		switch (state)
 		{

@@ -202,7 +202,7 @@ internal partial class Module1
     {
         // The owner is zeroed before validation and is filled in only after list has passed the
         // null check.
-        zy.Node* node = FindNode(list, index);
+        IntSetTree.Node* node = FindNode(list, index);
         *(int*)cursor = 0;
         *(int*)((nint)cursor + 4) = (int)node;
         if (list == null)
@@ -1557,7 +1557,7 @@ internal partial class Module1
         *(sbyte*)flag = 1;
     }
 
-    internal static unsafe void FreeAx8(ax8* value)
+    internal static unsafe void FreeAx8(FilesystemPath* value)
     {
         DestroyNativeIterator((NativeIterator*)value);
     }

@@ -198,10 +198,10 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void DestroyCacheCore(NativeCacheCore* cache)
 	{
-		bkf* handles = (bkf*)(*(int*)cache);
+		ValueHandleTable* handles = (ValueHandleTable*)(*(int*)cache);
 		if (handles != null)
 		{
-			for (int offset = 0; offset < sizeof(bkf); offset += 4)
+			for (int offset = 0; offset < sizeof(ValueHandleTable); offset += 4)
 			{
 				uint handle = (uint)(*(int*)((byte*)handles + offset));
 				if (handle != 0U)

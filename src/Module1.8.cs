@@ -161,7 +161,7 @@ internal partial class Module1
 	/// per-appdomain steps, each naming itself in the module's message first, then the unload
 	/// handler.
 	/// </summary>
-	internal unsafe static void d(eb* module)
+	internal unsafe static void d(LanguageSupport* module)
 	{
 		dgq = AppDomain.CurrentDomain.IsDefaultAppDomain();
 		dg4 = dgq || dg4;
@@ -170,7 +170,7 @@ internal partial class Module1
 			throw new InvalidOperationException("The C++ module cannot be initialized under the loader lock.");
 		}
 
-		SetHandleTarget((uh*)module, "The C++ module failed to load during vtable initialization.\n");
+		SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load during vtable initialization.\n");
 		dgy = 1;
 		RunInitializers(vtableInitializers);
 		dgy = 2;
@@ -183,7 +183,7 @@ internal partial class Module1
 
 		if (dgq && !dg5)
 		{
-			SetHandleTarget((uh*)module, "The C++ module failed to load during native initialization.\n");
+			SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load during native initialization.\n");
 			dgt = 1;
 			dg5 = true;
 			if (dh2 == 0)
@@ -198,7 +198,7 @@ internal partial class Module1
 
 		if (dgq && !dg3)
 		{
-			SetHandleTarget((uh*)module, "The C++ module failed to load during process initialization.\n");
+			SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load during process initialization.\n");
 			dg1 = 1;
 			InitEncodedPointerA();
 			RunInitializers(perProcessInitializers);
@@ -206,7 +206,7 @@ internal partial class Module1
 			dg1 = 2;
 		}
 
-		SetHandleTarget((uh*)module, "The C++ module failed to load during appdomain initialization.\n");
+		SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load during appdomain initialization.\n");
 		dgo = 1;
 		InitEncodedPointerB();
 		RunInitializers(perAppDomainInitializers);
@@ -385,7 +385,7 @@ internal partial class Module1
 	}
 
 	// ---- Native strings (VC9 layout, 28 bytes) ----
-	// std::string (NativeIterator, ax8) and std::wstring (NativeSequence): the 16-byte buffer or
+	// std::string (NativeIterator, FilesystemPath) and std::wstring (NativeSequence): the 16-byte buffer or
 	// the 32-bit heap pointer at +4, the length at +20 and the capacity at +24. The text is inline
 	// while the capacity is below 16 bytes' worth of characters.
 
@@ -546,7 +546,7 @@ internal partial class Module1
 	/// of the error code at +40, kept in the string at +48. If building it fails, the plain
 	/// runtime_error text is returned.
 	/// </summary>
-	internal unsafe static sbyte* esz(z0* error)
+	internal unsafe static sbyte* esz(SystemError* error)
 	{
 		NativeIterator* what = (NativeIterator*)((byte*)error + 48);
 		sbyte* baseText = eqm((NativeIterator*)((byte*)error + 12));
@@ -573,7 +573,7 @@ internal partial class Module1
 	/// filesystem_error::what: the base text followed by the quoted first and second paths, kept
 	/// in what. If building it fails, the base text is returned.
 	/// </summary>
-	internal unsafe static sbyte* a(sbyte* baseText, ax8* path1, ax8* path2, NativeIterator* what)
+	internal unsafe static sbyte* a(sbyte* baseText, FilesystemPath* path1, FilesystemPath* path2, NativeIterator* what)
 	{
 		try
 		{
@@ -688,17 +688,17 @@ internal partial class Module1
 		ReleaseSharedPointer(session);
 	}
 
-	/// <summary>~fr: a shared reference to a large value kept outside the row.</summary>
-	internal unsafe static void elr(fr* value)
+	/// <summary>~OutOfRowValueRef: a shared reference to a large value kept outside the row.</summary>
+	internal unsafe static void elr(OutOfRowValueRef* value)
 	{
 		ReleaseSharedPointer(value);
 	}
 
 	/// <summary>
-	/// ~arr: a byte buffer (length, data pointer, capacity, 64 inline bytes at +12); only a
+	/// ~ByteBuffer: a byte buffer (length, data pointer, capacity, 64 inline bytes at +12); only a
 	/// capacity above 64 owns a heap block.
 	/// </summary>
-	internal unsafe static void elu(arr* value)
+	internal unsafe static void elu(ByteBuffer* value)
 	{
 		if (64u < *(uint*)((byte*)value + 8))
 		{
@@ -770,9 +770,9 @@ internal partial class Module1
 	/// The equality visitor: owner refers to the comparer, which refers to the left variant. Both
 	/// sides hold the same alternative: 0 a wide string, 1 a shared large value.
 	/// </summary>
-	internal unsafe static bool a(int which, all* owner, void* storage, int tag, bx.c kind, int flag)
+	internal unsafe static bool a(int which, all* owner, void* storage, int tag, NVarCharVariant.c kind, int flag)
 	{
-		bx* left = (bx*)(*(int*)(*(int*)owner));
+		NVarCharVariant* left = (NVarCharVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
 		if (ReadBxIndex(left) == 0)
 		{
@@ -782,9 +782,9 @@ internal partial class Module1
 	}
 
 	/// <summary>Alternatives: 0 a byte buffer, 1 a shared large value.</summary>
-	internal unsafe static bool a(int which, ku* owner, void* storage, int tag, azz.c kind, int flag)
+	internal unsafe static bool a(int which, ku* owner, void* storage, int tag, VarBinaryVariant.c kind, int flag)
 	{
-		azz* left = (azz*)(*(int*)(*(int*)owner));
+		VarBinaryVariant* left = (VarBinaryVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
 		if (ReadAzzIndex(left) == 0)
 		{
@@ -794,9 +794,9 @@ internal partial class Module1
 	}
 
 	/// <summary>Alternatives: 0 a narrow string, 1 a shared large value.</summary>
-	internal unsafe static bool a(int which, abq* owner, void* storage, int tag, bdo.b kind, int flag)
+	internal unsafe static bool a(int which, abq* owner, void* storage, int tag, VarCharVariant.b kind, int flag)
 	{
-		bdo* left = (bdo*)(*(int*)(*(int*)owner));
+		VarCharVariant* left = (VarCharVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
 		if (ReadBdoIndex(left) == 0)
 		{
@@ -806,9 +806,9 @@ internal partial class Module1
 	}
 
 	/// <summary>Alternatives: 0 a byte buffer, 1 a shared large value.</summary>
-	internal unsafe static bool a(int which, blx* owner, void* storage, int tag, awn.b kind, int flag)
+	internal unsafe static bool a(int which, blx* owner, void* storage, int tag, XmlVariant.b kind, int flag)
 	{
-		awn* left = (awn*)(*(int*)(*(int*)owner));
+		XmlVariant* left = (XmlVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
 		if (ReadAwnIndex(left) == 0)
 		{
@@ -819,7 +819,7 @@ internal partial class Module1
 
 	// ---- The value writer: a GCHandle (32-bit) whose target receives the managed value ----
 
-	private unsafe static void SetWriterValue(akg* writer, object value)
+	private unsafe static void SetWriterValue(ValueWriter* writer, object value)
 	{
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)writer);
 		handle.Target = value;
@@ -832,91 +832,91 @@ internal partial class Module1
 	}
 
 	/// <summary>date: a 3-byte day number from 0001-01-01.</summary>
-	internal unsafe static void a(akg* writer, bgy* value)
+	internal unsafe static void a(ValueWriter* writer, DateValue* value)
 	{
 		SetWriterValue(writer, ReadDate((byte*)value));
 	}
 
 	/// <summary>datetime2: the date, then the time at +3.</summary>
-	internal unsafe static void a(akg* writer, bmv* value)
+	internal unsafe static void a(ValueWriter* writer, DateTime2Value* value)
 	{
-		SetWriterValue(writer, ReadDate((byte*)value).AddTicks(b((qc*)((byte*)value + 3))));
+		SetWriterValue(writer, ReadDate((byte*)value).AddTicks(b((TimeValue*)((byte*)value + 3))));
 	}
 
 	/// <summary>time.</summary>
-	internal unsafe static void a(akg* writer, qc* value)
+	internal unsafe static void a(ValueWriter* writer, TimeValue* value)
 	{
 		SetWriterValue(writer, TimeSpan.FromTicks(b(value)));
 	}
 
 	/// <summary>datetimeoffset: the UTC datetime2, then the offset in minutes at +9.</summary>
-	internal unsafe static void a(akg* writer, vu* value)
+	internal unsafe static void a(ValueWriter* writer, DateTimeOffsetValue* value)
 	{
-		DateTime utc = ReadDate((byte*)value).AddTicks(b((qc*)((byte*)value + 3)));
+		DateTime utc = ReadDate((byte*)value).AddTicks(b((TimeValue*)((byte*)value + 3)));
 		TimeSpan offset = TimeSpan.FromMinutes(*(short*)((byte*)value + 9));
 		SetWriterValue(writer, new DateTimeOffset(utc.Add(offset), offset));
 	}
 
 	/// <summary>smalldatetime: minutes since midnight, then days since 1900-01-01.</summary>
-	internal unsafe static void a(akg* writer, so* value)
+	internal unsafe static void a(ValueWriter* writer, SmallDateTimeValue* value)
 	{
 		DateTime day = new DateTime(1900, 1, 1).AddDays(*(ushort*)((byte*)value + 2));
 		SetWriterValue(writer, day.AddMinutes(*(ushort*)value));
 	}
 
-	internal unsafe static void a(akg* writer, long value)
+	internal unsafe static void a(ValueWriter* writer, long value)
 	{
 		SetWriterValue(writer, value);
 	}
 
-	internal unsafe static void a(akg* writer, bool value)
+	internal unsafe static void a(ValueWriter* writer, bool value)
 	{
 		SetWriterValue(writer, value);
 	}
 
-	internal unsafe static void a(akg* writer, int value)
+	internal unsafe static void a(ValueWriter* writer, int value)
 	{
 		SetWriterValue(writer, value);
 	}
 
-	internal unsafe static void a(akg* writer, short value)
+	internal unsafe static void a(ValueWriter* writer, short value)
 	{
 		SetWriterValue(writer, value);
 	}
 
 	/// <summary>money: ten-thousandths, the high 32 bits first.</summary>
-	internal unsafe static void a(akg* writer, bin* value)
+	internal unsafe static void a(ValueWriter* writer, MoneyValue* value)
 	{
 		long units = (long)*(int*)value << 32 | *(uint*)((byte*)value + 4);
 		SetWriterValue(writer, units / 10000m);
 	}
 
 	/// <summary>datetime: 1/300 second ticks since midnight, then days since 1900-01-01.</summary>
-	internal unsafe static void a(akg* writer, a7c* value)
+	internal unsafe static void a(ValueWriter* writer, DateTimeValue* value)
 	{
 		DateTime day = new DateTime(1900, 1, 1).AddDays(*(int*)((byte*)value + 4));
 		SetWriterValue(writer, day.AddTicks(*(uint*)value * TimeSpan.TicksPerSecond / 300));
 	}
 
 	/// <summary>uniqueidentifier.</summary>
-	internal unsafe static void a(akg* writer, ac2* value)
+	internal unsafe static void a(ValueWriter* writer, UniqueIdentifierValue* value)
 	{
 		SetWriterValue(writer, new Guid(new ReadOnlySpan<byte>(value, 16)));
 	}
 
-	internal unsafe static void a(akg* writer, NativeSequence* value)
+	internal unsafe static void a(ValueWriter* writer, NativeSequence* value)
 	{
 		SetWriterValue(writer, new string((char*)StringData(value, 2), 0, *(int*)((byte*)value + 20)));
 	}
 
 	/// <summary>Binary data, copied out of the byte buffer.</summary>
-	internal unsafe static void a(akg* writer, arr* value)
+	internal unsafe static void a(ValueWriter* writer, ByteBuffer* value)
 	{
 		byte[] bytes = new ReadOnlySpan<byte>((byte*)(*(int*)((byte*)value + 4)), *(int*)value).ToArray();
 		SetWriterValue(writer, bytes);
 	}
 
-	internal unsafe static void a(akg* writer, SqlXml value)
+	internal unsafe static void a(ValueWriter* writer, SqlXml value)
 	{
 		SetWriterValue(writer, value);
 	}
@@ -925,7 +925,7 @@ internal partial class Module1
 	/// A large value kept outside the row is written as a stream over its own file handle, which
 	/// shares the reference and is released when the stream is disposed.
 	/// </summary>
-	internal unsafe static void a(fr* value, akg* writer)
+	internal unsafe static void a(OutOfRowValueRef* value, ValueWriter* writer)
 	{
 		NativeFileHandle* file = (NativeFileHandle*)AllocateMemory(8u);
 		CopySharedPointer((byte*)file, (byte*)value);

@@ -134,7 +134,7 @@ internal partial class Module1
     internal static unsafe al7* ConstructAl7(al7* value)
     {
         new Span<byte>(value, 40).Clear();
-        zy.Node* head = (zy.Node*)AllocateMemory(20u);
+        IntSetTree.Node* head = (IntSetTree.Node*)AllocateMemory(20u);
         *(int*)head = (int)head;
         *(int*)((nint)head + 4) = (int)head;
         *(int*)((nint)head + 8) = (int)head;
@@ -151,10 +151,10 @@ internal partial class Module1
     internal static unsafe void DestroyAl7(al7* value)
     {
         DestroyDisposable((Disposable*)((nint)value + 12));
-        zy.Node* head = (zy.Node*)(*(int*)((nint)value + 4));
+        IntSetTree.Node* head = (IntSetTree.Node*)(*(int*)((nint)value + 4));
         if (head != null)
         {
-            EraseSubtree((zy.Node*)(*(int*)((nint)head + 4)));
+            EraseSubtree((IntSetTree.Node*)(*(int*)((nint)head + 4)));
             FreeMemory(head);
         }
         *(int*)((nint)value + 4) = 0;
@@ -164,12 +164,12 @@ internal partial class Module1
     /// <summary>
     /// Frees a tree node and everything below it; the nil head ends each branch.
     /// </summary>
-    private static unsafe void EraseSubtree(zy.Node* node)
+    private static unsafe void EraseSubtree(IntSetTree.Node* node)
     {
         while (*(byte*)((nint)node + 17) == 0)
         {
-            EraseSubtree((zy.Node*)(*(int*)((nint)node + 8)));
-            zy.Node* left = (zy.Node*)(*(int*)node);
+            EraseSubtree((IntSetTree.Node*)(*(int*)((nint)node + 8)));
+            IntSetTree.Node* left = (IntSetTree.Node*)(*(int*)node);
             FreeMemory(node);
             node = left;
         }
@@ -179,21 +179,21 @@ internal partial class Module1
     /// set::find on the tree whose head node is at offset 4 (nodes: left 0, parent 4, right 8,
     /// key 12, nil flag 17). Returns the head when no node holds the key.
     /// </summary>
-    internal static unsafe zy.Node* FindNode(List* list, int* key)
+    internal static unsafe IntSetTree.Node* FindNode(List* list, int* key)
     {
-        zy.Node* head = (zy.Node*)(*(int*)((nint)list + 4));
-        zy.Node* result = head;
-        zy.Node* node = (zy.Node*)(*(int*)((nint)head + 4));
+        IntSetTree.Node* head = (IntSetTree.Node*)(*(int*)((nint)list + 4));
+        IntSetTree.Node* result = head;
+        IntSetTree.Node* node = (IntSetTree.Node*)(*(int*)((nint)head + 4));
         while (*(byte*)((nint)node + 17) == 0)
         {
             if (*(int*)((nint)node + 12) < *key)
             {
-                node = (zy.Node*)(*(int*)((nint)node + 8));
+                node = (IntSetTree.Node*)(*(int*)((nint)node + 8));
             }
             else
             {
                 result = node;
-                node = (zy.Node*)(*(int*)node);
+                node = (IntSetTree.Node*)(*(int*)node);
             }
         }
         if (result == head || *key < *(int*)((nint)result + 12))
@@ -359,49 +359,49 @@ internal partial class Module1
         return (void*)((nint)variant + 4);
     }
 
-    internal static unsafe uint emo(akz* value)
+    internal static unsafe uint emo(VarBinaryValue* value)
     {
-        if (ReadAzzIndex((azz*)value) != 0)
+        if (ReadAzzIndex((VarBinaryVariant*)value) != 0)
         {
             return 0u;
         }
         return (uint)(*(int*)b(value));
     }
 
-    internal static unsafe uint emq(a4k* value)
+    internal static unsafe uint emq(VarCharValue* value)
     {
-        if (ReadBdoIndex((bdo*)value) != 0)
+        if (ReadBdoIndex((VarCharVariant*)value) != 0)
         {
             return 0u;
         }
         return edm((NativeIterator*)VariantStorage(value));
     }
 
-    internal static unsafe uint emm(arn* value)
+    internal static unsafe uint emm(NVarCharValue* value)
     {
-        if (ReadBxIndex((bx*)value) != 0)
+        if (ReadBxIndex((NVarCharVariant*)value) != 0)
         {
             return 0u;
         }
         return eko((NativeSequence*)VariantStorage(value));
     }
 
-    internal static unsafe uint ems(a8k* value)
+    internal static unsafe uint ems(XmlValue* value)
     {
-        if (ReadAwnIndex((awn*)value) != 0)
+        if (ReadAwnIndex((XmlVariant*)value) != 0)
         {
             return 0u;
         }
-        return (uint)(*(int*)epo((awn*)value));
+        return (uint)(*(int*)epo((XmlVariant*)value));
     }
 
     /// <summary>
     /// The in-row bytes of a binary value; asking for them while the value is kept outside the row
     /// is an error, as with a failed variant get.
     /// </summary>
-    internal static unsafe NativeBuffer* b(akz* value)
+    internal static unsafe NativeBuffer* b(VarBinaryValue* value)
     {
-        if (ReadAzzIndex((azz*)value) != 0)
+        if (ReadAzzIndex((VarBinaryVariant*)value) != 0)
         {
             throw new InvalidOperationException("The binary value is not held in the row.");
         }
@@ -411,7 +411,7 @@ internal partial class Module1
     /// <summary>
     /// The in-row bytes of an xml value, which start its first kind.
     /// </summary>
-    internal static unsafe NativeBuffer* epo(awn* value)
+    internal static unsafe NativeBuffer* epo(XmlVariant* value)
     {
         if (ReadAwnIndex(value) != 0)
         {
@@ -423,7 +423,7 @@ internal partial class Module1
     /// <summary>
     /// A sql_variant value is its raw bytes in a native buffer, whose length comes first.
     /// </summary>
-    internal static unsafe uint a(h6* value)
+    internal static unsafe uint a(SqlVariantValue* value)
     {
         return (uint)(*(int*)value);
     }
@@ -431,7 +431,7 @@ internal partial class Module1
     /// <summary>
     /// A user-defined type value: two type words, then its bytes in a native buffer at offset 8.
     /// </summary>
-    internal static unsafe uint a(mx* value)
+    internal static unsafe uint a(UdtValue* value)
     {
         return (uint)(*(int*)((nint)value + 8));
     }
@@ -440,7 +440,7 @@ internal partial class Module1
     /// A time value: the scale byte, then 3 to 5 little-endian bytes counting units of 10^-scale
     /// seconds. Returns the time as 100-nanosecond ticks.
     /// </summary>
-    internal static unsafe long b(qc* value)
+    internal static unsafe long b(TimeValue* value)
     {
         byte scale = *(byte*)value;
         int size = scale < 3 ? 3 : (scale < 5 ? 4 : 5);

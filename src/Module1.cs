@@ -616,19 +616,19 @@ internal partial class Module1
     /// <summary>
     /// The node fields are at fixed byte offsets: 0, 4, 8, 12 (count), 16 and 17.
     /// </summary>
-    internal static unsafe sbyte* NodeNameField(zy.Node* node)
+    internal static unsafe sbyte* NodeNameField(IntSetTree.Node* node)
     {
         return (sbyte*)((nint)node + 17);
     }
 
-    internal static unsafe zy.Node** NodeSelfRef(zy.Node* node)
+    internal static unsafe IntSetTree.Node** NodeSelfRef(IntSetTree.Node* node)
     {
-        return (zy.Node**)node;
+        return (IntSetTree.Node**)node;
     }
 
-    internal static unsafe zy.Node** NodeChildRef(zy.Node* node)
+    internal static unsafe IntSetTree.Node** NodeChildRef(IntSetTree.Node* node)
     {
-        return (zy.Node**)((nint)node + 8);
+        return (IntSetTree.Node**)((nint)node + 8);
     }
 
     internal static unsafe NativeGuard* ListReturnPtr(List* list, NativeGuard* result)
@@ -644,9 +644,9 @@ internal partial class Module1
     /// <summary>
     /// Reads the pointer at +4 in the list, then points 4 bytes into the node it refers to.
     /// </summary>
-    internal static unsafe zy.Node** ListSlotRef(List* list)
+    internal static unsafe IntSetTree.Node** ListSlotRef(List* list)
     {
-        return (zy.Node**)(*(int*)((nint)list + 4) + 4);
+        return (IntSetTree.Node**)(*(int*)((nint)list + 4) + 4);
     }
 
     internal static unsafe f6* FrameCopyValue(f6* frame, ValueCopy* value, NativeGuard* guard)
@@ -1036,7 +1036,7 @@ internal partial class Module1
     /// <summary>
     /// The node is stored before the null check, but the owner stays 0 unless a list is given.
     /// </summary>
-    internal static unsafe List.Cursor* InitCursorNode(List.Cursor* cursor, zy.Node* node, List* list)
+    internal static unsafe List.Cursor* InitCursorNode(List.Cursor* cursor, IntSetTree.Node* node, List* list)
     {
         *(int*)cursor = 0;
         *(int*)((nint)cursor + 4) = (int)node;
@@ -1063,9 +1063,9 @@ internal partial class Module1
         return *(int*)((nint)left + 4) == *(int*)((nint)right + 4);
     }
 
-    internal static unsafe zy.Node* CursorNode(List.Cursor2* cursor)
+    internal static unsafe IntSetTree.Node* CursorNode(List.Cursor2* cursor)
     {
-        return (zy.Node*)*(int*)((nint)cursor + 4);
+        return (IntSetTree.Node*)*(int*)((nint)cursor + 4);
     }
 
     /// <summary>
@@ -1166,17 +1166,17 @@ internal partial class Module1
         eqw((void*)block);
     }
 
-    internal static unsafe sbyte* NodeValueField(zy.Node* node)
+    internal static unsafe sbyte* NodeValueField(IntSetTree.Node* node)
     {
         return (sbyte*)((nint)node + 16);
     }
 
-    internal static unsafe zy.Node** NodeLinkRef(zy.Node* node)
+    internal static unsafe IntSetTree.Node** NodeLinkRef(IntSetTree.Node* node)
     {
-        return (zy.Node**)((nint)node + 4);
+        return (IntSetTree.Node**)((nint)node + 4);
     }
 
-    internal static unsafe int* NodeCountField(zy.Node* node)
+    internal static unsafe int* NodeCountField(IntSetTree.Node* node)
     {
         return (int*)((nint)node + 12);
     }
@@ -1199,14 +1199,14 @@ internal partial class Module1
         return (uint)*(int*)((nint)list + 8);
     }
 
-    internal static unsafe zy.Node** ListFirstSlot(List* list)
+    internal static unsafe IntSetTree.Node** ListFirstSlot(List* list)
     {
-        return (zy.Node**)*(int*)((nint)list + 4);
+        return (IntSetTree.Node**)*(int*)((nint)list + 4);
     }
 
-    internal static unsafe zy.Node** ListSecondSlot(List* list)
+    internal static unsafe IntSetTree.Node** ListSecondSlot(List* list)
     {
-        return (zy.Node**)(*(int*)((nint)list + 4) + 8);
+        return (IntSetTree.Node**)(*(int*)((nint)list + 4) + 8);
     }
 
     internal static unsafe e0* FrameCopyValue2(e0* frame, ValueCopy* value, NativeGuard* guard)
@@ -1215,12 +1215,12 @@ internal partial class Module1
         return frame;
     }
 
-    internal static unsafe void ReleaseNode(bfs* owner, zy.Node* node, uint count)
+    internal static unsafe void ReleaseNode(bfs* owner, IntSetTree.Node* node, uint count)
     {
         eqw((void*)node);
     }
 
-    internal static unsafe void TouchNodeSlots(vz* slots, zy.Node** nodes)
+    internal static unsafe void TouchNodeSlots(vz* slots, IntSetTree.Node** nodes)
     {
     }
 
@@ -1314,7 +1314,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe List.Cursor2* InitCursorNode2(List.Cursor2* cursor, zy.Node* node, List* list)
+    internal static unsafe List.Cursor2* InitCursorNode2(List.Cursor2* cursor, IntSetTree.Node* node, List* list)
     {
         *(int*)cursor = 0;
         *(int*)((nint)cursor + 4) = (int)node;

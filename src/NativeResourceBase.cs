@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
-public abstract class NativeResourceBase : v2, IDisposable
+public abstract class NativeResourceBase : CommandResultBase, IDisposable
 {
     /// <summary>
     /// Maps integer keys to weak references, so an entry here does not keep its object alive.

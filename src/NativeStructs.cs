@@ -743,7 +743,7 @@ internal struct VariantValue
 {
 }
 
-internal struct a02
+internal struct DecimalColumn
 {
 }
 
@@ -766,7 +766,7 @@ internal struct a12
 {
 }
 
-internal struct a1b
+internal struct VarBinaryColumn
 {
 }
 
@@ -786,7 +786,7 @@ internal struct a2r
 {
 }
 
-internal struct a2x
+internal struct SqlVariantColumn
 {
 }
 
@@ -804,7 +804,7 @@ internal struct a49
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 84)]
-internal struct a4k
+internal struct VarCharValue
 {
 }
 
@@ -816,7 +816,7 @@ internal struct a5
 {
 }
 
-internal struct a54
+internal struct MoneyColumn
 {
 }
 
@@ -843,7 +843,7 @@ internal struct a6i
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 80)]
-internal struct a6p
+internal struct FilesystemError
 {
     internal struct a
     {
@@ -851,7 +851,7 @@ internal struct a6p
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct a7c
+internal struct DateTimeValue
 {
 }
 
@@ -861,7 +861,7 @@ internal struct a7u
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 84)]
-internal struct a8k
+internal struct XmlValue
 {
 }
 
@@ -907,11 +907,11 @@ internal struct abq
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 16)]
-internal struct ac2
+internal struct UniqueIdentifierValue
 {
 }
 
-internal struct ac7
+internal struct NTextColumn
 {
 }
 
@@ -940,7 +940,7 @@ internal struct adx
 {
 }
 
-internal struct aef
+internal struct IntColumn
 {
 }
 
@@ -957,7 +957,7 @@ internal struct afl
 {
 }
 
-internal struct afn
+internal struct DateColumn
 {
 }
 
@@ -982,7 +982,7 @@ internal struct ahj
 {
 }
 
-internal struct ahs
+internal struct BigIntColumn
 {
 }
 
@@ -990,7 +990,7 @@ internal struct ahv
 {
 }
 
-internal struct aip
+internal struct DbNullColumn
 {
 }
 
@@ -1004,7 +1004,7 @@ internal struct ajq
 {
 }
 
-internal struct ajz
+internal struct XmlColumn
 {
 }
 
@@ -1018,7 +1018,7 @@ internal struct akc
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct akg
+internal struct ValueWriter
 {
 }
 
@@ -1033,7 +1033,7 @@ internal struct akx
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 84)]
-internal struct akz
+internal struct VarBinaryValue
 {
 }
 
@@ -1064,7 +1064,7 @@ internal struct an3
 {
 }
 
-internal struct an8
+internal struct FloatColumn
 {
 }
 
@@ -1076,7 +1076,7 @@ internal struct anj
 {
 }
 
-internal struct ans
+internal struct SmallDateTimeColumn
 {
 }
 
@@ -1096,7 +1096,7 @@ internal struct aph
 {
 }
 
-internal struct apk
+internal struct UdtColumn
 {
 }
 
@@ -1108,7 +1108,7 @@ internal struct apy
 {
 }
 
-internal struct aqa
+internal struct DateTime2Column
 {
 }
 
@@ -1126,25 +1126,25 @@ internal struct aqu
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct ar0
+internal struct ObjectHandleSlot
 {
 }
 
-internal struct arh
+internal struct TextColumn
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 84)]
-internal struct arn
+internal struct NVarCharValue
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 76)]
-internal struct arr
+internal struct ByteBuffer
 {
 }
 
-internal struct as3
+internal struct CharColumn
 {
 }
 
@@ -1183,7 +1183,7 @@ internal struct aua
 {
 }
 
-internal struct auf
+internal struct NVarCharColumn
 {
 }
 
@@ -1199,7 +1199,7 @@ internal struct av0
 {
 }
 
-internal struct av1
+internal struct NCharColumn
 {
 }
 
@@ -1211,7 +1211,7 @@ internal struct avy
 {
 }
 
-internal struct awb
+internal struct ImageColumn
 {
 }
 
@@ -1220,7 +1220,7 @@ internal struct awg
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 80)]
-internal struct awn
+internal struct XmlVariant
 {
     internal struct b
     {
@@ -1228,7 +1228,7 @@ internal struct awn
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 28)]
-internal struct ax8
+internal struct FilesystemPath
 {
 }
 
@@ -1241,7 +1241,7 @@ internal struct axx
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct ay4
+internal struct DbValueHandleSlot
 {
 }
 
@@ -1260,7 +1260,7 @@ internal struct az9
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 80)]
-internal struct azz
+internal struct VarBinaryVariant
 {
     internal struct c
     {
@@ -1275,7 +1275,7 @@ internal struct b9
 {
 }
 
-internal struct ba8
+internal struct SmallIntColumn
 {
 }
 
@@ -1300,7 +1300,7 @@ internal struct bbm
     }
 }
 
-internal struct bc2
+internal struct UniqueIdentifierColumn
 {
 }
 
@@ -1341,7 +1341,7 @@ internal struct bdm
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 32)]
-internal struct bdo
+internal struct VarCharVariant
 {
     internal struct b
     {
@@ -1392,7 +1392,7 @@ internal struct bgu
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 3)]
-internal struct bgy
+internal struct DateValue
 {
 }
 
@@ -1406,7 +1406,7 @@ internal struct bhn
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct bin
+internal struct MoneyValue
 {
 }
 
@@ -1418,7 +1418,7 @@ internal struct biw
 {
 }
 
-internal struct bj8
+internal struct BinaryColumn
 {
 }
 
@@ -1436,7 +1436,7 @@ internal struct bkd
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 136)]
-internal struct bkf
+internal struct ValueHandleTable
 {
 }
 
@@ -1459,7 +1459,7 @@ internal struct blx
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 9)]
-internal struct bmv
+internal struct DateTime2Value
 {
 }
 
@@ -1468,7 +1468,7 @@ internal struct bu
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 32)]
-internal struct bx
+internal struct NVarCharVariant
 {
     internal struct c
     {
@@ -1516,12 +1516,12 @@ internal struct e0
 {
 }
 
-internal struct e5
+internal struct TimeColumn
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct eb
+internal struct LanguageSupport
 {
 }
 
@@ -1551,7 +1551,7 @@ internal struct fh
 {
 }
 
-internal struct fm
+internal struct DateTimeColumn
 {
 }
 
@@ -1560,7 +1560,7 @@ internal struct fq
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct fr
+internal struct OutOfRowValueRef
 {
 }
 
@@ -1578,7 +1578,7 @@ internal struct gs
 {
 }
 
-internal struct gv
+internal struct RealColumn
 {
 }
 
@@ -1593,7 +1593,7 @@ internal struct gy
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 76)]
-internal struct h6
+internal struct SqlVariantValue
 {
 }
 
@@ -1601,7 +1601,7 @@ internal struct ha
 {
 }
 
-internal struct hv
+internal struct DateTimeOffsetColumn
 {
 }
 
@@ -1622,7 +1622,7 @@ internal struct iy
 {
 }
 
-internal struct jx
+internal struct BitColumn
 {
 }
 
@@ -1665,7 +1665,7 @@ internal struct mg
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 84)]
-internal struct mx
+internal struct UdtValue
 {
 }
 
@@ -1706,7 +1706,7 @@ internal struct qb
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 6)]
-internal struct qc
+internal struct TimeValue
 {
 }
 
@@ -1724,7 +1724,7 @@ internal struct sf
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct so
+internal struct SmallDateTimeValue
 {
 }
 
@@ -1749,11 +1749,11 @@ internal struct u8
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct uh
+internal struct StringHandleSlot
 {
 }
 
-internal struct uj
+internal struct NumericColumn
 {
 }
 
@@ -1772,7 +1772,7 @@ internal struct vj
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 11)]
-internal struct vu
+internal struct DateTimeOffsetValue
 {
 }
 
@@ -1785,7 +1785,7 @@ internal struct w2
 {
 }
 
-internal struct wu
+internal struct TimestampColumn
 {
 }
 
@@ -1793,7 +1793,7 @@ internal struct xb
 {
 }
 
-internal struct xg
+internal struct VarCharColumn
 {
 }
 
@@ -1810,20 +1810,20 @@ internal struct ye
 {
 }
 
-internal struct ym
+internal struct SmallMoneyColumn
 {
 }
 
-internal struct yt
+internal struct TinyIntColumn
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 76)]
-internal struct z0
+internal struct SystemError
 {
 }
 
-internal struct zy
+internal struct IntSetTree
 {
     [StructLayout(LayoutKind.Sequential, Size = 20)]
     internal struct Node

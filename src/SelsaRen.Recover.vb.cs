@@ -11,7 +11,7 @@ internal partial class Module1
 	/// at a fixed offset in handles. This one stores DBNull in the slot at 132. The int reads
 	/// assume 32-bit pointers and handles.
 	/// </summary>
-	internal static unsafe void ClearHandleTarget(bkf* handles, aip* source)
+	internal static unsafe void ClearHandleTarget(ValueHandleTable* handles, DbNullColumn* source)
 	{
 		object value = DBNull.Value;
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 132));
@@ -21,7 +21,7 @@ internal partial class Module1
 	/// <summary>
 	/// Boxes the eight-byte value at offset 16 as a long and stores it in the handle at offset 128.
 	/// </summary>
-	internal static unsafe void SetHandleInt64Target(bkf* handles, ahs* source)
+	internal static unsafe void SetHandleInt64Target(ValueHandleTable* handles, BigIntColumn* source)
 	{
 		object value = *(long*)((IntPtr)source + 16);
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 128));
@@ -32,7 +32,7 @@ internal partial class Module1
 	/// Wraps the native buffer at offset 16 in a stream, so the bytes are read through it rather
 	/// than copied here.
 	/// </summary>
-	internal static unsafe void SetHandleStreamBytes(bkf* handles, bj8* source)
+	internal static unsafe void SetHandleStreamBytes(ValueHandleTable* handles, BinaryColumn* source)
 	{
 		object value = new SqlBytes(new BinaryStream((NativeBuffer*)((IntPtr)source + 16)));
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 124));
@@ -42,7 +42,7 @@ internal partial class Module1
 	/// <summary>
 	/// Any nonzero byte counts as true, not only 1.
 	/// </summary>
-	internal static unsafe void SetHandleBoolTarget(bkf* handles, jx* source)
+	internal static unsafe void SetHandleBoolTarget(ValueHandleTable* handles, BitColumn* source)
 	{
 		object value = *(byte*)((IntPtr)source + 16) != 0;
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 120));
@@ -52,14 +52,14 @@ internal partial class Module1
 	/// <summary>
 	/// The helper b yields a tick count that becomes a TimeSpan, stored in the handle at offset 36.
 	/// </summary>
-	internal static unsafe void SetHandleTimeSpanTarget(bkf* handles, e5* source)
+	internal static unsafe void SetHandleTimeSpanTarget(ValueHandleTable* handles, TimeColumn* source)
 	{
-		object value = TimeSpan.FromTicks(b((qc*)((IntPtr)source + 16)));
+		object value = TimeSpan.FromTicks(b((TimeValue*)((IntPtr)source + 16)));
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 36));
 		handle.Target = value;
 	}
 
-	internal static unsafe void SetHandleStreamBytesDirect(bkf* handles, wu* source)
+	internal static unsafe void SetHandleStreamBytesDirect(ValueHandleTable* handles, TimestampColumn* source)
 	{
 		object value = new SqlBytes(new BinaryStream((NativeBuffer*)((IntPtr)source + 16)));
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 32));
@@ -71,7 +71,7 @@ internal partial class Module1
 	/// value held by the handle at offset 16; otherwise they are decoded from the native data at
 	/// offset 16 of the column.
 	/// </summary>
-	internal static unsafe void SetHandleStreamBytesConditional(bkf* handles, a1b* source)
+	internal static unsafe void SetHandleStreamBytesConditional(ValueHandleTable* handles, VarBinaryColumn* source)
 	{
 		if (*(byte*)((IntPtr)source + 96) != 0)
 		{
@@ -82,7 +82,7 @@ internal partial class Module1
 		}
 		else
 		{
-			object value = new SqlBytes(new BinaryStream(b((akz*)((IntPtr)source + 16))));
+			object value = new SqlBytes(new BinaryStream(b((VarBinaryValue*)((IntPtr)source + 16))));
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 20));
 			handle.Target = value;
 		}
@@ -91,7 +91,7 @@ internal partial class Module1
 	/// <summary>
 	/// For this type the buffer starts at offset 24, not 16 like the other stream setters.
 	/// </summary>
-	internal static unsafe void SetHandleStreamBytesOffset(bkf* handles, apk* source)
+	internal static unsafe void SetHandleStreamBytesOffset(ValueHandleTable* handles, UdtColumn* source)
 	{
 		object value = new SqlBytes(new BinaryStream((NativeBuffer*)((IntPtr)source + 24)));
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 12));
@@ -102,7 +102,7 @@ internal partial class Module1
 	/// Same two-way choice as SetHandleStreamBytesConditional, but reading the handle at offset 4
 	/// and producing SqlXml instead of SqlBytes.
 	/// </summary>
-	internal static unsafe void SetHandleSqlXmlConditional(bkf* handles, ajz* source)
+	internal static unsafe void SetHandleSqlXmlConditional(ValueHandleTable* handles, XmlColumn* source)
 	{
 		if (*(byte*)((IntPtr)source + 96) != 0)
 		{
@@ -113,7 +113,7 @@ internal partial class Module1
 		}
 		else
 		{
-			object value = new SqlXml(new BinaryStream((NativeBuffer*)epo((awn*)((IntPtr)source + 16))));
+			object value = new SqlXml(new BinaryStream((NativeBuffer*)epo((XmlVariant*)((IntPtr)source + 16))));
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 8));
 			handle.Target = value;
 		}
@@ -166,7 +166,7 @@ internal partial class Module1
 		return (ajq*)(*(int*)cursor);
 	}
 
-	internal static unsafe NativeRow* ReadD4Pointer(NativeBlock* block)
+	internal static unsafe NativeRow* ReadRowPointer(NativeBlock* block)
 	{
 		return (NativeRow*)(*(int*)block);
 	}
@@ -176,25 +176,25 @@ internal partial class Module1
 	/// outer column exposes at 96, since the inner structure starts at offset 16.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlagSetArn(arn* value)
+	internal static unsafe bool IsFlagSetNVarCharValue(NVarCharValue* value)
 	{
 		return *(byte*)((IntPtr)value + 80) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlagSetAkz(akz* value)
+	internal static unsafe bool IsFlagSetVarBinaryValue(VarBinaryValue* value)
 	{
 		return *(byte*)((IntPtr)value + 80) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlagSetA4k(a4k* value)
+	internal static unsafe bool IsFlagSetVarCharValue(VarCharValue* value)
 	{
 		return *(byte*)((IntPtr)value + 80) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlagSetA8k(a8k* value)
+	internal static unsafe bool IsFlagSetXmlValue(XmlValue* value)
 	{
 		return *(byte*)((IntPtr)value + 80) != 0;
 	}
@@ -204,33 +204,33 @@ internal partial class Module1
 	/// fixed, the nullable check always returns false, and both data and value pointers point to
 	/// offset 16 of the column.
 	/// </summary>
-	internal static unsafe uint SizeAhs(ahs* column)
+	internal static unsafe uint SizeBigInt(BigIntColumn* column)
 	{
 		return 8u;
 	}
 
-	internal static unsafe uint AlignmentAhs(ahs* column)
+	internal static unsafe uint AlignmentBigInt(BigIntColumn* column)
 	{
 		return 8u;
 	}
 
-	internal static unsafe aly TypeCodeAhs(ahs* column)
+	internal static unsafe ColumnTypeCode TypeCodeBigInt(BigIntColumn* column)
 	{
-		return aly.BigInt;
+		return ColumnTypeCode.BigInt;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableAhs(ahs* column)
+	internal static unsafe bool IsNullableBigInt(BigIntColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerAhs(ahs* column)
+	internal static unsafe void* DataPointerBigInt(BigIntColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerAhs(ahs* column)
+	internal static unsafe void* ValuePointerBigInt(BigIntColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
@@ -239,157 +239,157 @@ internal partial class Module1
 	/// Variable-length binary; the length is the int stored at offset 16, which is also where the
 	/// data pointer points.
 	/// </summary>
-	internal static unsafe uint SizeBj8(bj8* column)
+	internal static unsafe uint SizeBinary(BinaryColumn* column)
 	{
 		return (uint)(*(int*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentBj8(bj8* column)
+	internal static unsafe uint AlignmentBinary(BinaryColumn* column)
 	{
 		return (uint)(*(int*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeBj8(bj8* column)
+	internal static unsafe ColumnTypeCode TypeCodeBinary(BinaryColumn* column)
 	{
-		return aly.Binary;
+		return ColumnTypeCode.Binary;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableBj8(bj8* column)
+	internal static unsafe bool IsNullableBinary(BinaryColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerBj8(bj8* column)
+	internal static unsafe void* DataPointerBinary(BinaryColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerBj8(bj8* column)
+	internal static unsafe void* ValuePointerBinary(BinaryColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeJx(jx* column)
+	internal static unsafe uint SizeBit(BitColumn* column)
 	{
 		return 1u;
 	}
 
-	internal static unsafe uint AlignmentJx(jx* column)
+	internal static unsafe uint AlignmentBit(BitColumn* column)
 	{
 		return 1u;
 	}
 
-	internal static unsafe aly TypeCodeJx(jx* column)
+	internal static unsafe ColumnTypeCode TypeCodeBit(BitColumn* column)
 	{
-		return aly.Bit;
+		return ColumnTypeCode.Bit;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableJx(jx* column)
+	internal static unsafe bool IsNullableBit(BitColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerJx(jx* column)
+	internal static unsafe void* DataPointerBit(BitColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerJx(jx* column)
+	internal static unsafe void* ValuePointerBit(BitColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeAs3(as3* column)
+	internal static unsafe uint SizeChar(CharColumn* column)
 	{
 		return edm((NativeIterator*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentAs3(as3* column)
+	internal static unsafe uint AlignmentChar(CharColumn* column)
 	{
 		return edm((NativeIterator*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeAs3(as3* column)
+	internal static unsafe ColumnTypeCode TypeCodeChar(CharColumn* column)
 	{
-		return aly.Char;
+		return ColumnTypeCode.Char;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableAs3(as3* column)
+	internal static unsafe bool IsNullableChar(CharColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerAs3(as3* column)
+	internal static unsafe void* DataPointerChar(CharColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerAs3(as3* column)
+	internal static unsafe void* ValuePointerChar(CharColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeAfn(afn* column)
+	internal static unsafe uint SizeDate(DateColumn* column)
 	{
 		return 3u;
 	}
 
-	internal static unsafe uint AlignmentAfn(afn* column)
+	internal static unsafe uint AlignmentDate(DateColumn* column)
 	{
 		return 3u;
 	}
 
-	internal static unsafe aly TypeCodeAfn(afn* column)
+	internal static unsafe ColumnTypeCode TypeCodeDate(DateColumn* column)
 	{
-		return aly.Date;
+		return ColumnTypeCode.Date;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableAfn(afn* column)
+	internal static unsafe bool IsNullableDate(DateColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerAfn(afn* column)
+	internal static unsafe void* DataPointerDate(DateColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerAfn(afn* column)
+	internal static unsafe void* ValuePointerDate(DateColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeFm(fm* column)
+	internal static unsafe uint SizeDateTime(DateTimeColumn* column)
 	{
 		return 8u;
 	}
 
-	internal static unsafe uint AlignmentFm(fm* column)
+	internal static unsafe uint AlignmentDateTime(DateTimeColumn* column)
 	{
 		return 8u;
 	}
 
-	internal static unsafe aly TypeCodeFm(fm* column)
+	internal static unsafe ColumnTypeCode TypeCodeDateTime(DateTimeColumn* column)
 	{
-		return aly.DateTime;
+		return ColumnTypeCode.DateTime;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableFm(fm* column)
+	internal static unsafe bool IsNullableDateTime(DateTimeColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerFm(fm* column)
+	internal static unsafe void* DataPointerDateTime(DateTimeColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerFm(fm* column)
+	internal static unsafe void* ValuePointerDateTime(DateTimeColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
@@ -398,37 +398,37 @@ internal partial class Module1
 	/// Size is a time part chosen by the scale byte plus three more bytes. Scale 0-2 uses 3 bytes,
 	/// 3-4 uses 4, 5 and above uses 5, so scale 7 gives 5 + 3 = 8.
 	/// </summary>
-	internal static unsafe uint SizeAqa(aqa* column)
+	internal static unsafe uint SizeDateTime2(DateTime2Column* column)
 	{
 		byte scale = *(byte*)((IntPtr)column + 19);
 		uint timeSize = scale < 3 ? 3u : (scale < 5 ? 4u : 5u);
 		return timeSize + 3u;
 	}
 
-	internal static unsafe uint AlignmentAqa(aqa* column)
+	internal static unsafe uint AlignmentDateTime2(DateTime2Column* column)
 	{
 		byte scale = *(byte*)((IntPtr)column + 19);
 		uint timeSize = scale < 3 ? 3u : (scale < 5 ? 4u : 5u);
 		return timeSize + 3u;
 	}
 
-	internal static unsafe aly TypeCodeAqa(aqa* column)
+	internal static unsafe ColumnTypeCode TypeCodeDateTime2(DateTime2Column* column)
 	{
-		return aly.DateTime2;
+		return ColumnTypeCode.DateTime2;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableAqa(aqa* column)
+	internal static unsafe bool IsNullableDateTime2(DateTime2Column* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerAqa(aqa* column)
+	internal static unsafe void* DataPointerDateTime2(DateTime2Column* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerAqa(aqa* column)
+	internal static unsafe void* ValuePointerDateTime2(DateTime2Column* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
@@ -437,37 +437,37 @@ internal partial class Module1
 	/// Same time part as SizeAqa plus five more bytes, so scale 7 gives 5 + 5 = 10 and scale 0
 	/// gives 3 + 5 = 8.
 	/// </summary>
-	internal static unsafe uint SizeHv(hv* column)
+	internal static unsafe uint SizeDateTimeOffset(DateTimeOffsetColumn* column)
 	{
 		byte scale = *(byte*)((IntPtr)column + 19);
 		uint timeSize = scale < 3 ? 3u : (scale < 5 ? 4u : 5u);
 		return timeSize + 5u;
 	}
 
-	internal static unsafe uint AlignmentHv(hv* column)
+	internal static unsafe uint AlignmentDateTimeOffset(DateTimeOffsetColumn* column)
 	{
 		byte scale = *(byte*)((IntPtr)column + 19);
 		uint timeSize = scale < 3 ? 3u : (scale < 5 ? 4u : 5u);
 		return timeSize + 5u;
 	}
 
-	internal static unsafe aly TypeCodeHv(hv* column)
+	internal static unsafe ColumnTypeCode TypeCodeDateTimeOffset(DateTimeOffsetColumn* column)
 	{
-		return aly.DateTimeOffset;
+		return ColumnTypeCode.DateTimeOffset;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableHv(hv* column)
+	internal static unsafe bool IsNullableDateTimeOffset(DateTimeOffsetColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerHv(hv* column)
+	internal static unsafe void* DataPointerDateTimeOffset(DateTimeOffsetColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerHv(hv* column)
+	internal static unsafe void* ValuePointerDateTimeOffset(DateTimeOffsetColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
@@ -475,81 +475,81 @@ internal partial class Module1
 	/// <summary>
 	/// The stored byte count comes from the int at offset 36, not from precision or scale.
 	/// </summary>
-	internal static unsafe uint SizeA02(a02* column)
+	internal static unsafe uint SizeDecimal(DecimalColumn* column)
 	{
 		return (uint)(*(int*)((IntPtr)column + 36));
 	}
 
-	internal static unsafe uint AlignmentA02(a02* column)
+	internal static unsafe uint AlignmentDecimal(DecimalColumn* column)
 	{
 		return (uint)(*(int*)((IntPtr)column + 36));
 	}
 
-	internal static unsafe aly TypeCodeA02(a02* column)
+	internal static unsafe ColumnTypeCode TypeCodeDecimal(DecimalColumn* column)
 	{
-		return aly.Decimal;
+		return ColumnTypeCode.Decimal;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableA02(a02* column)
+	internal static unsafe bool IsNullableDecimal(DecimalColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerA02(a02* column)
+	internal static unsafe void* DataPointerDecimal(DecimalColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerA02(a02* column)
+	internal static unsafe void* ValuePointerDecimal(DecimalColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeAn8(an8* column)
+	internal static unsafe uint SizeFloat(FloatColumn* column)
 	{
 		return 8u;
 	}
 
-	internal static unsafe uint AlignmentAn8(an8* column)
+	internal static unsafe uint AlignmentFloat(FloatColumn* column)
 	{
 		return 8u;
 	}
 
-	internal static unsafe aly TypeCodeAn8(an8* column)
+	internal static unsafe ColumnTypeCode TypeCodeFloat(FloatColumn* column)
 	{
-		return aly.Float;
+		return ColumnTypeCode.Float;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableAn8(an8* column)
+	internal static unsafe bool IsNullableFloat(FloatColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerAn8(an8* column)
+	internal static unsafe void* DataPointerFloat(FloatColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerAn8(an8* column)
+	internal static unsafe void* ValuePointerFloat(FloatColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeAwb(awb* column)
+	internal static unsafe uint SizeImage(ImageColumn* column)
 	{
-		return emo((akz*)((IntPtr)column + 16));
+		return emo((VarBinaryValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentAwb(awb* column)
+	internal static unsafe uint AlignmentImage(ImageColumn* column)
 	{
-		return emo((akz*)((IntPtr)column + 16));
+		return emo((VarBinaryValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeAwb(awb* column)
+	internal static unsafe ColumnTypeCode TypeCodeImage(ImageColumn* column)
 	{
-		return aly.Image;
+		return ColumnTypeCode.Image;
 	}
 
 	/// <summary>
@@ -557,369 +557,369 @@ internal partial class Module1
 	/// the same flag the conditional stream setters test.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlaggedAwb(awb* column)
+	internal static unsafe bool IsFlaggedImage(ImageColumn* column)
 	{
 		return *(byte*)((IntPtr)column + 96) != 0;
 	}
 
-	internal static unsafe void* DataPointerAwb(awb* column)
+	internal static unsafe void* DataPointerImage(ImageColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeAef(aef* column)
+	internal static unsafe uint SizeInt(IntColumn* column)
 	{
 		return 4u;
 	}
 
-	internal static unsafe uint AlignmentAef(aef* column)
+	internal static unsafe uint AlignmentInt(IntColumn* column)
 	{
 		return 4u;
 	}
 
-	internal static unsafe aly TypeCodeAef(aef* column)
+	internal static unsafe ColumnTypeCode TypeCodeInt(IntColumn* column)
 	{
-		return aly.Int;
+		return ColumnTypeCode.Int;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableAef(aef* column)
+	internal static unsafe bool IsNullableInt(IntColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerAef(aef* column)
+	internal static unsafe void* DataPointerInt(IntColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerAef(aef* column)
+	internal static unsafe void* ValuePointerInt(IntColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeA54(a54* column)
+	internal static unsafe uint SizeMoney(MoneyColumn* column)
 	{
 		return 8u;
 	}
 
-	internal static unsafe uint AlignmentA54(a54* column)
+	internal static unsafe uint AlignmentMoney(MoneyColumn* column)
 	{
 		return 8u;
 	}
 
-	internal static unsafe aly TypeCodeA54(a54* column)
+	internal static unsafe ColumnTypeCode TypeCodeMoney(MoneyColumn* column)
 	{
-		return aly.Money;
+		return ColumnTypeCode.Money;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableA54(a54* column)
+	internal static unsafe bool IsNullableMoney(MoneyColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerA54(a54* column)
+	internal static unsafe void* DataPointerMoney(MoneyColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerA54(a54* column)
+	internal static unsafe void* ValuePointerMoney(MoneyColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeAv1(av1* column)
+	internal static unsafe uint SizeNChar(NCharColumn* column)
 	{
 		return eko((NativeSequence*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentAv1(av1* column)
+	internal static unsafe uint AlignmentNChar(NCharColumn* column)
 	{
 		return eko((NativeSequence*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeAv1(av1* column)
+	internal static unsafe ColumnTypeCode TypeCodeNChar(NCharColumn* column)
 	{
-		return aly.NChar;
+		return ColumnTypeCode.NChar;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableAv1(av1* column)
+	internal static unsafe bool IsNullableNChar(NCharColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerAv1(av1* column)
+	internal static unsafe void* DataPointerNChar(NCharColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerAv1(av1* column)
+	internal static unsafe void* ValuePointerNChar(NCharColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeAc7(ac7* column)
+	internal static unsafe uint SizeNText(NTextColumn* column)
 	{
-		return emm((arn*)((IntPtr)column + 16));
+		return emm((NVarCharValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentAc7(ac7* column)
+	internal static unsafe uint AlignmentNText(NTextColumn* column)
 	{
-		return emm((arn*)((IntPtr)column + 16));
+		return emm((NVarCharValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeAc7(ac7* column)
+	internal static unsafe ColumnTypeCode TypeCodeNText(NTextColumn* column)
 	{
-		return aly.NText;
+		return ColumnTypeCode.NText;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlaggedAc7(ac7* column)
+	internal static unsafe bool IsFlaggedNText(NTextColumn* column)
 	{
 		return *(byte*)((IntPtr)column + 96) != 0;
 	}
 
-	internal static unsafe void* DataPointerAc7(ac7* column)
+	internal static unsafe void* DataPointerNText(NTextColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeUj(uj* column)
+	internal static unsafe uint SizeNumeric(NumericColumn* column)
 	{
 		return (uint)(*(int*)((IntPtr)column + 36));
 	}
 
-	internal static unsafe uint AlignmentUj(uj* column)
+	internal static unsafe uint AlignmentNumeric(NumericColumn* column)
 	{
 		return (uint)(*(int*)((IntPtr)column + 36));
 	}
 
-	internal static unsafe aly TypeCodeUj(uj* column)
+	internal static unsafe ColumnTypeCode TypeCodeNumeric(NumericColumn* column)
 	{
-		return aly.Numeric;
+		return ColumnTypeCode.Numeric;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableUj(uj* column)
+	internal static unsafe bool IsNullableNumeric(NumericColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerUj(uj* column)
+	internal static unsafe void* DataPointerNumeric(NumericColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerUj(uj* column)
+	internal static unsafe void* ValuePointerNumeric(NumericColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeAuf(auf* column)
+	internal static unsafe uint SizeNVarChar(NVarCharColumn* column)
 	{
-		return emm((arn*)((IntPtr)column + 16));
+		return emm((NVarCharValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentAuf(auf* column)
+	internal static unsafe uint AlignmentNVarChar(NVarCharColumn* column)
 	{
-		return emm((arn*)((IntPtr)column + 16));
+		return emm((NVarCharValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeAuf(auf* column)
+	internal static unsafe ColumnTypeCode TypeCodeNVarChar(NVarCharColumn* column)
 	{
-		return aly.NVarChar;
+		return ColumnTypeCode.NVarChar;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlaggedAuf(auf* column)
+	internal static unsafe bool IsFlaggedNVarChar(NVarCharColumn* column)
 	{
 		return *(byte*)((IntPtr)column + 96) != 0;
 	}
 
-	internal static unsafe void* DataPointerAuf(auf* column)
+	internal static unsafe void* DataPointerNVarChar(NVarCharColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeGv(gv* column)
+	internal static unsafe uint SizeReal(RealColumn* column)
 	{
 		return 4u;
 	}
 
-	internal static unsafe uint AlignmentGv(gv* column)
+	internal static unsafe uint AlignmentReal(RealColumn* column)
 	{
 		return 4u;
 	}
 
-	internal static unsafe aly TypeCodeGv(gv* column)
+	internal static unsafe ColumnTypeCode TypeCodeReal(RealColumn* column)
 	{
-		return aly.Real;
+		return ColumnTypeCode.Real;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableGv(gv* column)
+	internal static unsafe bool IsNullableReal(RealColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerGv(gv* column)
+	internal static unsafe void* DataPointerReal(RealColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerGv(gv* column)
+	internal static unsafe void* ValuePointerReal(RealColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeAns(ans* column)
+	internal static unsafe uint SizeSmallDateTime(SmallDateTimeColumn* column)
 	{
 		return 4u;
 	}
 
-	internal static unsafe uint AlignmentAns(ans* column)
+	internal static unsafe uint AlignmentSmallDateTime(SmallDateTimeColumn* column)
 	{
 		return 4u;
 	}
 
-	internal static unsafe aly TypeCodeAns(ans* column)
+	internal static unsafe ColumnTypeCode TypeCodeSmallDateTime(SmallDateTimeColumn* column)
 	{
-		return aly.SmallDateTime;
+		return ColumnTypeCode.SmallDateTime;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableAns(ans* column)
+	internal static unsafe bool IsNullableSmallDateTime(SmallDateTimeColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerAns(ans* column)
+	internal static unsafe void* DataPointerSmallDateTime(SmallDateTimeColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerAns(ans* column)
+	internal static unsafe void* ValuePointerSmallDateTime(SmallDateTimeColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeBa8(ba8* column)
+	internal static unsafe uint SizeSmallInt(SmallIntColumn* column)
 	{
 		return 2u;
 	}
 
-	internal static unsafe uint AlignmentBa8(ba8* column)
+	internal static unsafe uint AlignmentSmallInt(SmallIntColumn* column)
 	{
 		return 2u;
 	}
 
-	internal static unsafe aly TypeCodeBa8(ba8* column)
+	internal static unsafe ColumnTypeCode TypeCodeSmallInt(SmallIntColumn* column)
 	{
-		return aly.SmallInt;
+		return ColumnTypeCode.SmallInt;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableBa8(ba8* column)
+	internal static unsafe bool IsNullableSmallInt(SmallIntColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerBa8(ba8* column)
+	internal static unsafe void* DataPointerSmallInt(SmallIntColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerBa8(ba8* column)
+	internal static unsafe void* ValuePointerSmallInt(SmallIntColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeYm(ym* column)
+	internal static unsafe uint SizeSmallMoney(SmallMoneyColumn* column)
 	{
 		return 4u;
 	}
 
-	internal static unsafe uint AlignmentYm(ym* column)
+	internal static unsafe uint AlignmentSmallMoney(SmallMoneyColumn* column)
 	{
 		return 4u;
 	}
 
-	internal static unsafe aly TypeCodeYm(ym* column)
+	internal static unsafe ColumnTypeCode TypeCodeSmallMoney(SmallMoneyColumn* column)
 	{
-		return aly.SmallMoney;
+		return ColumnTypeCode.SmallMoney;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableYm(ym* column)
+	internal static unsafe bool IsNullableSmallMoney(SmallMoneyColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerYm(ym* column)
+	internal static unsafe void* DataPointerSmallMoney(SmallMoneyColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerYm(ym* column)
+	internal static unsafe void* ValuePointerSmallMoney(SmallMoneyColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeA2x(a2x* column)
+	internal static unsafe uint SizeSqlVariant(SqlVariantColumn* column)
 	{
-		return a((h6*)((IntPtr)column + 16));
+		return a((SqlVariantValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentA2x(a2x* column)
+	internal static unsafe uint AlignmentSqlVariant(SqlVariantColumn* column)
 	{
-		return a((h6*)((IntPtr)column + 16));
+		return a((SqlVariantValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeA2x(a2x* column)
+	internal static unsafe ColumnTypeCode TypeCodeSqlVariant(SqlVariantColumn* column)
 	{
-		return aly.SqlVariant;
+		return ColumnTypeCode.SqlVariant;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableA2x(a2x* column)
+	internal static unsafe bool IsNullableSqlVariant(SqlVariantColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerA2x(a2x* column)
+	internal static unsafe void* DataPointerSqlVariant(SqlVariantColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerA2x(a2x* column)
+	internal static unsafe void* ValuePointerSqlVariant(SqlVariantColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeArh(arh* column)
+	internal static unsafe uint SizeText(TextColumn* column)
 	{
-		return emq((a4k*)((IntPtr)column + 16));
+		return emq((VarCharValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentArh(arh* column)
+	internal static unsafe uint AlignmentText(TextColumn* column)
 	{
-		return emq((a4k*)((IntPtr)column + 16));
+		return emq((VarCharValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeArh(arh* column)
+	internal static unsafe ColumnTypeCode TypeCodeText(TextColumn* column)
 	{
-		return aly.Text;
+		return ColumnTypeCode.Text;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlaggedArh(arh* column)
+	internal static unsafe bool IsFlaggedText(TextColumn* column)
 	{
 		return *(byte*)((IntPtr)column + 96) != 0;
 	}
 
-	internal static unsafe void* DataPointerArh(arh* column)
+	internal static unsafe void* DataPointerText(TextColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
@@ -928,237 +928,237 @@ internal partial class Module1
 	/// Here the scale byte sits at offset 16, not 19, and the size is the time part alone: 3, 4 or
 	/// 5 bytes for scale 0-2, 3-4, or 5 and above.
 	/// </summary>
-	internal static unsafe uint SizeE5(e5* column)
+	internal static unsafe uint SizeTime(TimeColumn* column)
 	{
 		byte scale = *(byte*)((IntPtr)column + 16);
 		return scale < 3 ? 3u : (scale < 5 ? 4u : 5u);
 	}
 
-	internal static unsafe uint AlignmentE5(e5* column)
+	internal static unsafe uint AlignmentTime(TimeColumn* column)
 	{
 		byte scale = *(byte*)((IntPtr)column + 16);
 		return scale < 3 ? 3u : (scale < 5 ? 4u : 5u);
 	}
 
-	internal static unsafe aly TypeCodeE5(e5* column)
+	internal static unsafe ColumnTypeCode TypeCodeTime(TimeColumn* column)
 	{
-		return aly.Time;
+		return ColumnTypeCode.Time;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableE5(e5* column)
+	internal static unsafe bool IsNullableTime(TimeColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerE5(e5* column)
+	internal static unsafe void* DataPointerTime(TimeColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerE5(e5* column)
+	internal static unsafe void* ValuePointerTime(TimeColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeWu(wu* column)
+	internal static unsafe uint SizeTimestamp(TimestampColumn* column)
 	{
 		return (uint)(*(int*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentWu(wu* column)
+	internal static unsafe uint AlignmentTimestamp(TimestampColumn* column)
 	{
 		return (uint)(*(int*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeWu(wu* column)
+	internal static unsafe ColumnTypeCode TypeCodeTimestamp(TimestampColumn* column)
 	{
-		return aly.Timestamp;
+		return ColumnTypeCode.Timestamp;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableWu(wu* column)
+	internal static unsafe bool IsNullableTimestamp(TimestampColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerWu(wu* column)
+	internal static unsafe void* DataPointerTimestamp(TimestampColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerWu(wu* column)
+	internal static unsafe void* ValuePointerTimestamp(TimestampColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeYt(yt* column)
+	internal static unsafe uint SizeTinyInt(TinyIntColumn* column)
 	{
 		return 1u;
 	}
 
-	internal static unsafe uint AlignmentYt(yt* column)
+	internal static unsafe uint AlignmentTinyInt(TinyIntColumn* column)
 	{
 		return 1u;
 	}
 
-	internal static unsafe aly TypeCodeYt(yt* column)
+	internal static unsafe ColumnTypeCode TypeCodeTinyInt(TinyIntColumn* column)
 	{
-		return aly.TinyInt;
+		return ColumnTypeCode.TinyInt;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableYt(yt* column)
+	internal static unsafe bool IsNullableTinyInt(TinyIntColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerYt(yt* column)
+	internal static unsafe void* DataPointerTinyInt(TinyIntColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerYt(yt* column)
+	internal static unsafe void* ValuePointerTinyInt(TinyIntColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeBc2(bc2* column)
+	internal static unsafe uint SizeUniqueIdentifier(UniqueIdentifierColumn* column)
 	{
 		return 16u;
 	}
 
-	internal static unsafe uint AlignmentBc2(bc2* column)
+	internal static unsafe uint AlignmentUniqueIdentifier(UniqueIdentifierColumn* column)
 	{
 		return 16u;
 	}
 
-	internal static unsafe aly TypeCodeBc2(bc2* column)
+	internal static unsafe ColumnTypeCode TypeCodeUniqueIdentifier(UniqueIdentifierColumn* column)
 	{
-		return aly.UniqueIdentifier;
+		return ColumnTypeCode.UniqueIdentifier;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableBc2(bc2* column)
+	internal static unsafe bool IsNullableUniqueIdentifier(UniqueIdentifierColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerBc2(bc2* column)
+	internal static unsafe void* DataPointerUniqueIdentifier(UniqueIdentifierColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerBc2(bc2* column)
+	internal static unsafe void* ValuePointerUniqueIdentifier(UniqueIdentifierColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeA1b(a1b* column)
+	internal static unsafe uint SizeVarBinary(VarBinaryColumn* column)
 	{
-		return emo((akz*)((IntPtr)column + 16));
+		return emo((VarBinaryValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentA1b(a1b* column)
+	internal static unsafe uint AlignmentVarBinary(VarBinaryColumn* column)
 	{
-		return emo((akz*)((IntPtr)column + 16));
+		return emo((VarBinaryValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeA1b(a1b* column)
+	internal static unsafe ColumnTypeCode TypeCodeVarBinary(VarBinaryColumn* column)
 	{
-		return aly.VarBinary;
+		return ColumnTypeCode.VarBinary;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlaggedA1b(a1b* column)
+	internal static unsafe bool IsFlaggedVarBinary(VarBinaryColumn* column)
 	{
 		return *(byte*)((IntPtr)column + 96) != 0;
 	}
 
-	internal static unsafe void* DataPointerA1b(a1b* column)
+	internal static unsafe void* DataPointerVarBinary(VarBinaryColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeXg(xg* column)
+	internal static unsafe uint SizeVarChar(VarCharColumn* column)
 	{
-		return emq((a4k*)((IntPtr)column + 16));
+		return emq((VarCharValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentXg(xg* column)
+	internal static unsafe uint AlignmentVarChar(VarCharColumn* column)
 	{
-		return emq((a4k*)((IntPtr)column + 16));
+		return emq((VarCharValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeXg(xg* column)
+	internal static unsafe ColumnTypeCode TypeCodeVarChar(VarCharColumn* column)
 	{
-		return aly.VarChar;
+		return ColumnTypeCode.VarChar;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlaggedXg(xg* column)
+	internal static unsafe bool IsFlaggedVarChar(VarCharColumn* column)
 	{
 		return *(byte*)((IntPtr)column + 96) != 0;
 	}
 
-	internal static unsafe void* DataPointerXg(xg* column)
+	internal static unsafe void* DataPointerVarChar(VarCharColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeApk(apk* column)
+	internal static unsafe uint SizeUdt(UdtColumn* column)
 	{
-		return a((mx*)((IntPtr)column + 16));
+		return a((UdtValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentApk(apk* column)
+	internal static unsafe uint AlignmentUdt(UdtColumn* column)
 	{
-		return a((mx*)((IntPtr)column + 16));
+		return a((UdtValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeApk(apk* column)
+	internal static unsafe ColumnTypeCode TypeCodeUdt(UdtColumn* column)
 	{
-		return aly.Udt;
+		return ColumnTypeCode.Udt;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsNullableApk(apk* column)
+	internal static unsafe bool IsNullableUdt(UdtColumn* column)
 	{
 		return false;
 	}
 
-	internal static unsafe void* DataPointerApk(apk* column)
+	internal static unsafe void* DataPointerUdt(UdtColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe void* ValuePointerApk(apk* column)
+	internal static unsafe void* ValuePointerUdt(UdtColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
 
-	internal static unsafe uint SizeAjz(ajz* column)
+	internal static unsafe uint SizeXml(XmlColumn* column)
 	{
-		return ems((a8k*)((IntPtr)column + 16));
+		return ems((XmlValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe uint AlignmentAjz(ajz* column)
+	internal static unsafe uint AlignmentXml(XmlColumn* column)
 	{
-		return ems((a8k*)((IntPtr)column + 16));
+		return ems((XmlValue*)((IntPtr)column + 16));
 	}
 
-	internal static unsafe aly TypeCodeAjz(ajz* column)
+	internal static unsafe ColumnTypeCode TypeCodeXml(XmlColumn* column)
 	{
-		return aly.Xml;
+		return ColumnTypeCode.Xml;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsFlaggedAjz(ajz* column)
+	internal static unsafe bool IsFlaggedXml(XmlColumn* column)
 	{
 		return *(byte*)((IntPtr)column + 96) != 0;
 	}
 
-	internal static unsafe void* DataPointerAjz(ajz* column)
+	internal static unsafe void* DataPointerXml(XmlColumn* column)
 	{
 		return (void*)((IntPtr)column + 16);
 	}
@@ -1169,7 +1169,7 @@ internal partial class Module1
 	/// again.
 	/// </summary>
 	[DebuggerStepThrough]
-	internal static unsafe ay4* AllocateHandle4(ay4* slot)
+	internal static unsafe DbValueHandleSlot* AllocateDbValueHandle(DbValueHandleSlot* slot)
 	{
 		// The handle is allocated with a null target so the slot is valid before any value is
 		// stored in it.
@@ -1179,14 +1179,14 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal static unsafe void FreeHandle4(ay4* slot)
+	internal static unsafe void FreeDbValueHandle(DbValueHandleSlot* slot)
 	{
 		((GCHandle)(IntPtr)(*(int*)slot)).Free();
 		*(int*)slot = 0;
 	}
 
 	[DebuggerStepThrough]
-	internal static unsafe ay4* SetHandleTarget4(ay4* slot, DbValue target)
+	internal static unsafe DbValueHandleSlot* SetDbValueHandleTarget(DbValueHandleSlot* slot, DbValue target)
 	{
 		GCHandle handle = (GCHandle)(IntPtr)(*(int*)slot);
 		handle.Target = target;
@@ -1194,7 +1194,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal static unsafe ar0* AllocateHandleR0(ar0* slot)
+	internal static unsafe ObjectHandleSlot* AllocateObjectHandle(ObjectHandleSlot* slot)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)slot = (int)intPtr.ToPointer();
@@ -1202,28 +1202,28 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal static unsafe void FreeHandleR0(ar0* slot)
+	internal static unsafe void FreeObjectHandle(ObjectHandleSlot* slot)
 	{
 		((GCHandle)(IntPtr)(*(int*)slot)).Free();
 		*(int*)slot = 0;
 	}
 
 	[DebuggerStepThrough]
-	internal static unsafe ar0* SetHandleTargetR0(ar0* slot, object target)
+	internal static unsafe ObjectHandleSlot* SetObjectHandleTarget(ObjectHandleSlot* slot, object target)
 	{
 		GCHandle handle = (GCHandle)(IntPtr)(*(int*)slot);
 		handle.Target = target;
 		return slot;
 	}
 
-	internal static unsafe object GetHandleTargetR0(ar0* slot)
+	internal static unsafe object GetObjectHandleTarget(ObjectHandleSlot* slot)
 	{
 		return ((GCHandle)(IntPtr)(*(int*)slot)).Target;
 	}
 
-	internal static unsafe bkf* ReadBjoPointer(NativeCacheCore* cache)
+	internal static unsafe ValueHandleTable* ReadValueHandleTable(NativeCacheCore* cache)
 	{
-		return (bkf*)(*(int*)cache);
+		return (ValueHandleTable*)(*(int*)cache);
 	}
 
 	/// <summary>

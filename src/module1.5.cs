@@ -13,7 +13,7 @@ internal partial class Module1
     /// Returns the result of ebl on the same pointer, viewed as a NativeIterator.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool CheckFlag(ax8* state)
+    internal static unsafe bool CheckFlag(FilesystemPath* state)
     {
         return ebl((NativeIterator*)state);
     }
@@ -83,7 +83,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe ax8* CopyState(ax8* target, ax8* source)
+    internal static unsafe FilesystemPath* CopyState(FilesystemPath* target, FilesystemPath* source)
     {
         b((NativeIterator*)target, (NativeIterator*)source);
         return target;
@@ -94,23 +94,23 @@ internal partial class Module1
     /// returned. Otherwise the detail pointer is read from that word, and its parts at offsets 0,
     /// 28 and 56 are combined with the base text.
     /// </summary>
-    internal static unsafe sbyte* GetErrorText(a6p* error)
+    internal static unsafe sbyte* GetErrorText(FilesystemError* error)
     {
         if (*(int*)((nint)error + 76) == 0)
         {
-            return esz((z0*)error);
+            return esz((SystemError*)error);
         }
-        a6p.a* detail = (a6p.a*)*(int*)((nint)error + 76);
-        return a(esz((z0*)error), (ax8*)detail, (ax8*)((nint)detail + 28), (NativeIterator*)((nint)detail + 56));
+        FilesystemError.a* detail = (FilesystemError.a*)*(int*)((nint)error + 76);
+        return a(esz((SystemError*)error), (FilesystemPath*)detail, (FilesystemPath*)((nint)detail + 28), (NativeIterator*)((nint)detail + 56));
     }
 
     internal static unsafe sbyte* GetMessageText(aym* message)
     {
         if (*(int*)((nint)message + 76) == 0)
         {
-            return esz((z0*)message);
+            return esz((SystemError*)message);
         }
-        return esz((z0*)message);
+        return esz((SystemError*)message);
     }
 
     internal static unsafe sbyte* GetStringPtr(a5n* value)
@@ -266,7 +266,7 @@ internal partial class Module1
     /// <summary>
     /// Wraps the native file in a stream so SqlXml reads it as it goes, without copying it first.
     /// </summary>
-    internal static unsafe void SetXmlStream(akg* target, NativeFileHandle* file)
+    internal static unsafe void SetXmlStream(ValueWriter* target, NativeFileHandle* file)
     {
         SqlXml xml = new SqlXml(new BinaryStream(file));
         a(target, xml);
@@ -372,16 +372,16 @@ internal partial class Module1
         dgo = 0;
     }
 
-    internal static unsafe void ReportInitFailure(eb* module)
+    internal static unsafe void ReportInitFailure(LanguageSupport* module)
     {
-        SetHandleTarget((uh*)module, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         @as();
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void RegisterUnloadEvents(eb* module)
+    internal static unsafe void RegisterUnloadEvents(LanguageSupport* module)
     {
-        SetHandleTarget((uh*)module, "The C++ module failed to load during registration for the unload events.\n");
+        SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load during registration for the unload events.\n");
         a(new EventHandler(OnDomainUnload));
     }
 
@@ -431,7 +431,7 @@ internal partial class Module1
     /// </summary>
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void OnRegistrationError(eb* module, Exception error)
+    internal static unsafe void OnRegistrationError(LanguageSupport* module, Exception error)
     {
         try
         {
@@ -458,13 +458,13 @@ internal partial class Module1
     /// </summary>
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void RegisterModule(eb* module)
+    internal static unsafe void RegisterModule(LanguageSupport* module)
     {
         bool registered = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            SetHandleTarget((uh*)module, "The C++ module failed to load.\n");
+            SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
@@ -480,25 +480,25 @@ internal partial class Module1
         {
             if (registered)
                 OnRegistrationError(module, error);
-            a(GetHandleTarget((uh*)module), error);
+            a(GetHandleTarget((StringHandleSlot*)module), error);
         }
         catch
         {
             if (registered)
                 OnRegistrationError(module, null);
-            a(GetHandleTarget((uh*)module), null);
+            a(GetHandleTarget((StringHandleSlot*)module), null);
         }
     }
 
-    internal static unsafe eb* AllocHandleFor(eb* module)
+    internal static unsafe LanguageSupport* AllocHandleFor(LanguageSupport* module)
     {
-        AllocGCHandle((uh*)module);
+        AllocGCHandle((StringHandleSlot*)module);
         return module;
     }
 
-    internal static unsafe void FreeModuleHandle(eb* module)
+    internal static unsafe void FreeModuleHandle(LanguageSupport* module)
     {
-        FreeGCHandle((uh*)module);
+        FreeGCHandle((StringHandleSlot*)module);
     }
 
     /// <summary>
@@ -506,7 +506,7 @@ internal partial class Module1
     /// wide.
     /// </summary>
     [DebuggerStepThrough]
-    internal static unsafe uh* AllocGCHandle(uh* handle)
+    internal static unsafe StringHandleSlot* AllocGCHandle(StringHandleSlot* handle)
     {
         IntPtr pointer = GCHandle.ToIntPtr(GCHandle.Alloc(null));
         *(int*)handle = pointer.ToInt32();
@@ -518,7 +518,7 @@ internal partial class Module1
     /// handle.
     /// </summary>
     [DebuggerStepThrough]
-    internal static unsafe void FreeGCHandle(uh* handle)
+    internal static unsafe void FreeGCHandle(StringHandleSlot* handle)
     {
         IntPtr pointer = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)pointer;
@@ -531,7 +531,7 @@ internal partial class Module1
     /// GetHandleTarget.
     /// </summary>
     [DebuggerStepThrough]
-    internal static unsafe uh* SetHandleTarget(uh* handle, string target)
+    internal static unsafe StringHandleSlot* SetHandleTarget(StringHandleSlot* handle, string target)
     {
         IntPtr pointer = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)pointer;
@@ -539,7 +539,7 @@ internal partial class Module1
         return handle;
     }
 
-    internal static unsafe string GetHandleTarget(uh* handle)
+    internal static unsafe string GetHandleTarget(StringHandleSlot* handle)
     {
         IntPtr pointer = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)pointer;

@@ -2,7 +2,7 @@
 /// Base of the engine's resources: what the last command gave back. Only a data source has a
 /// command, so the base reports none.
 /// </summary>
-public abstract class v2
+public abstract class CommandResultBase
 {
     public virtual short ResultKind
     {

@@ -3,7 +3,7 @@ using System.Data;
 /// <summary>
 /// The SQL type of a decoded column, numbered as SqlDbType.
 /// </summary>
-internal enum aly : int
+internal enum ColumnTypeCode : int
 {
     BigInt = SqlDbType.BigInt,
     Binary = SqlDbType.Binary,
