@@ -174,7 +174,7 @@ internal partial class Module1
 	/// This copies rather than compares, and it returns the copy code without raising. The caller
 	/// must check for a negative value.
 	/// </summary>
-	internal unsafe static int CompareResult(CallResult* target, VariantValue* source)
+	internal unsafe static int TryCopyCallResult(CallResult* target, VariantValue* source)
 	{
 		return CopyVariant((VariantValue*)target, source);
 	}
@@ -283,17 +283,17 @@ internal partial class Module1
 		ReleaseToken((NativeToken*)target);
 	}
 
-	internal unsafe static void ReleaseA(ReleasableA* value)
+	internal unsafe static void ReleaseToken(ReleasableA* value)
 	{
 		ReleaseToken((NativeToken*)value);
 	}
 
-	internal unsafe static void ReleaseB(ReleasableB* value)
+	internal unsafe static void ReleaseToken(ReleasableB* value)
 	{
 		ReleaseToken((NativeToken*)value);
 	}
 
-	internal unsafe static void ReleaseC(ReleasableHandle* value)
+	internal unsafe static void ReleaseToken(ReleasableHandle* value)
 	{
 		ReleaseToken((NativeToken*)value);
 	}
@@ -401,7 +401,7 @@ internal partial class Module1
 		return slot;
 	}
 
-	internal unsafe static NativeResult* GetCursorFromBuffer(NativeCommand* command)
+	internal unsafe static NativeResult* GetCommandResult(NativeCommand* command)
 	{
 		return (NativeResult*)(*(int*)command);
 	}
@@ -715,7 +715,7 @@ internal partial class Module1
 		return (ConnectionManager.MessageHandler)((GCHandle)new IntPtr(*(int*)slot)).Target;
 	}
 
-	internal unsafe static void* ReleasePooledBlock(NativeSessionCore* core, uint flags)
+	internal unsafe static void* ReleaseSessionCoreWithFlags(NativeSessionCore* core, uint flags)
 	{
 		DestroySessionCore(core);
 		if ((flags & 1U) != 0U)
@@ -870,19 +870,19 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void ReleaseItemList(ItemList* list)
 	{
-		uint num = (uint)(*(int*)((byte*)list + 4));
-		if (num != 0)
+		uint start = (uint)(*(int*)((byte*)list + 4));
+		if (start != 0)
 		{
-			int num2 = *(int*)((byte*)list + 8);
-			ItemSlot* item = (ItemSlot*)num;
-			if ((int)item != num2)
+			int end = *(int*)((byte*)list + 8);
+			ItemSlot* item = (ItemSlot*)start;
+			if ((int)item != end)
 			{
 				do
 				{
 					DestroyItem(item);
 					item = (ItemSlot*)((byte*)item + 8);
 				}
-				while ((int)item != num2);
+				while ((int)item != end);
 			}
 			FreeMemory((void*)(*(int*)((byte*)list + 4)));
 		}
@@ -985,7 +985,7 @@ internal partial class Module1
 	/// The pool block is 2144 bytes. If construction throws, the raw block is freed and the
 	/// exception rethrown. A null allocation returns null without constructing.
 	/// </summary>
-	internal unsafe static ObjectPool* CreatePooledBlock()
+	internal unsafe static ObjectPool* NewObjectPool()
 	{
 		ObjectPool* ptr = (ObjectPool*)AllocateMemory(2144U);
 		try
@@ -1019,7 +1019,7 @@ internal partial class Module1
 		CopyMemory((void*)destination, destinationLength << 1, (void*)source, (uint)(count << 1));
 	}
 
-	internal static void ThrowInvalidOperation()
+	internal static void ThrowOutOfMemory()
 	{
 		IssueComError(-2147024882);
 	}
@@ -1045,7 +1045,7 @@ internal partial class Module1
 		return range;
 	}
 
-	internal unsafe static bool RangeKeyEquals(RangeRef* first, RangeRef* second)
+	internal unsafe static bool RangeKeyDiffers(RangeRef* first, RangeRef* second)
 	{
 		if (*(int*)first == 0 || *(int*)first != *(int*)second)
 		{

@@ -116,7 +116,7 @@ internal partial class Module1
 	/// 4, flag set only after a successful copy.
 	/// </summary>
 	[SpecialName]
-	internal unsafe static cp* CopyOptionalHandle(cp* target, cp* source)
+	internal unsafe static cp* CopyOptionalString(cp* target, cp* source)
 	{
 		*(sbyte*)target = 0;
 		byte hasValue = *(byte*)source;
@@ -148,7 +148,7 @@ internal partial class Module1
 	/// Safe to repeat: the flag is cleared after the payload is destroyed, and a cleared flag skips
 	/// the destroy.
 	/// </summary>
-	internal unsafe static void DisposeOptionalHandle(cp* value)
+	internal unsafe static void DisposeOptionalString(cp* value)
 	{
 		if (*(byte*)value != 0)
 		{
@@ -162,7 +162,7 @@ internal partial class Module1
 	/// values are mapped back, so 5 and -6 both give 5. The result is never negative, and
 	/// int.MinValue gives int.MaxValue without overflow.
 	/// </summary>
-	internal unsafe static int ReadBxIndex(NVarCharVariant* source)
+	internal unsafe static int ReadVariantIndex(NVarCharVariant* source)
 	{
 		int value = *(int*)source;
 		if (value < 0)
@@ -172,7 +172,7 @@ internal partial class Module1
 		return value;
 	}
 
-	internal unsafe static int ReadAzzIndex(VarBinaryVariant* source)
+	internal unsafe static int ReadVariantIndex(VarBinaryVariant* source)
 	{
 		int value = *(int*)source;
 		if (value < 0)
@@ -182,7 +182,7 @@ internal partial class Module1
 		return value;
 	}
 
-	internal unsafe static int ReadBdoIndex(VarCharVariant* source)
+	internal unsafe static int ReadVariantIndex(VarCharVariant* source)
 	{
 		int value = *(int*)source;
 		if (value < 0)
@@ -192,7 +192,7 @@ internal partial class Module1
 		return value;
 	}
 
-	internal unsafe static int ReadAwnIndex(XmlVariant* source)
+	internal unsafe static int ReadVariantIndex(XmlVariant* source)
 	{
 		int value = *(int*)source;
 		if (value < 0)
@@ -206,25 +206,25 @@ internal partial class Module1
 	/// Stores the low 32 bits of the source pointer's address, not the value it points to. This
 	/// keeps the whole address only in a 32-bit process.
 	/// </summary>
-	internal unsafe static af* SetAfFromBx(af* target, NVarCharVariant* source)
+	internal unsafe static af* InitVariantComparer(af* target, NVarCharVariant* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static sw* SetSwFromAzz(sw* target, VarBinaryVariant* source)
+	internal unsafe static sw* InitVariantComparer(sw* target, VarBinaryVariant* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static ab1* SetAb1FromBdo(ab1* target, VarCharVariant* source)
+	internal unsafe static ab1* InitVariantComparer(ab1* target, VarCharVariant* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static fa* SetFaFromAwn(fa* target, XmlVariant* source)
+	internal unsafe static fa* InitVariantComparer(fa* target, XmlVariant* source)
 	{
 		*(int*)target = (int)source;
 		return target;
@@ -234,7 +234,7 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static avy* ReturnAvy(avy* value)
+	internal unsafe static avy* PassThrough(avy* value)
 	{
 		return value;
 	}
@@ -243,7 +243,7 @@ internal partial class Module1
 	/// Builds the payload at offset 4 from source and then sets the flag. Any payload already in
 	/// target is not destroyed first, so target must be empty or its payload already released.
 	/// </summary>
-	internal unsafe static void AssignHandle(cp* target, NativeSequence* source)
+	internal unsafe static void AssignOptionalString(cp* target, NativeSequence* source)
 	{
 		void* storage = (byte*)target + 4;
 		bool constructed = false;
@@ -277,7 +277,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void SetBxValue(NVarCharVariant* target, int value)
+	internal unsafe static void SetVariantIndex(NVarCharVariant* target, int value)
 	{
 		*(int*)target = value;
 	}
@@ -285,47 +285,47 @@ internal partial class Module1
 	/// <summary>
 	/// A negative slot marks the complemented form that the Read...Index helpers decode.
 	/// </summary>
-	internal unsafe static bool IsBxNegative(NVarCharVariant* source)
+	internal unsafe static bool IsVariantBackup(NVarCharVariant* source)
 	{
 		return *(int*)source < 0;
 	}
 
-	internal unsafe static aha* ReturnAha(aha* value)
+	internal unsafe static aha* PassThrough(aha* value)
 	{
 		return value;
 	}
 
-	internal unsafe static void* AhaToVoidPointer(aha* value)
+	internal unsafe static void* AsVoidPointer(aha* value)
 	{
 		return value;
 	}
 
-	internal unsafe static void SetAzzValue(VarBinaryVariant* target, int value)
+	internal unsafe static void SetVariantIndex(VarBinaryVariant* target, int value)
 	{
 		*(int*)target = value;
 	}
 
-	internal unsafe static bool IsAzzNegative(VarBinaryVariant* source)
+	internal unsafe static bool IsVariantBackup(VarBinaryVariant* source)
 	{
 		return *(int*)source < 0;
 	}
 
-	internal unsafe static void SetBdoValue(VarCharVariant* target, int value)
+	internal unsafe static void SetVariantIndex(VarCharVariant* target, int value)
 	{
 		*(int*)target = value;
 	}
 
-	internal unsafe static bool IsBdoNegative(VarCharVariant* source)
+	internal unsafe static bool IsVariantBackup(VarCharVariant* source)
 	{
 		return *(int*)source < 0;
 	}
 
-	internal unsafe static void SetAwnValue(XmlVariant* target, int value)
+	internal unsafe static void SetVariantIndex(XmlVariant* target, int value)
 	{
 		*(int*)target = value;
 	}
 
-	internal unsafe static bool IsAwnNegative(XmlVariant* source)
+	internal unsafe static bool IsVariantBackup(XmlVariant* source)
 	{
 		return *(int*)source < 0;
 	}
@@ -334,7 +334,7 @@ internal partial class Module1
 	/// Destroys the payload and clears the flag without checking the flag first, so it must be
 	/// called only while a payload is present.
 	/// </summary>
-	internal unsafe static void ResetHandle(cp* target, Marker marker)
+	internal unsafe static void ResetOptionalString(cp* target, Marker marker)
 	{
 		ekn((NativeSequence*)((byte*)target + 4));
 		*(sbyte*)target = 0;
@@ -349,7 +349,7 @@ internal partial class Module1
 	/// The payload always starts 4 bytes past the flag byte, in the same layout used by the copy
 	/// and dispose helpers.
 	/// </summary>
-	internal unsafe static NativeSequence* GetHandleStorage(cp* value)
+	internal unsafe static NativeSequence* GetOptionalStringStorage(cp* value)
 	{
 		return (NativeSequence*)((byte*)value + 4);
 	}
@@ -364,27 +364,27 @@ internal partial class Module1
 		return value;
 	}
 
-	internal unsafe static void WriteBgy(ValueWriter* writer, DateValue* value)
+	internal unsafe static void WriteDate(ValueWriter* writer, DateValue* value)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteBmv(ValueWriter* writer, DateTime2Value* value)
+	internal unsafe static void WriteDateTime2(ValueWriter* writer, DateTime2Value* value)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteQc(ValueWriter* writer, TimeValue* value)
+	internal unsafe static void WriteTime(ValueWriter* writer, TimeValue* value)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteVu(ValueWriter* writer, DateTimeOffsetValue* value)
+	internal unsafe static void WriteDateTimeOffset(ValueWriter* writer, DateTimeOffsetValue* value)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteSo(ValueWriter* writer, SmallDateTimeValue* value)
+	internal unsafe static void WriteSmallDateTime(ValueWriter* writer, SmallDateTimeValue* value)
 	{
 		a(writer, value);
 	}
@@ -403,7 +403,7 @@ internal partial class Module1
 		a(writer, *(byte*)value != 0);
 	}
 
-	internal unsafe static void WriteBinRef(ValueWriter* writer, MoneyValue* value, cy* context)
+	internal unsafe static void WriteMoneyRef(ValueWriter* writer, MoneyValue* value, cy* context)
 	{
 		a(writer, value);
 	}
@@ -414,12 +414,12 @@ internal partial class Module1
 		a(writer, number);
 	}
 
-	internal unsafe static void WriteA7cRef(ValueWriter* writer, DateTimeValue* value, cy* context)
+	internal unsafe static void WriteDateTimeRef(ValueWriter* writer, DateTimeValue* value, cy* context)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static void WriteHandleRef(ValueWriter* writer, NativeSequence* value, cy* context)
+	internal unsafe static void WriteStringRef(ValueWriter* writer, NativeSequence* value, cy* context)
 	{
 		a(writer, value);
 	}
@@ -429,7 +429,7 @@ internal partial class Module1
 		a(writer, *value);
 	}
 
-	internal unsafe static void WriteAc2Ref(ValueWriter* writer, UniqueIdentifierValue* value, cy* context)
+	internal unsafe static void WriteGuidRef(ValueWriter* writer, UniqueIdentifierValue* value, cy* context)
 	{
 		a(writer, value);
 	}
@@ -443,7 +443,7 @@ internal partial class Module1
 		a(writer, number);
 	}
 
-	internal unsafe static void ReleaseAsa(asa* value)
+	internal unsafe static void ReleaseHeader(asa* value)
 	{
 		b((HeaderBlock*)value);
 	}
@@ -473,25 +473,25 @@ internal partial class Module1
 		return eqm((NativeIterator*)((byte*)source + 12));
 	}
 
-	internal unsafe static all* SetAllFromAf(all* target, af* source)
+	internal unsafe static all* InitEqualsVisitor(all* target, af* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static ku* SetKuFromSw(ku* target, sw* source)
+	internal unsafe static ku* InitEqualsVisitor(ku* target, sw* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static abq* SetAbqFromAb1(abq* target, ab1* source)
+	internal unsafe static abq* InitEqualsVisitor(abq* target, ab1* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static blx* SetBlxFromFa(blx* target, fa* source)
+	internal unsafe static blx* InitEqualsVisitor(blx* target, fa* source)
 	{
 		*(int*)target = (int)source;
 		return target;
@@ -513,182 +513,182 @@ internal partial class Module1
 		first[1] = tail;
 	}
 
-	internal unsafe static b2* ReturnB2ForD4(b2* target, NativeBlock* source)
+	internal unsafe static b2* PassThrough(b2* target, NativeBlock* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAhs(b2* target, BigIntColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, BigIntColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForBj8(b2* target, BinaryColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, BinaryColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForJx(b2* target, BitColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, BitColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAs3(b2* target, CharColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, CharColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAfn(b2* target, DateColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, DateColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForFm(b2* target, DateTimeColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, DateTimeColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAqa(b2* target, DateTime2Column* source)
+	internal unsafe static b2* PassThrough(b2* target, DateTime2Column* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForHv(b2* target, DateTimeOffsetColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, DateTimeOffsetColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForA02(b2* target, DecimalColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, DecimalColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAn8(b2* target, FloatColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, FloatColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static void WriteFrRef(ValueWriter* writer, OutOfRowValueRef* value, cy* context)
+	internal unsafe static void WriteLargeValueRef(ValueWriter* writer, OutOfRowValueRef* value, cy* context)
 	{
 		a(value, writer);
 	}
 
-	internal unsafe static b2* ReturnB2ForAwb(b2* target, ImageColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, ImageColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAef(b2* target, IntColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, IntColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForA54(b2* target, MoneyColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, MoneyColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAv1(b2* target, NCharColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, NCharColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAc7(b2* target, NTextColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, NTextColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForUj(b2* target, NumericColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, NumericColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAuf(b2* target, NVarCharColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, NVarCharColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForGv(b2* target, RealColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, RealColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForAns(b2* target, SmallDateTimeColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, SmallDateTimeColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForBa8(b2* target, SmallIntColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, SmallIntColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForYm(b2* target, SmallMoneyColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, SmallMoneyColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForA2x(b2* target, SqlVariantColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, SqlVariantColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForArh(b2* target, TextColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, TextColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForE5(b2* target, TimeColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, TimeColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForWu(b2* target, TimestampColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, TimestampColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForYt(b2* target, TinyIntColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, TinyIntColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForBc2(b2* target, UniqueIdentifierColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, UniqueIdentifierColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForA1b(b2* target, VarBinaryColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, VarBinaryColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForXg(b2* target, VarCharColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, VarCharColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForApk(b2* target, UdtColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, UdtColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static void WriteArrRef(ValueWriter* writer, ByteBuffer* value, cy* context)
+	internal unsafe static void WriteBinaryRef(ValueWriter* writer, ByteBuffer* value, cy* context)
 	{
 		a(writer, value);
 	}
 
-	internal unsafe static b2* ReturnB2ForAjz(b2* target, XmlColumn* source)
+	internal unsafe static b2* PassThrough(b2* target, XmlColumn* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForNativeCacheCore(b2* target, NativeCacheCore* source)
+	internal unsafe static b2* PassThrough(b2* target, NativeCacheCore* source)
 	{
 		return target;
 	}
 
-	internal unsafe static b2* ReturnB2ForBkf(b2* target, ValueHandleTable* source)
+	internal unsafe static b2* PassThrough(b2* target, ValueHandleTable* source)
 	{
 		return target;
 	}
@@ -696,7 +696,7 @@ internal partial class Module1
 	/// <summary>
 	/// Swaps the two pointers as 32-bit words, which is a full swap only in a 32-bit process.
 	/// </summary>
-	internal unsafe static void SwapAjqPointers(ajq** left, ajq** right)
+	internal unsafe static void SwapPointers(ajq** left, ajq** right)
 	{
 		int saved = *(int*)left;
 		*(int*)left = *(int*)right;
@@ -706,162 +706,162 @@ internal partial class Module1
 	/// <summary>
 	/// Always returns null, whatever item and allocator are passed.
 	/// </summary>
-	internal unsafe static void* NullRp(rp* item, al4* allocator)
+	internal unsafe static void* NullLookup(rp* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullRl(rl* item, al4* allocator)
+	internal unsafe static void* NullLookup(rl* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAnj(anj* item, al4* allocator)
+	internal unsafe static void* NullLookup(anj* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullBiw(biw* item, al4* allocator)
+	internal unsafe static void* NullLookup(biw* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAfl(afl* item, al4* allocator)
+	internal unsafe static void* NullLookup(afl* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullA4q(a4q* item, al4* allocator)
+	internal unsafe static void* NullLookup(a4q* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullXb(xb* item, al4* allocator)
+	internal unsafe static void* NullLookup(xb* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAxx(axx* item, al4* allocator)
+	internal unsafe static void* NullLookup(axx* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullBdd(bdd* item, al4* allocator)
+	internal unsafe static void* NullLookup(bdd* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullApa(apa* item, al4* allocator)
+	internal unsafe static void* NullLookup(apa* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullIj(ij* item, al4* allocator)
+	internal unsafe static void* NullLookup(ij* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullA9g(a9g* item, al4* allocator)
+	internal unsafe static void* NullLookup(a9g* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAv4(av4* item, al4* allocator)
+	internal unsafe static void* NullLookup(av4* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAv0(av0* item, al4* allocator)
+	internal unsafe static void* NullLookup(av0* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAhj(ahj* item, al4* allocator)
+	internal unsafe static void* NullLookup(ahj* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullBgu(bgu* item, al4* allocator)
+	internal unsafe static void* NullLookup(bgu* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullXk(xk* item, al4* allocator)
+	internal unsafe static void* NullLookup(xk* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAph(aph* item, al4* allocator)
+	internal unsafe static void* NullLookup(aph* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullKl(kl* item, al4* allocator)
+	internal unsafe static void* NullLookup(kl* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullMg(mg* item, al4* allocator)
+	internal unsafe static void* NullLookup(mg* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAnc(anc* item, al4* allocator)
+	internal unsafe static void* NullLookup(anc* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullBja(bja* item, al4* allocator)
+	internal unsafe static void* NullLookup(bja* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAfs(afs* item, al4* allocator)
+	internal unsafe static void* NullLookup(afs* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullA5o(a5o* item, al4* allocator)
+	internal unsafe static void* NullLookup(a5o* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullL3(l3* item, al4* allocator)
+	internal unsafe static void* NullLookup(l3* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAdx(adx* item, al4* allocator)
+	internal unsafe static void* NullLookup(adx* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAz9(az9* item, al4* allocator)
+	internal unsafe static void* NullLookup(az9* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAl5(al5* item, al4* allocator)
+	internal unsafe static void* NullLookup(al5* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullA2r(a2r* item, al4* allocator)
+	internal unsafe static void* NullLookup(a2r* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullFy(fy* item, al4* allocator)
+	internal unsafe static void* NullLookup(fy* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullAwg(awg* item, al4* allocator)
+	internal unsafe static void* NullLookup(awg* item, al4* allocator)
 	{
 		return null;
 	}
 
-	internal unsafe static void* NullBck(bck* item, al4* allocator)
+	internal unsafe static void* NullLookup(bck* item, al4* allocator)
 	{
 		return null;
 	}
@@ -871,12 +871,12 @@ internal partial class Module1
 	/// and only its destructor runs. A negative offset means storage holds a 32-bit pointer to the
 	/// object: it is destroyed and freed, and a null pointer is skipped.
 	/// </summary>
-	internal unsafe static void ReleaseBxCase(int offset, int state, id* frame, void* storage, Marker marker, NVarCharVariant.c kind, aun* context, a5j* tag)
+	internal unsafe static void DestroyVariantContent(int which, int alternative, id* frame, void* storage, Marker marker, NVarCharVariant.c kind, aun* context, a5j* tag)
 	{
-		switch (state)
+		switch (alternative)
 		{
 		case 0:
-			if (offset >= 0)
+			if (which >= 0)
 			{
 				ekn((NativeSequence*)storage);
 			}
@@ -891,7 +891,7 @@ internal partial class Module1
 			}
 			return;
 		case 1:
-			if (offset >= 0)
+			if (which >= 0)
 			{
 				elr((OutOfRowValueRef*)storage);
 			}
@@ -909,22 +909,22 @@ internal partial class Module1
 		// States 2 to 19 call the element release once for each remaining slot; state 2 gives 18
 		// calls and state 19 gives one. The final case call runs for every state not handled
 		// above.
-		if (state >= 2 && state <= 19)
+		if (alternative >= 2 && alternative <= 19)
 		{
-			for (int remaining = 20 - state; remaining > 0; remaining--)
+			for (int remaining = 20 - alternative; remaining > 0; remaining--)
 			{
-				ReleaseVoidValue(offset, frame, storage, (apy*)null, kind, 1);
+				ReleaseVoidValue(which, frame, storage, (apy*)null, kind, 1);
 			}
 		}
-		ReleaseVoidCase(offset, state, frame, storage, default(ah6), kind, null, null);
+		ReleaseVoidCase(which, alternative, frame, storage, default(ah6), kind, null, null);
 	}
 
-	internal unsafe static void ReleaseBdoCase(int offset, int state, id* frame, void* storage, Marker marker, VarCharVariant.b kind, aun* context, aqu* tag)
+	internal unsafe static void DestroyVariantContent(int which, int alternative, id* frame, void* storage, Marker marker, VarCharVariant.b kind, aun* context, aqu* tag)
 	{
-		switch (state)
+		switch (alternative)
 		{
 		case 0:
-			if (offset >= 0)
+			if (which >= 0)
 			{
 				emb((NativeIterator*)storage);
 			}
@@ -939,7 +939,7 @@ internal partial class Module1
 			}
 			return;
 		case 1:
-			if (offset >= 0)
+			if (which >= 0)
 			{
 				elr((OutOfRowValueRef*)storage);
 			}
@@ -954,22 +954,22 @@ internal partial class Module1
 			}
 			return;
 		}
-		if (state >= 2 && state <= 19)
+		if (alternative >= 2 && alternative <= 19)
 		{
-			for (int remaining = 20 - state; remaining > 0; remaining--)
+			for (int remaining = 20 - alternative; remaining > 0; remaining--)
 			{
-				ReleaseVoidValue(offset, frame, storage, (apy*)null, kind, 1);
+				ReleaseVoidValue(which, frame, storage, (apy*)null, kind, 1);
 			}
 		}
-		ReleaseVoidCase(offset, state, frame, storage, default(ah6), kind, null, null);
+		ReleaseVoidCase(which, alternative, frame, storage, default(ah6), kind, null, null);
 	}
 
-	internal unsafe static void ReleaseAwnCase(int offset, int state, id* frame, void* storage, Marker marker, XmlVariant.b kind, aun* context, c2* tag)
+	internal unsafe static void DestroyVariantContent(int which, int alternative, id* frame, void* storage, Marker marker, XmlVariant.b kind, aun* context, c2* tag)
 	{
-		switch (state)
+		switch (alternative)
 		{
 		case 0:
-			if (offset >= 0)
+			if (which >= 0)
 			{
 				elu((ByteBuffer*)storage);
 			}
@@ -984,7 +984,7 @@ internal partial class Module1
 			}
 			return;
 		case 1:
-			if (offset >= 0)
+			if (which >= 0)
 			{
 				elr((OutOfRowValueRef*)storage);
 			}
@@ -999,50 +999,50 @@ internal partial class Module1
 			}
 			return;
 		}
-		if (state >= 2 && state <= 19)
+		if (alternative >= 2 && alternative <= 19)
 		{
-			for (int remaining = 20 - state; remaining > 0; remaining--)
+			for (int remaining = 20 - alternative; remaining > 0; remaining--)
 			{
-				ReleaseVoidValue(offset, frame, storage, (apy*)null, kind, 1);
+				ReleaseVoidValue(which, frame, storage, (apy*)null, kind, 1);
 			}
 		}
-		ReleaseVoidCase(offset, state, frame, storage, default(ah6), kind, null, null);
+		ReleaseVoidCase(which, alternative, frame, storage, default(ah6), kind, null, null);
 	}
 
-	internal unsafe static iu* SetIuFromAcf(iu* target, acf* source)
+	internal unsafe static iu* StoreAddress(iu* target, acf* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static a8y* SetA8yFromAse(a8y* target, ase* source)
+	internal unsafe static a8y* StoreAddress(a8y* target, ase* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static fh* SetFhFromAhv(fh* target, ahv* source)
+	internal unsafe static fh* StoreAddress(fh* target, ahv* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static az1* SetAz1FromPl(az1* target, pl* source)
+	internal unsafe static az1* StoreAddress(az1* target, pl* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
-	internal unsafe static gy* SetGyFromAqi(gy* target, aqi* source)
+	internal unsafe static gy* StoreAddress(gy* target, aqi* source)
 	{
 		*(int*)target = (int)source;
 		return target;
 	}
 
 	/// <summary>
-	/// Same inline-or-pointer rule as the case 0 branch of ReleaseBxCase.
+	/// Same inline-or-pointer rule as the case 0 branch of DestroyVariantContent for an NVarCharVariant.
 	/// </summary>
-	internal unsafe static void ReleaseHandleValue(int offset, id* frame, void* storage, NativeSequence* tag, NVarCharVariant.c kind, int flag)
+	internal unsafe static void ReleaseWideStringValue(int offset, id* frame, void* storage, NativeSequence* tag, NVarCharVariant.c kind, int flag)
 	{
 		if (offset >= 0)
 		{
@@ -1057,7 +1057,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, NVarCharVariant.c kind, int flag)
+	internal unsafe static void ReleaseLargeValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, NVarCharVariant.c kind, int flag)
 	{
 		if (offset >= 0)
 		{
@@ -1086,14 +1086,14 @@ internal partial class Module1
 	/// Returns the result of the release for states 0 and 1, and false for every other state,
 	/// including states outside 0 to 19.
 	/// </summary>
-	internal unsafe static bool TryReleaseAll(int offset, int state, all* owner, void* storage, Marker marker, NVarCharVariant.c kind, aun* context, a5j* tag)
+	internal unsafe static bool VisitEquals(int which, int alternative, all* owner, void* storage, Marker marker, NVarCharVariant.c kind, aun* context, a5j* tag)
 	{
-		switch (state)
+		switch (alternative)
 		{
 		case 0:
-			return a(offset, owner, storage, 0, kind, 1);
+			return a(which, owner, storage, 0, kind, 1);
 		case 1:
-			return a(offset, owner, storage, 0, kind, 1);
+			return a(which, owner, storage, 0, kind, 1);
 		case 2:
 		case 3:
 		case 4:
@@ -1117,7 +1117,7 @@ internal partial class Module1
 		return false;
 	}
 
-	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, VarBinaryVariant.c kind, int flag)
+	internal unsafe static void ReleaseLargeValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, VarBinaryVariant.c kind, int flag)
 	{
 		if (offset >= 0)
 		{
@@ -1142,14 +1142,14 @@ internal partial class Module1
 		fi();
 	}
 
-	internal unsafe static bool TryReleaseKu(int offset, int state, ku* owner, void* storage, Marker marker, VarBinaryVariant.c kind, aun* context, biv* tag)
+	internal unsafe static bool VisitEquals(int which, int alternative, ku* owner, void* storage, Marker marker, VarBinaryVariant.c kind, aun* context, biv* tag)
 	{
-		switch (state)
+		switch (alternative)
 		{
 		case 0:
-			return a(offset, owner, storage, 0, kind, 1);
+			return a(which, owner, storage, 0, kind, 1);
 		case 1:
-			return a(offset, owner, storage, 0, kind, 1);
+			return a(which, owner, storage, 0, kind, 1);
 		case 2:
 		case 3:
 		case 4:
@@ -1173,7 +1173,7 @@ internal partial class Module1
 		return false;
 	}
 
-	internal unsafe static void ReleaseIteratorValue(int offset, id* frame, void* storage, NativeIterator* tag, VarCharVariant.b kind, int flag)
+	internal unsafe static void ReleaseNarrowStringValue(int offset, id* frame, void* storage, NativeIterator* tag, VarCharVariant.b kind, int flag)
 	{
 		if (offset >= 0)
 		{
@@ -1188,7 +1188,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, VarCharVariant.b kind, int flag)
+	internal unsafe static void ReleaseLargeValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, VarCharVariant.b kind, int flag)
 	{
 		if (offset >= 0)
 		{
@@ -1213,14 +1213,14 @@ internal partial class Module1
 		fi();
 	}
 
-	internal unsafe static bool TryReleaseAbq(int offset, int state, abq* owner, void* storage, Marker marker, VarCharVariant.b kind, aun* context, aqu* tag)
+	internal unsafe static bool VisitEquals(int which, int alternative, abq* owner, void* storage, Marker marker, VarCharVariant.b kind, aun* context, aqu* tag)
 	{
-		switch (state)
+		switch (alternative)
 		{
 		case 0:
-			return a(offset, owner, storage, 0, kind, 1);
+			return a(which, owner, storage, 0, kind, 1);
 		case 1:
-			return a(offset, owner, storage, 0, kind, 1);
+			return a(which, owner, storage, 0, kind, 1);
 		case 2:
 		case 3:
 		case 4:
@@ -1244,7 +1244,7 @@ internal partial class Module1
 		return false;
 	}
 
-	internal unsafe static void ReleaseArrValue(int offset, id* frame, void* storage, ByteBuffer* tag, XmlVariant.b kind, int flag)
+	internal unsafe static void ReleaseByteBufferValue(int offset, id* frame, void* storage, ByteBuffer* tag, XmlVariant.b kind, int flag)
 	{
 		if (offset >= 0)
 		{
@@ -1259,7 +1259,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseFrValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, XmlVariant.b kind, int flag)
+	internal unsafe static void ReleaseLargeValue(int offset, id* frame, void* storage, OutOfRowValueRef* tag, XmlVariant.b kind, int flag)
 	{
 		if (offset >= 0)
 		{
@@ -1284,14 +1284,14 @@ internal partial class Module1
 		fi();
 	}
 
-	internal unsafe static bool TryReleaseBlx(int offset, int state, blx* owner, void* storage, Marker marker, XmlVariant.b kind, aun* context, c2* tag)
+	internal unsafe static bool VisitEquals(int which, int alternative, blx* owner, void* storage, Marker marker, XmlVariant.b kind, aun* context, c2* tag)
 	{
-		switch (state)
+		switch (alternative)
 		{
 		case 0:
-			return a(offset, owner, storage, 0, kind, 1);
+			return a(which, owner, storage, 0, kind, 1);
 		case 1:
-			return a(offset, owner, storage, 0, kind, 1);
+			return a(which, owner, storage, 0, kind, 1);
 		case 2:
 		case 3:
 		case 4:

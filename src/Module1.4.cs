@@ -213,7 +213,7 @@ internal partial class Module1
         return cursor;
     }
 
-    internal static unsafe b2* PassThroughBbd(b2* value, bbd* other)
+    internal static unsafe b2* PassThrough(b2* value, bbd* other)
     {
         return value;
     }
@@ -378,27 +378,27 @@ internal partial class Module1
         return (nd*)(*(int*)owner);
     }
 
-    internal static unsafe an3* OffsetAn3(an3* value, int offset)
+    internal static unsafe an3* Offset(an3* value, int offset)
     {
         return value;
     }
 
-    internal static unsafe au4* OffsetAu4(au4* value, int offset)
+    internal static unsafe au4* Offset(au4* value, int offset)
     {
         return value;
     }
 
-    internal static unsafe bf4* OffsetBf4(bf4* value, int offset)
+    internal static unsafe bf4* Offset(bf4* value, int offset)
     {
         return value;
     }
 
-    internal static unsafe bfw* OffsetBfw(bfw* value, int offset)
+    internal static unsafe bfw* Offset(bfw* value, int offset)
     {
         return value;
     }
 
-    internal static unsafe aui* OffsetAui(aui* value, int offset)
+    internal static unsafe aui* Offset(aui* value, int offset)
     {
         return value;
     }
@@ -620,7 +620,7 @@ internal partial class Module1
     /// decided by the position at offset 4 alone.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool SameEdValues(ItemHandle* left, ItemHandle* right, apr* tag)
+    internal static unsafe bool ItemHandleEquals(ItemHandle* left, ItemHandle* right, apr* tag)
     {
         uint owner = (uint)(*(int*)left);
         if (owner == 0u || (int)owner != *(int*)right)
@@ -630,7 +630,7 @@ internal partial class Module1
         return *(int*)((nint)left + 4) == *(int*)((nint)right + 4);
     }
 
-    internal static unsafe void ReleaseEd(ItemHandle* handle, apr* tag)
+    internal static unsafe void ReleaseItemHandle(ItemHandle* handle, apr* tag)
     {
         DetachIterator((bfx.a*)handle);
     }
@@ -645,17 +645,17 @@ internal partial class Module1
     /// Detaches the iterator and returns the same pointer, so the call can be used inside an
     /// expression.
     /// </summary>
-    internal static unsafe bfx.a* PrepareBfxA(bfx.a* iterator)
+    internal static unsafe bfx.a* FinalizeCursor(bfx.a* iterator)
     {
         DetachIterator(iterator);
         return iterator;
     }
 
     /// <summary>
-    /// Same owner rule and position compare as SameEdValues.
+    /// Same owner rule and position compare as ItemHandleEquals.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool SameBfxAValues(bfx.a* left, bfx.a* right)
+    internal static unsafe bool CursorEquals(bfx.a* left, bfx.a* right)
     {
         uint owner = (uint)(*(int*)left);
         if (owner == 0u || (int)owner != *(int*)right)
@@ -665,7 +665,7 @@ internal partial class Module1
         return *(int*)((nint)left + 4) == *(int*)((nint)right + 4);
     }
 
-    internal static unsafe bf8* GetAtoValue(ato.a* node)
+    internal static unsafe bf8* NodeValueRef(ato.a* node)
     {
         return (bf8*)((nint)node + 12);
     }
@@ -673,7 +673,7 @@ internal partial class Module1
     /// <summary>
     /// A single byte at offset 25 of the node, separate from the value that starts at offset 12.
     /// </summary>
-    internal static unsafe sbyte* GetAtoNilFlag(ato.a* node)
+    internal static unsafe sbyte* NodeIsNilField(ato.a* node)
     {
         return (sbyte*)((nint)node + 25);
     }
@@ -681,17 +681,17 @@ internal partial class Module1
     /// <summary>
     /// Node link fields: offset 0, offset 4 and offset 8 each hold a node pointer.
     /// </summary>
-    internal static unsafe ato.a** GetAtoNext(ato.a* node)
+    internal static unsafe ato.a** NodeParentRef(ato.a* node)
     {
         return (ato.a**)((nint)node + 4);
     }
 
-    internal static unsafe ato.a** GetAtoPrev(ato.a* node)
+    internal static unsafe ato.a** NodeRightRef(ato.a* node)
     {
         return (ato.a**)((nint)node + 8);
     }
 
-    internal static unsafe ato.a** GetAtoHead(ato.a* node)
+    internal static unsafe ato.a** NodeLeftRef(ato.a* node)
     {
         return (ato.a**)node;
     }
@@ -726,7 +726,7 @@ internal partial class Module1
         return (bfx.a*)handle;
     }
 
-    internal static unsafe ot* OffsetOt(ot* value, int offset)
+    internal static unsafe ot* Offset(ot* value, int offset)
     {
         return value;
     }
@@ -750,7 +750,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The tree's field at offset 4, also returned by GetBfxRoot, becomes the iterator position.
+    /// The tree's field at offset 4, also returned by GetTreeHead, becomes the iterator position.
     /// </summary>
     internal static unsafe bfx.a* LinkBfxA(bfx* tree, bfx.a* iterator)
     {
@@ -759,7 +759,7 @@ internal partial class Module1
         return iterator;
     }
 
-    internal static unsafe ato.a** GetBfxRoot(bfx* tree)
+    internal static unsafe ato.a** GetTreeHead(bfx* tree)
     {
         return (ato.a**)(*(int*)((nint)tree + 4));
     }
@@ -786,7 +786,7 @@ internal partial class Module1
         return value;
     }
 
-    internal static unsafe void FreeBgzChars(bgz* owner, char* chars)
+    internal static unsafe void DeallocateChars(bgz* owner, char* chars)
     {
         FreeMemory((void*)chars);
     }
@@ -802,7 +802,7 @@ internal partial class Module1
         return (al9*)(*(int*)session);
     }
 
-    internal static unsafe NativeCell* IdentityA7t(NativeCell* cell)
+    internal static unsafe NativeCell* PassThrough(NativeCell* cell)
     {
         return cell;
     }
@@ -812,12 +812,12 @@ internal partial class Module1
         return IteratorCString((NativeIterator*)((nint)entry + 12));
     }
 
-    internal static unsafe b2* PassThroughVq(b2* value, NativeSessionCore* session)
+    internal static unsafe b2* PassThrough(b2* value, NativeSessionCore* session)
     {
         return value;
     }
 
-    internal static unsafe b2* PassThroughAl9(b2* value, al9* other)
+    internal static unsafe b2* PassThrough(b2* value, al9* other)
     {
         return value;
     }
@@ -836,7 +836,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void* NullA3vLookup(a3v* owner, al4* key)
+    internal static unsafe void* NullLookup(a3v* owner, al4* key)
     {
         return null;
     }
@@ -883,7 +883,7 @@ internal partial class Module1
     /// <summary>
     /// Registers CwCallback to run at process exit.
     /// </summary>
-    internal static unsafe void InvokeCwCallback()
+    internal static unsafe void RegisterCwCallback()
     {
         RegisterAtExit((delegate*<void>)(&CwCallback));
     }
@@ -976,13 +976,13 @@ internal partial class Module1
         return (void*)value;
     }
 
-    internal static unsafe bbm.a* InitBbmA(bbm.a* value)
+    internal static unsafe bbm.a* ConstructGcRoot(bbm.a* value)
     {
         ConstructDisposable((Disposable*)value);
         return value;
     }
 
-    internal static unsafe void ReleaseHandleRef(bbm.a* value)
+    internal static unsafe void DestroyGcRoot(bbm.a* value)
     {
         DestroyDisposable((Disposable*)value);
     }
@@ -998,7 +998,7 @@ internal partial class Module1
     /// begin counts as no elements. Returns true when at least one element is present.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsBdmEmpty(bdm* value)
+    internal static unsafe bool HasBdmElements(bdm* value)
     {
         uint first = (uint)(*(int*)((nint)value + 88 + 4));
         // (end - begin) >> 3 is the element count. Example: begin 0x2000 and end 0x2018 give 3.
@@ -1007,7 +1007,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HasNoBdmItems(bdm* value)
+    internal static unsafe bool IsBdmInt112Set(bdm* value)
     {
         // True when the int at offset 112 is non-zero.
         return *(int*)((nint)value + 112) != 0;
@@ -1126,7 +1126,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsAlEmpty(List* list)
+    internal static unsafe bool IsListEmpty(List* list)
     {
         return *(int*)((nint)list + 8) == 0;
     }
@@ -1226,7 +1226,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool SameEdValuesAd2(ItemHandle* left, ItemHandle* right, ad2* tag)
+    internal static unsafe bool ItemHandleEquals(ItemHandle* left, ItemHandle* right, ad2* tag)
     {
         uint owner = (uint)(*(int*)left);
         if (owner == 0u || (int)owner != *(int*)right)
@@ -1243,7 +1243,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool SameAkxValues(akx* left, akx* right)
+    internal static unsafe bool CursorEquals(akx* left, akx* right)
     {
         uint owner = (uint)(*(int*)left);
         if (owner == 0u || (int)owner != *(int*)right)
@@ -1272,7 +1272,7 @@ internal partial class Module1
     /// Positions the iterator at the container's begin pointer (offset 4). It is invalid when begin
     /// lies past end (offset 8).
     /// </summary>
-    internal static unsafe akx* InitAkxFromCxEnd(akx* iterator, cx* owner)
+    internal static unsafe akx* BeginIterator(akx* iterator, cx* owner)
     {
         cy* position = (cy*)(*(int*)((nint)owner + 4));
         *(int*)iterator = 0;
@@ -1289,7 +1289,7 @@ internal partial class Module1
     /// Positions the iterator at the container's end pointer (offset 8). It is invalid when begin
     /// (offset 4) lies past it.
     /// </summary>
-    internal static unsafe akx* InitAkxFromCxStart(akx* iterator, cx* owner)
+    internal static unsafe akx* EndIterator(akx* iterator, cx* owner)
     {
         cy* position = (cy*)(*(int*)((nint)owner + 8));
         *(int*)iterator = 0;
@@ -1307,7 +1307,7 @@ internal partial class Module1
         return (akx*)handle;
     }
 
-    internal static unsafe cx* OffsetCx(cx* value, int offset)
+    internal static unsafe cx* Offset(cx* value, int offset)
     {
         return value;
     }
@@ -1401,7 +1401,7 @@ internal partial class Module1
         return value;
     }
 
-    internal static unsafe void InvokeBhCallback()
+    internal static unsafe void RegisterBhCallback()
     {
         RegisterAtExit((delegate*<void>)(&BhCallback));
     }
@@ -1410,7 +1410,7 @@ internal partial class Module1
     /// Flag bit 0 set also releases the buffer's memory after it is destroyed. The pointer is
     /// returned either way.
     /// </summary>
-    internal static unsafe void* FreeXjWithFlags(NativeBuffer3* buffer, uint flags)
+    internal static unsafe void* FreeNativeBuffer3WithFlags(NativeBuffer3* buffer, uint flags)
     {
         DestroyNativeBuffer3(buffer);
         if ((flags & 1u) != 0u)
@@ -1423,7 +1423,7 @@ internal partial class Module1
     /// <summary>
     /// Both 4-byte fields are zeroed, giving an empty buffer.
     /// </summary>
-    internal static unsafe NativeBuffer3* ClearXj(NativeBuffer3* buffer)
+    internal static unsafe NativeBuffer3* ClearNativeBuffer3(NativeBuffer3* buffer)
     {
         *(int*)buffer = 0;
         *(int*)((nint)buffer + 4) = 0;
@@ -1434,7 +1434,7 @@ internal partial class Module1
     /// Exchanges both fields of two buffers, so each takes over the other's two pointers. Swapping
     /// a buffer with itself leaves it unchanged.
     /// </summary>
-    internal static unsafe void SwapXj(NativeBuffer3* left, NativeBuffer3* right)
+    internal static unsafe void SwapNativeBuffer3(NativeBuffer3* left, NativeBuffer3* right)
     {
         NativeCount* count = (NativeCount*)(*(int*)left);
         *(int*)left = *(int*)right;
@@ -1444,19 +1444,19 @@ internal partial class Module1
         *(int*)((nint)left + 4) = (int)slot;
     }
 
-    internal static unsafe void SwapAy8Pointers(NativeCount** left, NativeCount** right)
+    internal static unsafe void SwapPointers(NativeCount** left, NativeCount** right)
     {
         NativeCount* temp = *left;
         *left = *right;
         *right = temp;
     }
 
-    internal static unsafe b2* PassThroughXj(b2* value, NativeBuffer3* buffer)
+    internal static unsafe b2* PassThrough(b2* value, NativeBuffer3* buffer)
     {
         return value;
     }
 
-    internal static unsafe b2* PassThroughAy8(b2* value, NativeCount* count)
+    internal static unsafe b2* PassThrough(b2* value, NativeCount* count)
     {
         return value;
     }
@@ -1475,12 +1475,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void* NullVdLookup(vd* owner, al4* key)
+    internal static unsafe void* NullLookup(vd* owner, al4* key)
     {
         return null;
     }
 
-    internal static unsafe void FreeAy8(NativeCount* value)
+    internal static unsafe void FreeNativeCount(NativeCount* value)
     {
         if (value != null)
         {
@@ -1492,7 +1492,7 @@ internal partial class Module1
     /// <summary>
     /// Same bit 0 convention as the other WithFlags releases.
     /// </summary>
-    internal static unsafe void* FreeAy8WithFlags(NativeCount* value, uint flags)
+    internal static unsafe void* FreeNativeCountWithFlags(NativeCount* value, uint flags)
     {
         DestroyNativeCount(value);
         if ((flags & 1u) != 0u)
@@ -1545,19 +1545,19 @@ internal partial class Module1
     /// longer holds its earlier value.
     /// </summary>
     [SpecialName]
-    internal static unsafe ur* MoveUr(ur* target, ur* source)
+    internal static unsafe ur* MoveFlag(ur* target, ur* source)
     {
         *(byte*)target = *(byte*)source;
         *(sbyte*)source = 1;
         return target;
     }
 
-    internal static unsafe void SetUrTrue(ur* flag)
+    internal static unsafe void SetFlagTrue(ur* flag)
     {
         *(sbyte*)flag = 1;
     }
 
-    internal static unsafe void FreeAx8(FilesystemPath* value)
+    internal static unsafe void DestroyFilesystemPath(FilesystemPath* value)
     {
         DestroyNativeIterator((NativeIterator*)value);
     }

@@ -494,7 +494,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void CreateObjectPool()
 	{
-		objectPool = CreatePooledBlock();
+		objectPool = NewObjectPool();
 		objectPoolReleased = false;
 		RegisterNativeCallback();
 	}

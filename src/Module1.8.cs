@@ -774,7 +774,7 @@ internal partial class Module1
 	{
 		NVarCharVariant* left = (NVarCharVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
-		if (ReadBxIndex(left) == 0)
+		if (ReadVariantIndex(left) == 0)
 		{
 			return StringEquals(VariantContent(left), right, 2);
 		}
@@ -786,7 +786,7 @@ internal partial class Module1
 	{
 		VarBinaryVariant* left = (VarBinaryVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
-		if (ReadAzzIndex(left) == 0)
+		if (ReadVariantIndex(left) == 0)
 		{
 			return BufferEquals(VariantContent(left), right);
 		}
@@ -798,7 +798,7 @@ internal partial class Module1
 	{
 		VarCharVariant* left = (VarCharVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
-		if (ReadBdoIndex(left) == 0)
+		if (ReadVariantIndex(left) == 0)
 		{
 			return StringEquals(VariantContent(left), right, 1);
 		}
@@ -810,7 +810,7 @@ internal partial class Module1
 	{
 		XmlVariant* left = (XmlVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
-		if (ReadAwnIndex(left) == 0)
+		if (ReadVariantIndex(left) == 0)
 		{
 			return BufferEquals(VariantContent(left), right);
 		}

@@ -59,7 +59,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Exit handler registered by InvokeCwCallback: destroys the al7 singleton.
+    /// Exit handler registered by RegisterCwCallback: destroys the al7 singleton.
     /// </summary>
     internal static void CwCallback()
     {
@@ -67,7 +67,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Exit handler registered by InvokeBhCallback: frees the two error category objects and
+    /// Exit handler registered by RegisterBhCallback: frees the two error category objects and
     /// clears the startup values that refer to them.
     /// </summary>
     internal static unsafe void BhCallback()
@@ -361,7 +361,7 @@ internal partial class Module1
 
     internal static unsafe uint emo(VarBinaryValue* value)
     {
-        if (ReadAzzIndex((VarBinaryVariant*)value) != 0)
+        if (ReadVariantIndex((VarBinaryVariant*)value) != 0)
         {
             return 0u;
         }
@@ -370,7 +370,7 @@ internal partial class Module1
 
     internal static unsafe uint emq(VarCharValue* value)
     {
-        if (ReadBdoIndex((VarCharVariant*)value) != 0)
+        if (ReadVariantIndex((VarCharVariant*)value) != 0)
         {
             return 0u;
         }
@@ -379,7 +379,7 @@ internal partial class Module1
 
     internal static unsafe uint emm(NVarCharValue* value)
     {
-        if (ReadBxIndex((NVarCharVariant*)value) != 0)
+        if (ReadVariantIndex((NVarCharVariant*)value) != 0)
         {
             return 0u;
         }
@@ -388,7 +388,7 @@ internal partial class Module1
 
     internal static unsafe uint ems(XmlValue* value)
     {
-        if (ReadAwnIndex((XmlVariant*)value) != 0)
+        if (ReadVariantIndex((XmlVariant*)value) != 0)
         {
             return 0u;
         }
@@ -401,7 +401,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe NativeBuffer* b(VarBinaryValue* value)
     {
-        if (ReadAzzIndex((VarBinaryVariant*)value) != 0)
+        if (ReadVariantIndex((VarBinaryVariant*)value) != 0)
         {
             throw new InvalidOperationException("The binary value is not held in the row.");
         }
@@ -413,7 +413,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe NativeBuffer* epo(XmlVariant* value)
     {
-        if (ReadAwnIndex(value) != 0)
+        if (ReadVariantIndex(value) != 0)
         {
             throw new InvalidOperationException("The xml value is not held in the row.");
         }

@@ -139,7 +139,7 @@ internal partial class Module1
     /// the target ends at 1.
     /// </summary>
     [SpecialName]
-    internal static unsafe FlagCell* SwapFlagCell(FlagCell* target, FlagCell* source)
+    internal static unsafe FlagCell* MoveFlag(FlagCell* target, FlagCell* source)
     {
         *(byte*)target = *(byte*)source;
         *(sbyte*)source = 1;
@@ -315,52 +315,52 @@ internal partial class Module1
         return eqm((NativeIterator*)((nint)text + 12));
     }
 
-    internal static unsafe RawPointer* CellValue(NativeToken* token)
+    internal static unsafe RawPointer* GetTokenSession(NativeToken* token)
     {
         return (RawPointer*)*(int*)token;
     }
 
-    internal static unsafe iy* PassThroughIy(iy* value)
+    internal static unsafe iy* PassThrough(iy* value)
     {
         return value;
     }
 
-    internal static unsafe ha* PassThroughHa(ha* value)
+    internal static unsafe ha* PassThrough(ha* value)
     {
         return value;
     }
 
-    internal static unsafe a3d* PassThroughA3d(a3d* value)
+    internal static unsafe a3d* PassThrough(a3d* value)
     {
         return value;
     }
 
-    internal static unsafe cs* PassThroughCs(cs* value)
+    internal static unsafe cs* PassThrough(cs* value)
     {
         return value;
     }
 
-    internal static unsafe a23* PassThroughA23(a23* value)
+    internal static unsafe a23* PassThrough(a23* value)
     {
         return value;
     }
 
-    internal static unsafe aat* PassThroughAat(aat* value)
+    internal static unsafe aat* PassThrough(aat* value)
     {
         return value;
     }
 
-    internal static unsafe ne* PassThroughNe(ne* value)
+    internal static unsafe ne* PassThrough(ne* value)
     {
         return value;
     }
 
-    internal static unsafe d6* PassThroughD6(d6* value)
+    internal static unsafe d6* PassThrough(d6* value)
     {
         return value;
     }
 
-    internal static unsafe bbj* PassThroughBbj(bbj* value)
+    internal static unsafe bbj* PassThrough(bbj* value)
     {
         return value;
     }
@@ -369,7 +369,7 @@ internal partial class Module1
     /// A zero start means the table was never allocated, and it counts as 0. Otherwise the count is
     /// the byte span divided by 28, so a 56-byte span gives 2.
     /// </summary>
-    internal static unsafe uint TableCount28(NativeRecord2* table)
+    internal static unsafe uint CountTable28(NativeRecord2* table)
     {
         uint start = (uint)*(int*)((nint)table + 4);
         int count;
@@ -388,7 +388,7 @@ internal partial class Module1
     /// Runs the release step first. The memory itself is freed only when bit 0 of flags is set, and
     /// the pointer is returned either way.
     /// </summary>
-    internal static unsafe void* AllocateCell(NativeToken* token, uint flags)
+    internal static unsafe void* ReleaseTokenWithFlags(NativeToken* token, uint flags)
     {
         NativeToken.Release(token);
         if ((flags & 1u) != 0u)
@@ -399,10 +399,10 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same pattern as AllocateCell: release always runs, and the memory is freed only when flag
-    /// bit 0 is set.
+    /// Same pattern as ReleaseTokenWithFlags: release always runs, and the memory is freed only
+    /// when flag bit 0 is set.
     /// </summary>
-    internal static unsafe void* AllocateHandle3(NativeCounter* counter, uint flags)
+    internal static unsafe void* ReleaseCounterWithFlags(NativeCounter* counter, uint flags)
     {
         NativeCounter.Release(counter);
         if ((flags & 1u) != 0u)
@@ -440,7 +440,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe NativeMarker* CopyBerNoop(NativeMarker* target, NativeMarker* source)
+    internal static unsafe NativeMarker* CopyNativeMarker(NativeMarker* target, NativeMarker* source)
     {
         return target;
     }
@@ -449,7 +449,7 @@ internal partial class Module1
     /// The cursor position is read from the word at +4 and must not be past the word at +8. The
     /// owner is zeroed first, so if the check fails the cursor is left with no owner.
     /// </summary>
-    internal static unsafe Cursor76* CursorFromEnd76(Table76* table, Cursor76* cursor)
+    internal static unsafe Cursor76* BeginCursor76(Table76* table, Cursor76* cursor)
     {
         NativeBuffer* position = (NativeBuffer*)*(int*)((nint)table + 4);
         *(int*)cursor = 0;
@@ -466,7 +466,7 @@ internal partial class Module1
     /// The cursor position is read from the word at +8, and the check requires the word at +4 not
     /// to exceed it.
     /// </summary>
-    internal static unsafe Cursor76* CursorFromStart76(Table76* table, Cursor76* cursor)
+    internal static unsafe Cursor76* EndCursor76(Table76* table, Cursor76* cursor)
     {
         NativeBuffer* position = (NativeBuffer*)*(int*)((nint)table + 8);
         *(int*)cursor = 0;
@@ -616,17 +616,17 @@ internal partial class Module1
     /// <summary>
     /// The node fields are at fixed byte offsets: 0, 4, 8, 12 (count), 16 and 17.
     /// </summary>
-    internal static unsafe sbyte* NodeNameField(IntSetTree.Node* node)
+    internal static unsafe sbyte* NodeIsNilField(IntSetTree.Node* node)
     {
         return (sbyte*)((nint)node + 17);
     }
 
-    internal static unsafe IntSetTree.Node** NodeSelfRef(IntSetTree.Node* node)
+    internal static unsafe IntSetTree.Node** NodeLeftRef(IntSetTree.Node* node)
     {
         return (IntSetTree.Node**)node;
     }
 
-    internal static unsafe IntSetTree.Node** NodeChildRef(IntSetTree.Node* node)
+    internal static unsafe IntSetTree.Node** NodeRightRef(IntSetTree.Node* node)
     {
         return (IntSetTree.Node**)((nint)node + 8);
     }
@@ -644,7 +644,7 @@ internal partial class Module1
     /// <summary>
     /// Reads the pointer at +4 in the list, then points 4 bytes into the node it refers to.
     /// </summary>
-    internal static unsafe IntSetTree.Node** ListSlotRef(List* list)
+    internal static unsafe IntSetTree.Node** ListRootRef(List* list)
     {
         return (IntSetTree.Node**)(*(int*)((nint)list + 4) + 4);
     }
@@ -655,7 +655,7 @@ internal partial class Module1
         return frame;
     }
 
-    internal static unsafe void ReleaseNzSlot(nz* slot)
+    internal static unsafe void AddSlotReference(nz* slot)
     {
         ekr((int*)((nint)slot + 48));
     }
@@ -665,7 +665,7 @@ internal partial class Module1
     /// field 48 bytes into the pointed-to object.
     /// </summary>
     [SpecialName]
-    internal static unsafe ak1* CopyAk1(ak1* target, ak1* source)
+    internal static unsafe ak1* AssignHandle(ak1* target, ak1* source)
     {
         int value = *(int*)source;
         *(int*)target = value;
@@ -682,12 +682,12 @@ internal partial class Module1
         return target;
     }
 
-    internal static unsafe Handle4* Handle3Value(NativeCounter* counter)
+    internal static unsafe Handle4* GetCounterContext(NativeCounter* counter)
     {
         return (Handle4*)*(int*)counter;
     }
 
-    internal static unsafe Cursor32* CursorFromEnd32(Table32* table, Cursor32* cursor)
+    internal static unsafe Cursor32* BeginCursor32(Table32* table, Cursor32* cursor)
     {
         Bucket32* position = (Bucket32*)*(int*)((nint)table + 4);
         *(int*)cursor = 0;
@@ -700,7 +700,7 @@ internal partial class Module1
         return cursor;
     }
 
-    internal static unsafe Cursor32* CursorFromStart32(Table32* table, Cursor32* cursor)
+    internal static unsafe Cursor32* EndCursor32(Table32* table, Cursor32* cursor)
     {
         Bucket32* position = (Bucket32*)*(int*)((nint)table + 8);
         *(int*)cursor = 0;
@@ -774,18 +774,18 @@ internal partial class Module1
         *(int*)((nint)table + 12) = 0;
     }
 
-    internal static unsafe Box* BoxFromRegionQq(Box* box, NativeSlot* region)
+    internal static unsafe Box* BoxFromRegion32(Box* box, NativeSlot* region)
     {
         return box;
     }
 
     [SpecialName]
-    internal static unsafe NativeSlot* PassThroughRegionQq(NativeSlot* target, NativeSlot* source)
+    internal static unsafe NativeSlot* PassThroughRegion32(NativeSlot* target, NativeSlot* source)
     {
         return target;
     }
 
-    internal static unsafe Cursor32B* CursorFromEnd32B(Table32B* table, Cursor32B* cursor)
+    internal static unsafe Cursor32B* BeginCursor32B(Table32B* table, Cursor32B* cursor)
     {
         Slot32* position = (Slot32*)*(int*)((nint)table + 4);
         *(int*)cursor = 0;
@@ -798,7 +798,7 @@ internal partial class Module1
         return cursor;
     }
 
-    internal static unsafe Cursor32B* CursorFromStart32B(Table32B* table, Cursor32B* cursor)
+    internal static unsafe Cursor32B* EndCursor32B(Table32B* table, Cursor32B* cursor)
     {
         Slot32* position = (Slot32*)*(int*)((nint)table + 8);
         *(int*)cursor = 0;
@@ -877,7 +877,7 @@ internal partial class Module1
         return target;
     }
 
-    internal static unsafe Cursor28* CursorFromEnd28(NativeRecord2* table, Cursor28* cursor)
+    internal static unsafe Cursor28* BeginCursor28(NativeRecord2* table, Cursor28* cursor)
     {
         NativeSequence* position = (NativeSequence*)*(int*)((nint)table + 4);
         *(int*)cursor = 0;
@@ -890,7 +890,7 @@ internal partial class Module1
         return cursor;
     }
 
-    internal static unsafe Cursor28* CursorFromStart28(NativeRecord2* table, Cursor28* cursor)
+    internal static unsafe Cursor28* EndCursor28(NativeRecord2* table, Cursor28* cursor)
     {
         NativeSequence* position = (NativeSequence*)*(int*)((nint)table + 8);
         *(int*)cursor = 0;
@@ -949,7 +949,7 @@ internal partial class Module1
         return box;
     }
 
-    internal static unsafe CursorInt* CursorFromEndInt(TableInt* table, CursorInt* cursor)
+    internal static unsafe CursorInt* BeginCursorInt(TableInt* table, CursorInt* cursor)
     {
         int* position = (int*)*(int*)((nint)table + 4);
         *(int*)cursor = 0;
@@ -962,7 +962,7 @@ internal partial class Module1
         return cursor;
     }
 
-    internal static unsafe CursorInt* CursorFromStartInt(TableInt* table, CursorInt* cursor)
+    internal static unsafe CursorInt* EndCursorInt(TableInt* table, CursorInt* cursor)
     {
         int* position = (int*)*(int*)((nint)table + 8);
         *(int*)cursor = 0;
@@ -1166,17 +1166,17 @@ internal partial class Module1
         eqw((void*)block);
     }
 
-    internal static unsafe sbyte* NodeValueField(IntSetTree.Node* node)
+    internal static unsafe sbyte* NodeColorField(IntSetTree.Node* node)
     {
         return (sbyte*)((nint)node + 16);
     }
 
-    internal static unsafe IntSetTree.Node** NodeLinkRef(IntSetTree.Node* node)
+    internal static unsafe IntSetTree.Node** NodeParentRef(IntSetTree.Node* node)
     {
         return (IntSetTree.Node**)((nint)node + 4);
     }
 
-    internal static unsafe int* NodeCountField(IntSetTree.Node* node)
+    internal static unsafe int* NodeKeyField(IntSetTree.Node* node)
     {
         return (int*)((nint)node + 12);
     }
@@ -1204,7 +1204,7 @@ internal partial class Module1
         return (IntSetTree.Node**)*(int*)((nint)list + 4);
     }
 
-    internal static unsafe IntSetTree.Node** ListSecondSlot(List* list)
+    internal static unsafe IntSetTree.Node** ListRightSlot(List* list)
     {
         return (IntSetTree.Node**)(*(int*)((nint)list + 4) + 8);
     }
@@ -1224,13 +1224,13 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe void ReleaseG6Slot(g6* slot)
+    internal static unsafe void AddSlotReference(g6* slot)
     {
         ekr((int*)((nint)slot + 48));
     }
 
     [SpecialName]
-    internal static unsafe NativeLabel* PassThroughQn(NativeLabel* target, NativeLabel* source)
+    internal static unsafe NativeLabel* CopyNativeLabel(NativeLabel* target, NativeLabel* source)
     {
         return target;
     }
