@@ -97,7 +97,7 @@ internal partial class Module1
 		DestroyManagedBuffer(command);
 		if ((flags & 1U) != 0U)
 		{
-			FreeMemory((void*)command);
+			FreeMemory(command);
 		}
 		return command;
 	}
@@ -720,7 +720,7 @@ internal partial class Module1
 		DestroySessionCore(core);
 		if ((flags & 1U) != 0U)
 		{
-			FreeMemory((void*)core);
+			FreeMemory(core);
 		}
 		return core;
 	}

@@ -14,7 +14,7 @@ internal partial class Module1
         Bucket32* first = (Bucket32*)(*(int*)((nint)table + 4));
         *(int*)result = 0;
         // Unsigned compare of addresses; begin greater than end means the table is inconsistent.
-        if ((nuint)(nint)first > (uint)(*(int*)((nint)table + 8)))
+        if ((nuint)first > (uint)(*(int*)((nint)table + 8)))
         {
             InvalidParameter();
         }
@@ -36,7 +36,7 @@ internal partial class Module1
     internal static unsafe u8* CreateView(u8* view, Bucket32* position, Owner* owner)
     {
         *(int*)view = 0;
-        if (owner == null || (uint)(*(int*)((nint)owner + 4)) > (nuint)(nint)position || (nuint)(nint)position > (uint)(*(int*)((nint)owner + 8)))
+        if (owner == null || (uint)(*(int*)((nint)owner + 4)) > (nuint)position || (nuint)position > (uint)(*(int*)((nint)owner + 8)))
         {
             InvalidParameter();
         }
@@ -788,7 +788,7 @@ internal partial class Module1
 
     internal static unsafe void DeallocateChars(bgz* owner, char* chars)
     {
-        FreeMemory((void*)chars);
+        FreeMemory(chars);
     }
 
     internal static unsafe void FreeAkm(akm* value)
@@ -832,7 +832,7 @@ internal partial class Module1
         if (content != null)
         {
             DestroyAl9(content);
-            DeleteObject((void*)content);
+            DeleteObject(content);
         }
     }
 
@@ -846,7 +846,7 @@ internal partial class Module1
         if (value != null)
         {
             DestroyAl9(value);
-            DeleteObject((void*)value);
+            DeleteObject(value);
         }
     }
 
@@ -860,9 +860,9 @@ internal partial class Module1
         DestroyAl9(value);
         if ((flags & 1u) != 0u)
         {
-            DeleteObject((void*)value);
+            DeleteObject(value);
         }
-        return (void*)value;
+        return value;
     }
 
     internal static unsafe char* GetBc9Chars(bc9* value)
@@ -885,7 +885,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void RegisterCwCallback()
     {
-        RegisterAtExit((delegate*<void>)(&CwCallback));
+        RegisterAtExit(&CwCallback);
     }
 
     /// <summary>
@@ -909,7 +909,7 @@ internal partial class Module1
         if (singletonAl7 != null)
         {
             DestroyAl7(singletonAl7);
-            DeleteObject((void*)current);
+            DeleteObject(current);
         }
         // The field is nulled and the released flag set even when there was nothing to free. A
         // later GetSingletonAl7 checks only for null and will initialize again.
@@ -948,7 +948,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                DeleteObject((void*)memory);
+                DeleteObject(memory);
             }
         }
         return result;
@@ -959,7 +959,7 @@ internal partial class Module1
         if (value != null)
         {
             DestroyAl7(value);
-            DeleteObject((void*)value);
+            DeleteObject(value);
         }
     }
 
@@ -971,9 +971,9 @@ internal partial class Module1
         DestroyAl7(value);
         if ((flags & 1u) != 0u)
         {
-            DeleteObject((void*)value);
+            DeleteObject(value);
         }
-        return (void*)value;
+        return value;
     }
 
     internal static unsafe bbm.a* ConstructGcRoot(bbm.a* value)
@@ -1276,7 +1276,7 @@ internal partial class Module1
     {
         cy* position = (cy*)(*(int*)((nint)owner + 4));
         *(int*)iterator = 0;
-        if ((nuint)(nint)position > (uint)(*(int*)((nint)owner + 8)))
+        if ((nuint)position > (uint)(*(int*)((nint)owner + 8)))
         {
             InvalidParameter();
         }
@@ -1293,7 +1293,7 @@ internal partial class Module1
     {
         cy* position = (cy*)(*(int*)((nint)owner + 8));
         *(int*)iterator = 0;
-        if ((uint)(*(int*)((nint)owner + 4)) > (nuint)(nint)position)
+        if ((uint)(*(int*)((nint)owner + 4)) > (nuint)position)
         {
             InvalidParameter();
         }
@@ -1327,7 +1327,7 @@ internal partial class Module1
     {
         cy* position = (cy*)(*(int*)((nint)owner + 4));
         *(int*)iterator = 0;
-        if ((nuint)(nint)position > (uint)(*(int*)((nint)owner + 8)))
+        if ((nuint)position > (uint)(*(int*)((nint)owner + 8)))
         {
             InvalidParameter();
         }
@@ -1340,7 +1340,7 @@ internal partial class Module1
     {
         cy* position = (cy*)(*(int*)((nint)owner + 8));
         *(int*)iterator = 0;
-        if ((uint)(*(int*)((nint)owner + 4)) > (nuint)(nint)position)
+        if ((uint)(*(int*)((nint)owner + 4)) > (nuint)position)
         {
             InvalidParameter();
         }
@@ -1357,7 +1357,7 @@ internal partial class Module1
     {
         cy* position = (cy*)(*(int*)((nint)owner + 4));
         *(int*)iterator = 0;
-        if ((nuint)(nint)position > (uint)(*(int*)((nint)owner + 8)))
+        if ((nuint)position > (uint)(*(int*)((nint)owner + 8)))
         {
             InvalidParameter();
         }
@@ -1370,7 +1370,7 @@ internal partial class Module1
     {
         cy* position = (cy*)(*(int*)((nint)owner + 8));
         *(int*)iterator = 0;
-        if ((uint)(*(int*)((nint)owner + 4)) > (nuint)(nint)position)
+        if ((uint)(*(int*)((nint)owner + 4)) > (nuint)position)
         {
             InvalidParameter();
         }
@@ -1386,7 +1386,7 @@ internal partial class Module1
     internal static unsafe akx* InitAkxView(akx* iterator, cy* position, Owner* owner)
     {
         *(int*)iterator = 0;
-        if (owner == null || (uint)(*(int*)((nint)owner + 4)) > (nuint)(nint)position || (nuint)(nint)position > (uint)(*(int*)((nint)owner + 8)))
+        if (owner == null || (uint)(*(int*)((nint)owner + 4)) > (nuint)position || (nuint)position > (uint)(*(int*)((nint)owner + 8)))
         {
             InvalidParameter();
         }
@@ -1403,7 +1403,7 @@ internal partial class Module1
 
     internal static unsafe void RegisterBhCallback()
     {
-        RegisterAtExit((delegate*<void>)(&BhCallback));
+        RegisterAtExit(&BhCallback);
     }
 
     /// <summary>
@@ -1415,9 +1415,9 @@ internal partial class Module1
         DestroyNativeBuffer3(buffer);
         if ((flags & 1u) != 0u)
         {
-            DeleteObject((void*)buffer);
+            DeleteObject(buffer);
         }
-        return (void*)buffer;
+        return buffer;
     }
 
     /// <summary>
@@ -1471,7 +1471,7 @@ internal partial class Module1
         if (content != null)
         {
             DestroyNativeCount(content);
-            DeleteObject((void*)content);
+            DeleteObject(content);
         }
     }
 
@@ -1485,7 +1485,7 @@ internal partial class Module1
         if (value != null)
         {
             DestroyNativeCount(value);
-            DeleteObject((void*)value);
+            DeleteObject(value);
         }
     }
 
@@ -1497,9 +1497,9 @@ internal partial class Module1
         DestroyNativeCount(value);
         if ((flags & 1u) != 0u)
         {
-            DeleteObject((void*)value);
+            DeleteObject(value);
         }
-        return (void*)value;
+        return value;
     }
 
     /// <summary>

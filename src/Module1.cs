@@ -393,9 +393,9 @@ internal partial class Module1
         NativeToken.Release(token);
         if ((flags & 1u) != 0u)
         {
-            eqw((void*)token);
+            eqw(token);
         }
-        return (void*)token;
+        return token;
     }
 
     /// <summary>
@@ -407,9 +407,9 @@ internal partial class Module1
         NativeCounter.Release(counter);
         if ((flags & 1u) != 0u)
         {
-            eqw((void*)counter);
+            eqw(counter);
         }
-        return (void*)counter;
+        return counter;
     }
 
     /// <summary>
@@ -1107,7 +1107,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseBlock76(NativeStub* stub, NativeBuffer* block, uint count)
     {
-        eqw((void*)block);
+        eqw(block);
     }
 
     /// <summary>
@@ -1163,7 +1163,7 @@ internal partial class Module1
 
     internal static unsafe void ReleasePtrBlock(NativeGuard* guard, int* block, uint count)
     {
-        eqw((void*)block);
+        eqw(block);
     }
 
     internal static unsafe sbyte* NodeColorField(IntSetTree.Node* node)
@@ -1217,7 +1217,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseNode(bfs* owner, IntSetTree.Node* node, uint count)
     {
-        eqw((void*)node);
+        eqw(node);
     }
 
     internal static unsafe void TouchNodeSlots(vz* slots, IntSetTree.Node** nodes)
@@ -1237,7 +1237,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseBlock28(NativeCell* cell, NativeSequence* block, uint count)
     {
-        eqw((void*)block);
+        eqw(block);
     }
 
     internal static unsafe uint Table32MaxCount(Table32* table)
@@ -1261,7 +1261,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseBlock32(NativeSlot* slot, Bucket32* block, uint count)
     {
-        eqw((void*)block);
+        eqw(block);
     }
 
     internal static unsafe uint Table32BMaxCount(Table32B* table)
@@ -1281,7 +1281,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseBlock32B(NativeTicket* ticket, Slot32* block, uint count)
     {
-        eqw((void*)block);
+        eqw(block);
     }
 
     /// <summary>

@@ -113,7 +113,7 @@ internal partial class Module1
 		}
 		else
 		{
-			object value = new SqlXml(new BinaryStream((NativeBuffer*)epo((XmlVariant*)((IntPtr)source + 16))));
+			object value = new SqlXml(new BinaryStream(epo((XmlVariant*)((IntPtr)source + 16))));
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 8));
 			handle.Target = value;
 		}
@@ -136,7 +136,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool KeysEqual(HalfFloat* left, HalfFloat* right)
 	{
-		return (sbyte)((CompareHalf(left, right) == 0) ? 1 : 0) != 0;
+		return CompareHalf(left, right) == 0;
 	}
 
 	internal static unsafe aoz* IdentityAoz(aoz* value)
@@ -1235,9 +1235,9 @@ internal partial class Module1
 		a(cache);
 		if ((flags & 1u) != 0u)
 		{
-			eqw((void*)cache);
+			eqw(cache);
 		}
-		return (void*)cache;
+		return cache;
 	}
 
 	internal static unsafe uint ReadKeyValue(HalfFloat* key)
