@@ -40,9 +40,9 @@ public sealed partial class DbValue : DbObjectBase, IDisposable
 
     private static bool AreEqual(DbValue left, DbValue right)
     {
-        if ((object)left == null || (object)right == null)
+        if (left == null || right == null)
         {
-            return (object)left == (object)right;
+            return left == right;
         }
         if (left.isNull || right.isNull)
         {

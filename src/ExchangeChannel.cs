@@ -132,7 +132,7 @@ internal class ExchangeChannel<T0> : IDisposable
                 {
                     monitor.Wait();
                 }
-                while ((object)waitingConsumer == (object)consumer);
+                while (waitingConsumer == consumer);
             }
         }
     }
@@ -169,7 +169,7 @@ internal class ExchangeChannel<T0> : IDisposable
                 {
                     monitor.Wait();
                 }
-                while ((object)waitingProducer == (object)producer);
+                while (waitingProducer == producer);
             }
         }
     }

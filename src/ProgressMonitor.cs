@@ -83,7 +83,7 @@ public sealed partial class ProgressMonitor : IDisposable
     /// Synchronized accessors lock the instance while combining, so concurrent subscriptions are
     /// not lost.
     /// </summary>
-    public event ProgressMonitor.ProgressHandler ProgressChanged { [MethodImpl(MethodImplOptions.Synchronized)] add { progressHandler = (ProgressHandler)(object)Delegate.Combine(progressHandler, value); } [MethodImpl(MethodImplOptions.Synchronized)] remove { progressHandler = (ProgressHandler)(object)Delegate.Remove(progressHandler, value); } }
+    public event ProgressMonitor.ProgressHandler ProgressChanged { [MethodImpl(MethodImplOptions.Synchronized)] add { progressHandler = (ProgressHandler)Delegate.Combine(progressHandler, value); } [MethodImpl(MethodImplOptions.Synchronized)] remove { progressHandler = (ProgressHandler)Delegate.Remove(progressHandler, value); } }
 
     [SpecialName]
     protected void OnProgress(ProgressMonitor monitor, double share, ulong rows, uint source)
@@ -97,7 +97,7 @@ public sealed partial class ProgressMonitor : IDisposable
         }
     }
 
-    public event ProgressMonitor.CancelCheck CancelRequested { [MethodImpl(MethodImplOptions.Synchronized)] add { cancelCheck = (CancelCheck)(object)Delegate.Combine(cancelCheck, value); } [MethodImpl(MethodImplOptions.Synchronized)] remove { cancelCheck = (CancelCheck)(object)Delegate.Remove(cancelCheck, value); } }
+    public event ProgressMonitor.CancelCheck CancelRequested { [MethodImpl(MethodImplOptions.Synchronized)] add { cancelCheck = (CancelCheck)Delegate.Combine(cancelCheck, value); } [MethodImpl(MethodImplOptions.Synchronized)] remove { cancelCheck = (CancelCheck)Delegate.Remove(cancelCheck, value); } }
 
     [SpecialName]
     protected bool OnCancelRequested()
