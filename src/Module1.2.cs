@@ -163,7 +163,7 @@ internal partial class Module1
 		int num = CopyVariant((VariantValue*)target, (VariantValue*)source);
 		if (num < 0)
 		{
-			*(short*)target = 10;
+			*(short*)target = (short)VarEnum.VT_ERROR;
 			*(int*)((byte*)target + 8) = num;
 			IssueComError(num);
 		}
@@ -184,7 +184,7 @@ internal partial class Module1
 		int num = CopyVariant((VariantValue*)target, source);
 		if (num < 0)
 		{
-			*(short*)target = 10;
+			*(short*)target = (short)VarEnum.VT_ERROR;
 			*(int*)((byte*)target + 8) = num;
 			IssueComError(num);
 		}
