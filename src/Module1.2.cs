@@ -274,8 +274,7 @@ internal partial class Module1
 
 	internal unsafe static void DisposeReleaseHolder(ReleaseHolder* holder)
 	{
-		ReleaseTarget* target = (ReleaseTarget*)((byte*)holder + 8);
-		ReleaseToken((NativeToken*)target);
+		ReleaseToken((NativeToken*)((byte*)holder + 8));
 	}
 
 	internal unsafe static void ReleaseTarget(ReleaseTarget* target)
@@ -918,8 +917,7 @@ internal partial class Module1
 	internal unsafe static void ShutdownObjectPool()
 	{
 		ObjectPool* ptr = objectPool;
-		bool flag = objectPool != null;
-		if (flag)
+		if (objectPool != null)
 		{
 			DestroyObjectPool(objectPool);
 			FreeMemory(ptr);
@@ -950,7 +948,7 @@ internal partial class Module1
 	{
 		ItemSlot* ptr = (ItemSlot*)(*(int*)((byte*)list + 4));
 		*(int*)range = 0;
-		if (!((uint)ptr <= (uint)(*(int*)((byte*)list + 8))))
+		if ((uint)ptr > (uint)(*(int*)((byte*)list + 8)))
 		{
 			ReportInvalidIterator();
 		}
@@ -992,11 +990,9 @@ internal partial class Module1
 		{
 			if (ptr != null)
 			{
-				ObjectPool* result = ConstructObjectPool(ptr);
-				return result;
+				return ConstructObjectPool(ptr);
 			}
-			ObjectPool* result2 = null;
-			return result2;
+			return null;
 		}
 		catch
 		{
@@ -1051,8 +1047,7 @@ internal partial class Module1
 		{
 			ReportInvalidIterator();
 		}
-		// This returns true when the positions differ.
-		return !(*(int*)((byte*)first + 4) == *(int*)((byte*)second + 4));
+		return *(int*)((byte*)first + 4) != *(int*)((byte*)second + 4);
 	}
 
 	internal unsafe static void ReleaseObjectPool(ObjectPool* pool)

@@ -34,8 +34,7 @@ internal partial class Module1
 	{
 		*(sbyte*)target = 0;
 		// An empty source leaves target empty and never touches the payload area.
-		byte hasValue = *(byte*)source;
-		if (hasValue != 0)
+		if (*(byte*)source != 0)
 		{
 			void* storage = (byte*)target + 4;
 			bool constructed = false;
@@ -119,8 +118,7 @@ internal partial class Module1
 	internal unsafe static cp* CopyOptionalString(cp* target, cp* source)
 	{
 		*(sbyte*)target = 0;
-		byte hasValue = *(byte*)source;
-		if (hasValue != 0)
+		if (*(byte*)source != 0)
 		{
 			void* storage = (byte*)target + 4;
 			bool constructed = false;
@@ -410,8 +408,7 @@ internal partial class Module1
 
 	internal unsafe static void WriteIntRef(ValueWriter* writer, int* value, cy* context)
 	{
-		int number = *value;
-		a(writer, number);
+		a(writer, *value);
 	}
 
 	internal unsafe static void WriteDateTimeRef(ValueWriter* writer, DateTimeValue* value, cy* context)

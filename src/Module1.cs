@@ -535,8 +535,7 @@ internal partial class Module1
         uint start = (uint)*(int*)((nint)table + 4);
         if (start != 0u)
         {
-            k5 allocator = default(k5);
-            a((NativeBuffer*)start, (NativeBuffer*)*(int*)((nint)table + 8), (NativeStub*)table, allocator);
+            a((NativeBuffer*)start, (NativeBuffer*)*(int*)((nint)table + 8), (NativeStub*)table, default(k5));
             eqw((void*)*(int*)((nint)table + 4));
         }
         *(int*)((nint)table + 4) = 0;
@@ -1101,8 +1100,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseRange76(Table76* table, NativeBuffer* first, NativeBuffer* last)
     {
-        k5 allocator = default(k5);
-        a(first, last, (NativeStub*)table, allocator);
+        a(first, last, (NativeStub*)table, default(k5));
     }
 
     internal static unsafe void ReleaseBlock76(NativeStub* stub, NativeBuffer* block, uint count)
