@@ -132,7 +132,8 @@ public sealed partial class LogInstaller : IDisposable
     }
 
     /// <summary>
-    /// The name, password and domain are passed through unchanged to InstallWithLogon, after PrepareInstall.
+    /// The name, password and domain are passed through unchanged to InstallWithLogon, after
+    /// PrepareInstall.
     /// </summary>
     public void InstallComponentsWithServerLogon2(string name, string password, string domain)
     {

@@ -28,7 +28,7 @@ public sealed class LogReader : IDisposable
     /// </summary>
     private unsafe void FreeConfig()
     {
-        Module1.eqw((void*)config);
+        Module1.FreeHeapBlock((void*)config);
         config = null;
     }
 
@@ -179,7 +179,7 @@ public sealed class LogReader : IDisposable
     {
         if (disposing)
         {
-            Module1.eqw((void*)config);
+            Module1.FreeHeapBlock((void*)config);
             config = null;
         }
         else

@@ -44,7 +44,7 @@ internal partial class Module1
 				// target itself sits at an address of minus 4.
 				if (storage != null)
 				{
-					elw((NativeSequence*)storage, (NativeSequence*)((byte*)source + 4));
+					CopyConstructWideString((NativeSequence*)storage, (NativeSequence*)((byte*)source + 4));
 				}
 				constructed = true;
 			}
@@ -54,7 +54,7 @@ internal partial class Module1
 				// flag stays 0.
 				if (!constructed)
 				{
-					b(storage, storage);
+					PlacementDelete(storage, storage);
 				}
 			}
 			*(sbyte*)target = 1;
@@ -72,7 +72,7 @@ internal partial class Module1
 	{
 		if (*(byte*)value != 0)
 		{
-			ekn((NativeSequence*)((byte*)value + 4));
+			DestroyWideString((NativeSequence*)((byte*)value + 4));
 			*(sbyte*)value = 0;
 		}
 	}
@@ -126,7 +126,7 @@ internal partial class Module1
 			{
 				if (storage != null)
 				{
-					elw((NativeSequence*)storage, (NativeSequence*)((byte*)source + 4));
+					CopyConstructWideString((NativeSequence*)storage, (NativeSequence*)((byte*)source + 4));
 				}
 				constructed = true;
 			}
@@ -134,7 +134,7 @@ internal partial class Module1
 			{
 				if (!constructed)
 				{
-					b(storage, storage);
+					PlacementDelete(storage, storage);
 				}
 			}
 			*(sbyte*)target = 1;
@@ -150,7 +150,7 @@ internal partial class Module1
 	{
 		if (*(byte*)value != 0)
 		{
-			ekn((NativeSequence*)((byte*)value + 4));
+			DestroyWideString((NativeSequence*)((byte*)value + 4));
 			*(sbyte*)value = 0;
 		}
 	}
@@ -249,7 +249,7 @@ internal partial class Module1
 		{
 			if (storage != null)
 			{
-				elw((NativeSequence*)storage, source);
+				CopyConstructWideString((NativeSequence*)storage, source);
 			}
 			constructed = true;
 		}
@@ -257,7 +257,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				b(storage, storage);
+				PlacementDelete(storage, storage);
 			}
 		}
 		*(sbyte*)target = 1;
@@ -270,7 +270,7 @@ internal partial class Module1
 	{
 		if (*(byte*)value != 0)
 		{
-			ekn((NativeSequence*)((byte*)value + 4));
+			DestroyWideString((NativeSequence*)((byte*)value + 4));
 			*(sbyte*)value = 0;
 		}
 	}
@@ -334,7 +334,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void ResetOptionalString(cp* target, Marker marker)
 	{
-		ekn((NativeSequence*)((byte*)target + 4));
+		DestroyWideString((NativeSequence*)((byte*)target + 4));
 		*(sbyte*)target = 0;
 	}
 
@@ -364,27 +364,27 @@ internal partial class Module1
 
 	internal unsafe static void WriteDate(ValueWriter* writer, DateValue* value)
 	{
-		a(writer, value);
+		WriteValue(writer, value);
 	}
 
 	internal unsafe static void WriteDateTime2(ValueWriter* writer, DateTime2Value* value)
 	{
-		a(writer, value);
+		WriteValue(writer, value);
 	}
 
 	internal unsafe static void WriteTime(ValueWriter* writer, TimeValue* value)
 	{
-		a(writer, value);
+		WriteValue(writer, value);
 	}
 
 	internal unsafe static void WriteDateTimeOffset(ValueWriter* writer, DateTimeOffsetValue* value)
 	{
-		a(writer, value);
+		WriteValue(writer, value);
 	}
 
 	internal unsafe static void WriteSmallDateTime(ValueWriter* writer, SmallDateTimeValue* value)
 	{
-		a(writer, value);
+		WriteValue(writer, value);
 	}
 
 	/// <summary>
@@ -392,43 +392,43 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void WriteLongRef(ValueWriter* writer, long* value, cy* context)
 	{
-		a(writer, *value);
+		WriteValue(writer, *value);
 	}
 
 	internal unsafe static void WriteBoolRef(ValueWriter* writer, bool* value, cy* context)
 	{
 		// Treats any nonzero byte as true, not only 1.
-		a(writer, *(byte*)value != 0);
+		WriteValue(writer, *(byte*)value != 0);
 	}
 
 	internal unsafe static void WriteMoneyRef(ValueWriter* writer, MoneyValue* value, cy* context)
 	{
-		a(writer, value);
+		WriteValue(writer, value);
 	}
 
 	internal unsafe static void WriteIntRef(ValueWriter* writer, int* value, cy* context)
 	{
-		a(writer, *value);
+		WriteValue(writer, *value);
 	}
 
 	internal unsafe static void WriteDateTimeRef(ValueWriter* writer, DateTimeValue* value, cy* context)
 	{
-		a(writer, value);
+		WriteValue(writer, value);
 	}
 
 	internal unsafe static void WriteStringRef(ValueWriter* writer, NativeSequence* value, cy* context)
 	{
-		a(writer, value);
+		WriteValue(writer, value);
 	}
 
 	internal unsafe static void WriteShortRef(ValueWriter* writer, short* value, cy* context)
 	{
-		a(writer, *value);
+		WriteValue(writer, *value);
 	}
 
 	internal unsafe static void WriteGuidRef(ValueWriter* writer, UniqueIdentifierValue* value, cy* context)
 	{
-		a(writer, value);
+		WriteValue(writer, value);
 	}
 
 	/// <summary>
@@ -437,12 +437,12 @@ internal partial class Module1
 	internal unsafe static void WriteByteRef(ValueWriter* writer, byte* value, cy* context)
 	{
 		int number = (int)(*value);
-		a(writer, number);
+		WriteValue(writer, number);
 	}
 
 	internal unsafe static void ReleaseHeader(asa* value)
 	{
-		b((HeaderBlock*)value);
+		FreeSmallBuffer((HeaderBlock*)value);
 	}
 
 	/// <summary>
@@ -467,7 +467,7 @@ internal partial class Module1
 	internal unsafe static sbyte* GetAj2Buffer(aj2* source)
 	{
 		// The iterator this buffer is read from sits 12 bytes into source.
-		return eqm((NativeIterator*)((byte*)source + 12));
+		return GetCString((NativeIterator*)((byte*)source + 12));
 	}
 
 	internal unsafe static all* InitEqualsVisitor(all* target, af* source)
@@ -567,7 +567,7 @@ internal partial class Module1
 
 	internal unsafe static void WriteLargeValueRef(ValueWriter* writer, OutOfRowValueRef* value, cy* context)
 	{
-		a(value, writer);
+		WriteOutOfRowValue(value, writer);
 	}
 
 	internal unsafe static b2* PassThrough(b2* target, ImageColumn* source)
@@ -672,7 +672,7 @@ internal partial class Module1
 
 	internal unsafe static void WriteBinaryRef(ValueWriter* writer, ByteBuffer* value, cy* context)
 	{
-		a(writer, value);
+		WriteValue(writer, value);
 	}
 
 	internal unsafe static b2* PassThrough(b2* target, XmlColumn* source)
@@ -875,30 +875,30 @@ internal partial class Module1
 		case 0:
 			if (which >= 0)
 			{
-				ekn((NativeSequence*)storage);
+				DestroyWideString((NativeSequence*)storage);
 			}
 			else
 			{
 				NativeSequence* ptr = (NativeSequence*)(*(int*)storage);
 				if (ptr != null)
 				{
-					ekn(ptr);
-					eqw(ptr);
+					DestroyWideString(ptr);
+					FreeHeapBlock(ptr);
 				}
 			}
 			return;
 		case 1:
 			if (which >= 0)
 			{
-				elr((OutOfRowValueRef*)storage);
+				ReleaseOutOfRowValue((OutOfRowValueRef*)storage);
 			}
 			else
 			{
 				OutOfRowValueRef* ptr2 = (OutOfRowValueRef*)(*(int*)storage);
 				if (ptr2 != null)
 				{
-					elr(ptr2);
-					eqw(ptr2);
+					ReleaseOutOfRowValue(ptr2);
+					FreeHeapBlock(ptr2);
 				}
 			}
 			return;
@@ -923,30 +923,30 @@ internal partial class Module1
 		case 0:
 			if (which >= 0)
 			{
-				emb((NativeIterator*)storage);
+				DestroyString((NativeIterator*)storage);
 			}
 			else
 			{
 				NativeIterator* ptr = (NativeIterator*)(*(int*)storage);
 				if (ptr != null)
 				{
-					emb(ptr);
-					eqw(ptr);
+					DestroyString(ptr);
+					FreeHeapBlock(ptr);
 				}
 			}
 			return;
 		case 1:
 			if (which >= 0)
 			{
-				elr((OutOfRowValueRef*)storage);
+				ReleaseOutOfRowValue((OutOfRowValueRef*)storage);
 			}
 			else
 			{
 				OutOfRowValueRef* ptr2 = (OutOfRowValueRef*)(*(int*)storage);
 				if (ptr2 != null)
 				{
-					elr(ptr2);
-					eqw(ptr2);
+					ReleaseOutOfRowValue(ptr2);
+					FreeHeapBlock(ptr2);
 				}
 			}
 			return;
@@ -968,30 +968,30 @@ internal partial class Module1
 		case 0:
 			if (which >= 0)
 			{
-				elu((ByteBuffer*)storage);
+				DestroyByteBuffer((ByteBuffer*)storage);
 			}
 			else
 			{
 				ByteBuffer* ptr = (ByteBuffer*)(*(int*)storage);
 				if (ptr != null)
 				{
-					elu(ptr);
-					eqw(ptr);
+					DestroyByteBuffer(ptr);
+					FreeHeapBlock(ptr);
 				}
 			}
 			return;
 		case 1:
 			if (which >= 0)
 			{
-				elr((OutOfRowValueRef*)storage);
+				ReleaseOutOfRowValue((OutOfRowValueRef*)storage);
 			}
 			else
 			{
 				OutOfRowValueRef* ptr2 = (OutOfRowValueRef*)(*(int*)storage);
 				if (ptr2 != null)
 				{
-					elr(ptr2);
-					eqw(ptr2);
+					ReleaseOutOfRowValue(ptr2);
+					FreeHeapBlock(ptr2);
 				}
 			}
 			return;
@@ -1043,14 +1043,14 @@ internal partial class Module1
 	{
 		if (offset >= 0)
 		{
-			ekn((NativeSequence*)storage);
+			DestroyWideString((NativeSequence*)storage);
 			return;
 		}
 		NativeSequence* ptr = (NativeSequence*)(*(int*)storage);
 		if (ptr != null)
 		{
-			ekn(ptr);
-			eqw(ptr);
+			DestroyWideString(ptr);
+			FreeHeapBlock(ptr);
 		}
 	}
 
@@ -1058,25 +1058,25 @@ internal partial class Module1
 	{
 		if (offset >= 0)
 		{
-			elr((OutOfRowValueRef*)storage);
+			ReleaseOutOfRowValue((OutOfRowValueRef*)storage);
 			return;
 		}
 		OutOfRowValueRef* ptr = (OutOfRowValueRef*)(*(int*)storage);
 		if (ptr != null)
 		{
-			elr(ptr);
-			eqw(ptr);
+			ReleaseOutOfRowValue(ptr);
+			FreeHeapBlock(ptr);
 		}
 	}
 
 	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, NVarCharVariant.c kind, int flag)
 	{
-		fi();
+		ThrowInvalidVariant();
 	}
 
 	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, NVarCharVariant.c kind, bll* context, akc* tag)
 	{
-		fi();
+		ThrowInvalidVariant();
 	}
 
 	/// <summary>
@@ -1088,9 +1088,9 @@ internal partial class Module1
 		switch (alternative)
 		{
 		case 0:
-			return a(which, owner, storage, 0, kind, 1);
+			return VariantEquals(which, owner, storage, 0, kind, 1);
 		case 1:
-			return a(which, owner, storage, 0, kind, 1);
+			return VariantEquals(which, owner, storage, 0, kind, 1);
 		case 2:
 		case 3:
 		case 4:
@@ -1118,25 +1118,25 @@ internal partial class Module1
 	{
 		if (offset >= 0)
 		{
-			elr((OutOfRowValueRef*)storage);
+			ReleaseOutOfRowValue((OutOfRowValueRef*)storage);
 			return;
 		}
 		OutOfRowValueRef* ptr = (OutOfRowValueRef*)(*(int*)storage);
 		if (ptr != null)
 		{
-			elr(ptr);
-			eqw(ptr);
+			ReleaseOutOfRowValue(ptr);
+			FreeHeapBlock(ptr);
 		}
 	}
 
 	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, VarBinaryVariant.c kind, int flag)
 	{
-		fi();
+		ThrowInvalidVariant();
 	}
 
 	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, VarBinaryVariant.c kind, bll* context, akc* tag)
 	{
-		fi();
+		ThrowInvalidVariant();
 	}
 
 	internal unsafe static bool VisitEquals(int which, int alternative, ku* owner, void* storage, Marker marker, VarBinaryVariant.c kind, aun* context, biv* tag)
@@ -1144,9 +1144,9 @@ internal partial class Module1
 		switch (alternative)
 		{
 		case 0:
-			return a(which, owner, storage, 0, kind, 1);
+			return VariantEquals(which, owner, storage, 0, kind, 1);
 		case 1:
-			return a(which, owner, storage, 0, kind, 1);
+			return VariantEquals(which, owner, storage, 0, kind, 1);
 		case 2:
 		case 3:
 		case 4:
@@ -1174,14 +1174,14 @@ internal partial class Module1
 	{
 		if (offset >= 0)
 		{
-			emb((NativeIterator*)storage);
+			DestroyString((NativeIterator*)storage);
 			return;
 		}
 		NativeIterator* ptr = (NativeIterator*)(*(int*)storage);
 		if (ptr != null)
 		{
-			emb(ptr);
-			eqw(ptr);
+			DestroyString(ptr);
+			FreeHeapBlock(ptr);
 		}
 	}
 
@@ -1189,25 +1189,25 @@ internal partial class Module1
 	{
 		if (offset >= 0)
 		{
-			elr((OutOfRowValueRef*)storage);
+			ReleaseOutOfRowValue((OutOfRowValueRef*)storage);
 			return;
 		}
 		OutOfRowValueRef* ptr = (OutOfRowValueRef*)(*(int*)storage);
 		if (ptr != null)
 		{
-			elr(ptr);
-			eqw(ptr);
+			ReleaseOutOfRowValue(ptr);
+			FreeHeapBlock(ptr);
 		}
 	}
 
 	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, VarCharVariant.b kind, int flag)
 	{
-		fi();
+		ThrowInvalidVariant();
 	}
 
 	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, VarCharVariant.b kind, bll* context, akc* tag)
 	{
-		fi();
+		ThrowInvalidVariant();
 	}
 
 	internal unsafe static bool VisitEquals(int which, int alternative, abq* owner, void* storage, Marker marker, VarCharVariant.b kind, aun* context, aqu* tag)
@@ -1215,9 +1215,9 @@ internal partial class Module1
 		switch (alternative)
 		{
 		case 0:
-			return a(which, owner, storage, 0, kind, 1);
+			return VariantEquals(which, owner, storage, 0, kind, 1);
 		case 1:
-			return a(which, owner, storage, 0, kind, 1);
+			return VariantEquals(which, owner, storage, 0, kind, 1);
 		case 2:
 		case 3:
 		case 4:
@@ -1245,14 +1245,14 @@ internal partial class Module1
 	{
 		if (offset >= 0)
 		{
-			elu((ByteBuffer*)storage);
+			DestroyByteBuffer((ByteBuffer*)storage);
 			return;
 		}
 		ByteBuffer* ptr = (ByteBuffer*)(*(int*)storage);
 		if (ptr != null)
 		{
-			elu(ptr);
-			eqw(ptr);
+			DestroyByteBuffer(ptr);
+			FreeHeapBlock(ptr);
 		}
 	}
 
@@ -1260,25 +1260,25 @@ internal partial class Module1
 	{
 		if (offset >= 0)
 		{
-			elr((OutOfRowValueRef*)storage);
+			ReleaseOutOfRowValue((OutOfRowValueRef*)storage);
 			return;
 		}
 		OutOfRowValueRef* ptr = (OutOfRowValueRef*)(*(int*)storage);
 		if (ptr != null)
 		{
-			elr(ptr);
-			eqw(ptr);
+			ReleaseOutOfRowValue(ptr);
+			FreeHeapBlock(ptr);
 		}
 	}
 
 	internal unsafe static void ReleaseVoidValue(int offset, id* frame, void* storage, apy* tag, XmlVariant.b kind, int flag)
 	{
-		fi();
+		ThrowInvalidVariant();
 	}
 
 	internal unsafe static void ReleaseVoidCase(int offset, int state, id* frame, void* storage, ah6 marker, XmlVariant.b kind, bll* context, akc* tag)
 	{
-		fi();
+		ThrowInvalidVariant();
 	}
 
 	internal unsafe static bool VisitEquals(int which, int alternative, blx* owner, void* storage, Marker marker, XmlVariant.b kind, aun* context, c2* tag)
@@ -1286,9 +1286,9 @@ internal partial class Module1
 		switch (alternative)
 		{
 		case 0:
-			return a(which, owner, storage, 0, kind, 1);
+			return VariantEquals(which, owner, storage, 0, kind, 1);
 		case 1:
-			return a(which, owner, storage, 0, kind, 1);
+			return VariantEquals(which, owner, storage, 0, kind, 1);
 		case 2:
 		case 3:
 		case 4:

@@ -511,7 +511,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseGs(gs* value)
     {
-        ReleaseYe((ye*)value);
+        ReleaseExceptionMessage((ye*)value);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1403,7 +1403,7 @@ internal partial class Module1
 
     internal static unsafe void RegisterBhCallback()
     {
-        RegisterAtExit(&BhCallback);
+        RegisterAtExit(&FreeErrorCategories);
     }
 
     /// <summary>
@@ -1508,27 +1508,27 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void InitDf1()
     {
-        Df1Value = NewGValue();
+        Df1Value = GetGenericCategory();
     }
 
     internal static unsafe void InitDfz()
     {
-        DfzValue = NewHValue();
+        DfzValue = GetSystemCategory();
     }
 
     internal static unsafe void InitDfx()
     {
-        DfxValue = NewHValue();
+        DfxValue = GetSystemCategory();
     }
 
     internal static unsafe void InitDfv()
     {
-        DfvValue = NewHValue();
+        DfvValue = GetSystemCategory();
     }
 
     internal static unsafe void InitDft()
     {
-        DftValue = NewGValue();
+        DftValue = GetGenericCategory();
     }
 
     internal static unsafe int GetA7uValue(a7u* value)

@@ -4,15 +4,16 @@ using System.Runtime.InteropServices;
 internal partial class Module1
 {
 	/// <summary>
-	/// The engine's heap: AllocateMemory and b(uint) take a block of the given size, and
-	/// FreeMemory, eqw, DeleteObject and DeleteNative give one back. A null block is skipped.
+	/// The engine's heap: AllocateMemory and AllocateHeapBlock take a block of the given size, and
+	/// FreeMemory, FreeHeapBlock, DeleteObject and DeleteNative give one back. A null block is
+	/// skipped.
 	/// </summary>
 	internal unsafe static void* AllocateMemory(uint size)
 	{
 		return NativeMemory.AllocZeroed(size == 0U ? 1U : size);
 	}
 
-	internal unsafe static void* b(uint size)
+	internal unsafe static void* AllocateHeapBlock(uint size)
 	{
 		return AllocateMemory(size);
 	}
@@ -22,7 +23,7 @@ internal partial class Module1
 		NativeMemory.Free(block);
 	}
 
-	internal unsafe static void eqw(void* block)
+	internal unsafe static void FreeHeapBlock(void* block)
 	{
 		NativeMemory.Free(block);
 	}
@@ -41,7 +42,7 @@ internal partial class Module1
 	/// A context counter holds its Handle4 in its first word, and the Handle4 holds a GCHandle to
 	/// the managed connection. Releasing frees both and clears the word.
 	/// </summary>
-	internal unsafe static void a(NativeCounter* counter)
+	internal unsafe static void FreeContext(NativeCounter* counter)
 	{
 		Handle4* context = *(Handle4**)counter;
 		if (context != null)
@@ -52,41 +53,41 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void a(NativeCounter* counter, Handle4* context)
+	internal unsafe static void SetContext(NativeCounter* counter, Handle4* context)
 	{
 		if (*(Handle4**)counter != context)
 		{
-			a(counter);
+			FreeContext(counter);
 			*(Handle4**)counter = context;
 		}
 	}
 
 	internal unsafe static void ReleaseCounter(NativeCounter* counter)
 	{
-		a(counter);
+		FreeContext(counter);
 	}
 
 	/// <summary>
 	/// A session token holds its session record in its first word.
 	/// </summary>
-	internal unsafe static void a(NativeToken* token)
+	internal unsafe static void FreeSession(NativeToken* token)
 	{
 		FreeMemory(*(RawPointer**)token);
 		*(RawPointer**)token = null;
 	}
 
-	internal unsafe static void a(NativeToken* token, RawPointer* session)
+	internal unsafe static void SetSession(NativeToken* token, RawPointer* session)
 	{
 		if (*(RawPointer**)token != session)
 		{
-			a(token);
+			FreeSession(token);
 			*(RawPointer**)token = session;
 		}
 	}
 
 	internal unsafe static void ReleaseToken(NativeToken* token)
 	{
-		a(token);
+		FreeSession(token);
 	}
 
 	/// <summary>
@@ -206,7 +207,7 @@ internal partial class Module1
 				uint handle = (uint)(*(int*)((byte*)handles + offset));
 				if (handle != 0U)
 				{
-					c(handle);
+					FreeGCHandle(handle);
 				}
 			}
 			FreeMemory(handles);
@@ -216,7 +217,7 @@ internal partial class Module1
 
 	internal unsafe static void DestroySequence(NativeSequence* sequence)
 	{
-		ekn(sequence);
+		DestroyWideString(sequence);
 	}
 
 	/// <summary>

@@ -12,7 +12,7 @@ internal partial class Module1
 	/// A native wide string is 28 bytes: its characters sit inline from +4 while the capacity at
 	/// +24 is below 8, and in a separate block whose pointer is at +4 otherwise.
 	/// </summary>
-	internal unsafe static char* ebi(NativeSequence* sequence)
+	internal unsafe static char* GetWideCString(NativeSequence* sequence)
 	{
 		if ((uint)(*(int*)((byte*)sequence + 24)) < 8U)
 		{
@@ -24,7 +24,7 @@ internal partial class Module1
 	/// <summary>
 	/// Locks the mutex word (0 free, 1 held), spinning and then yielding while another holder has it.
 	/// </summary>
-	internal unsafe static void a(td* mutex)
+	internal unsafe static void LockMutex(td* mutex)
 	{
 		SpinWait spin = default(SpinWait);
 		while (Interlocked.CompareExchange(ref *(int*)mutex, 1, 0) != 0)
@@ -33,7 +33,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void b(td* mutex)
+	internal unsafe static void UnlockMutex(td* mutex)
 	{
 		Volatile.Write(ref *(int*)mutex, 0);
 	}
@@ -41,7 +41,7 @@ internal partial class Module1
 	/// <summary>
 	/// Frees the GC handle kept in a 32-bit word.
 	/// </summary>
-	internal static void c(uint handle)
+	internal static void FreeGCHandle(uint handle)
 	{
 		((GCHandle)new IntPtr((int)handle)).Free();
 	}
@@ -49,12 +49,12 @@ internal partial class Module1
 	/// <summary>
 	/// Adds one reference to the count and returns the new count.
 	/// </summary>
-	internal unsafe static int ekr(int* count)
+	internal unsafe static int IncrementCount(int* count)
 	{
 		return Interlocked.Increment(ref *count);
 	}
 
-	internal static void p()
+	internal static void ThrowInvalidIterator()
 	{
 		ReportInvalidIterator();
 	}
@@ -107,7 +107,7 @@ internal partial class Module1
 		IssueComError(code);
 	}
 
-	internal unsafe static byte* b(NativeHeader* header, uint size)
+	internal unsafe static byte* AllocateBufferStorage(NativeHeader* header, uint size)
 	{
 		return (byte*)AllocateMemory(size);
 	}
@@ -116,7 +116,7 @@ internal partial class Module1
 	/// Copy-constructs a 76-byte buffer: the byte count at +0 and the small-buffer header at +4.
 	/// Up to 64 bytes stay inline.
 	/// </summary>
-	internal unsafe static void a(NativeRange* target, NativeRange* source)
+	internal unsafe static void CopyConstructBuffer(NativeRange* target, NativeRange* source)
 	{
 		uint length = (uint)(*(int*)source);
 		NativeHeader* header = (NativeHeader*)((byte*)target + 4);
@@ -128,14 +128,14 @@ internal partial class Module1
 	/// <summary>
 	/// Destroys the 76-byte buffers in [first, last): only a capacity above 64 has its own block.
 	/// </summary>
-	internal unsafe static void a(NativeBuffer* first, NativeBuffer* last, NativeStub* allocator, k5 tag)
+	internal unsafe static void DestroyBufferRange(NativeBuffer* first, NativeBuffer* last, NativeStub* allocator, k5 tag)
 	{
 		for (NativeBuffer* item = first; item != last; item = (NativeBuffer*)((byte*)item + 76))
 		{
 			NativeHeader* header = (NativeHeader*)((byte*)item + 4);
 			if (64U < (uint)(*(int*)((byte*)header + 4)))
 			{
-				eqw((void*)(*(int*)header));
+				FreeHeapBlock((void*)(*(int*)header));
 			}
 		}
 	}
@@ -162,27 +162,27 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static NativeBuffer* a(NativeStub* allocator, uint count)
+	internal unsafe static NativeBuffer* AllocateItems(NativeStub* allocator, uint count)
 	{
 		return (NativeBuffer*)AllocateMemory(count * 76U);
 	}
 
-	internal unsafe static Bucket32* a(NativeSlot* allocator, uint count)
+	internal unsafe static Bucket32* AllocateItems(NativeSlot* allocator, uint count)
 	{
 		return (Bucket32*)AllocateMemory(count * 32U);
 	}
 
-	internal unsafe static Slot32* a(NativeTicket* allocator, uint count)
+	internal unsafe static Slot32* AllocateItems(NativeTicket* allocator, uint count)
 	{
 		return (Slot32*)AllocateMemory(count * 32U);
 	}
 
-	internal unsafe static NativeSequence* a(NativeCell* allocator, uint count)
+	internal unsafe static NativeSequence* AllocateItems(NativeCell* allocator, uint count)
 	{
 		return (NativeSequence*)AllocateMemory(count * 28U);
 	}
 
-	internal unsafe static int* a(NativeGuard* allocator, uint count)
+	internal unsafe static int* AllocateItems(NativeGuard* allocator, uint count)
 	{
 		return (int*)AllocateMemory(count * 4U);
 	}
@@ -191,7 +191,7 @@ internal partial class Module1
 	/// Copy-constructs a tree set of ints (comparator word, head node at +4, size at +8). Nodes
 	/// are 20 bytes: left, parent, right, value at +12, colour at +16 (1 black) and nil flag at +17.
 	/// </summary>
-	internal unsafe static void b(List* target, List* source)
+	internal unsafe static void CopyConstructIntSet(List* target, List* source)
 	{
 		*(int*)target = *(int*)source;
 		byte* head = (byte*)AllocateMemory(20U);

@@ -17,55 +17,55 @@ internal partial class Module1
 	// ---- Module start-up and exit state ----
 
 	/// <summary>CurrentDomain: Initialized, Uninitialized and IsDefaultDomain.</summary>
-	internal static int dgv;
-	internal static int dgl;
-	internal static bool dgq;
+	internal static int domainInitialized;
+	internal static int domainUninitialized;
+	internal static bool isDefaultDomain;
 
 	/// <summary>
 	/// CurrentDomain progress of the vtable, native, per-process and per-appdomain steps:
 	/// 0 not started, 1 started, 2 finished.
 	/// </summary>
-	internal static int dgy;
-	internal static int dgt;
-	internal static int dg1;
-	internal static int dgo;
+	internal static int vtableInitProgress;
+	internal static int nativeInitProgress;
+	internal static int perProcessInitProgress;
+	internal static int perAppDomainInitProgress;
 
 	/// <summary>
 	/// DefaultDomain: InitializedPerProcess, Entered, InitializedNative and
 	/// InitializedNativeFromCCTOR.
 	/// </summary>
-	internal static bool dg3;
-	internal static bool dg4;
-	internal static bool dg5;
-	internal static bool dhe;
+	internal static bool defaultDomainPerProcessInitialized;
+	internal static bool defaultDomainEntered;
+	internal static bool defaultDomainNativeInitialized;
+	internal static bool nativeInitializedFromCctor;
 
 	/// <summary>The number of domains that have loaded the module.</summary>
-	internal static int dg6;
+	internal static int loadedDomainCount;
 
 	/// <summary>Native start-up state: 0 uninitialized, 1 initializing, 2 initialized.</summary>
-	internal static int dh2;
+	internal static int nativeStartupState;
 
 	/// <summary>The DllMain and vcclrit reasons; uint.MaxValue means none.</summary>
-	internal static uint dh5 = uint.MaxValue;
-	internal static uint dhz = uint.MaxValue;
+	internal static uint dllMainReason = uint.MaxValue;
+	internal static uint vcclritReason = uint.MaxValue;
 
 	/// <summary>
-	/// The per-process (dhm start, dhn end, dhk slots) and per-appdomain (dhj, dhl, dhi) onexit
-	/// tables. Start and end are encoded; each slot is a 32-bit encoded function pointer.
+	/// The per-process and per-appdomain onexit tables: begin, end and slot count of each. Begin
+	/// and end are encoded; each slot is a 32-bit encoded function pointer.
 	/// </summary>
-	internal static unsafe delegate*<void>* dhm;
-	internal static unsafe delegate*<void>* dhn;
-	internal static int dhk;
-	internal static unsafe delegate*<void>* dhj;
-	internal static unsafe delegate*<void>* dhl;
-	internal static int dhi;
+	internal static unsafe delegate*<void>* processExitTableBegin;
+	internal static unsafe delegate*<void>* processExitTableEnd;
+	internal static int processExitTableSize;
+	internal static unsafe delegate*<void>* appDomainExitTableBegin;
+	internal static unsafe delegate*<void>* appDomainExitTableEnd;
+	internal static int appDomainExitTableSize;
 
 	/// <summary>The exit lock: a GCHandle kept as a 32-bit int, and its reference count.</summary>
-	internal static int dho;
-	internal static int dhp;
+	internal static int exitLockHandle;
+	internal static int exitLockCount;
 
 	/// <summary>Points at std::string::npos.</summary>
-	internal static unsafe uint* dhw = NewNpos();
+	internal static unsafe uint* nposPointer = NewNpos();
 
 	/// <summary>
 	/// The module's initializer and terminator tables; the helpers of this library start lazily,
@@ -124,7 +124,7 @@ internal partial class Module1
 	}
 
 	/// <summary>DefaultDomain::HasNative.</summary>
-	internal unsafe static bool av()
+	internal unsafe static bool HasNativeInitializers()
 	{
 		if (hasNativeState == 2)
 		{
@@ -134,7 +134,7 @@ internal partial class Module1
 	}
 
 	/// <summary>DefaultDomain::HasPerProcess.</summary>
-	internal unsafe static bool aw()
+	internal unsafe static bool HasPerProcessInitializers()
 	{
 		if (hasPerProcessState == 2)
 		{
@@ -147,7 +147,7 @@ internal partial class Module1
 	/// DefaultDomain::Initialize: runs the no-op callback in the default domain, which is the
 	/// current one.
 	/// </summary>
-	internal unsafe static void @as()
+	internal unsafe static void InitializeDefaultDomain()
 	{
 		int result = KeepAliveStub(null);
 		if (result < 0)
@@ -161,19 +161,19 @@ internal partial class Module1
 	/// per-appdomain steps, each naming itself in the module's message first, then the unload
 	/// handler.
 	/// </summary>
-	internal unsafe static void d(LanguageSupport* module)
+	internal unsafe static void InitializeModule(LanguageSupport* module)
 	{
-		dgq = AppDomain.CurrentDomain.IsDefaultAppDomain();
-		dg4 = dgq || dg4;
+		isDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
+		defaultDomainEntered = isDefaultDomain || defaultDomainEntered;
 		if (!IsAnyStateActive())
 		{
 			throw new InvalidOperationException("The C++ module cannot be initialized under the loader lock.");
 		}
 
 		SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load during vtable initialization.\n");
-		dgy = 1;
+		vtableInitProgress = 1;
 		RunInitializers(vtableInitializers);
-		dgy = 2;
+		vtableInitProgress = 2;
 
 		// ShouldUnload is DefaultDomain::NeedsInitialization.
 		if (ShouldUnload())
@@ -181,50 +181,50 @@ internal partial class Module1
 			ReportInitFailure(module);
 		}
 
-		if (dgq && !dg5)
+		if (isDefaultDomain && !defaultDomainNativeInitialized)
 		{
 			SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load during native initialization.\n");
-			dgt = 1;
-			dg5 = true;
-			if (dh2 == 0)
+			nativeInitProgress = 1;
+			defaultDomainNativeInitialized = true;
+			if (nativeStartupState == 0)
 			{
-				dh2 = 1;
+				nativeStartupState = 1;
 				RunInitializers(nativeInitializers);
-				dh2 = 2;
-				dhe = true;
+				nativeStartupState = 2;
+				nativeInitializedFromCctor = true;
 			}
-			dgt = 2;
+			nativeInitProgress = 2;
 		}
 
-		if (dgq && !dg3)
+		if (isDefaultDomain && !defaultDomainPerProcessInitialized)
 		{
 			SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load during process initialization.\n");
-			dg1 = 1;
+			perProcessInitProgress = 1;
 			InitEncodedPointerA();
 			RunInitializers(perProcessInitializers);
-			dg3 = true;
-			dg1 = 2;
+			defaultDomainPerProcessInitialized = true;
+			perProcessInitProgress = 2;
 		}
 
 		SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load during appdomain initialization.\n");
-		dgo = 1;
+		perAppDomainInitProgress = 1;
 		InitEncodedPointerB();
 		RunInitializers(perAppDomainInitializers);
-		dgo = 2;
+		perAppDomainInitProgress = 2;
 
-		dgv = 1;
+		domainInitialized = 1;
 		RegisterUnloadEvents(module);
 	}
 
 	/// <summary>ModuleUninitializer::AddHandler: the handler runs when the domain or process ends.</summary>
-	internal static void a(EventHandler handler)
+	internal static void AddUnloadHandler(EventHandler handler)
 	{
 		AppDomain.CurrentDomain.DomainUnload += handler;
 		AppDomain.CurrentDomain.ProcessExit += handler;
 	}
 
 	/// <summary>DefaultDomain::UninitializeDefaultDomain, run only once the default domain was entered.</summary>
-	internal unsafe static void aj()
+	internal unsafe static void UninitializeDefaultDomain()
 	{
 		if (IsShutdownRequested())
 		{
@@ -233,43 +233,43 @@ internal partial class Module1
 	}
 
 	/// <summary>The per-appdomain exit callback: runs that onexit table, then drops the exit lock.</summary>
-	internal unsafe static void t()
+	internal unsafe static void RunAppDomainExitTable()
 	{
-		if (dhi == 0)
+		if (appDomainExitTableSize == 0)
 		{
 			return;
 		}
 		try
 		{
-			RunExitTable(ref dhj, ref dhl);
+			RunExitTable(ref appDomainExitTableBegin, ref appDomainExitTableEnd);
 		}
 		finally
 		{
-			FreeExitTable(ref dhj, ref dhl, ref dhi);
+			FreeExitTable(ref appDomainExitTableBegin, ref appDomainExitTableEnd, ref appDomainExitTableSize);
 			DecrementAndRelease();
 		}
 	}
 
 	/// <summary>The per-process exit callback: runs that onexit table, then drops the exit lock.</summary>
-	internal unsafe static void w()
+	internal unsafe static void RunProcessExitTable()
 	{
-		if (dhk == 0)
+		if (processExitTableSize == 0)
 		{
 			return;
 		}
 		try
 		{
-			RunExitTable(ref dhm, ref dhn);
+			RunExitTable(ref processExitTableBegin, ref processExitTableEnd);
 		}
 		finally
 		{
-			FreeExitTable(ref dhm, ref dhn, ref dhk);
+			FreeExitTable(ref processExitTableBegin, ref processExitTableEnd, ref processExitTableSize);
 			DecrementAndRelease();
 		}
 	}
 
 	/// <summary>_cexit: runs the native terminators.</summary>
-	internal unsafe static void b()
+	internal unsafe static void RunNativeTerminators()
 	{
 		for (int index = nativeTerminators.Length - 1; index >= 0; index--)
 		{
@@ -331,13 +331,13 @@ internal partial class Module1
 	}
 
 	/// <summary>ThrowModuleLoadException.</summary>
-	internal static void a(string message, Exception innerException)
+	internal static void ThrowModuleLoadException(string message, Exception innerException)
 	{
 		throw new FileLoadException(message, innerException);
 	}
 
 	/// <summary>ThrowNestedModuleLoadException: the cleanup failure is reported with the original error.</summary>
-	internal static void a(Exception innerException, Exception nestedException)
+	internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
 	{
 		string message = "A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n";
 		if (nestedException != null)
@@ -348,39 +348,39 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// AtExitLock::_lock_Set: allocates the handle on first use, later only retargets it. A zero dho
-	/// means no handle.
+	/// AtExitLock::_lock_Set: allocates the handle on first use, later only retargets it. A zero
+	/// exitLockHandle means no handle.
 	/// </summary>
-	internal static void a(object value)
+	internal static void SetExitLock(object value)
 	{
-		if (dho == 0)
+		if (exitLockHandle == 0)
 		{
-			dho = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToInt32();
+			exitLockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToInt32();
 		}
 		else
 		{
-			GCHandle handle = GCHandle.FromIntPtr(new IntPtr(dho));
+			GCHandle handle = GCHandle.FromIntPtr(new IntPtr(exitLockHandle));
 			handle.Target = value;
 		}
 	}
 
 	/// <summary>AtExitLock::_lock_Get.</summary>
-	internal static object ah()
+	internal static object GetExitLock()
 	{
-		if (dho == 0)
+		if (exitLockHandle == 0)
 		{
 			return null;
 		}
-		return GCHandle.FromIntPtr(new IntPtr(dho)).Target;
+		return GCHandle.FromIntPtr(new IntPtr(exitLockHandle)).Target;
 	}
 
 	/// <summary>AtExitLock::_lock_Destruct.</summary>
-	internal static void ag()
+	internal static void FreeExitLock()
 	{
-		if (dho != 0)
+		if (exitLockHandle != 0)
 		{
-			GCHandle.FromIntPtr(new IntPtr(dho)).Free();
-			dho = 0;
+			GCHandle.FromIntPtr(new IntPtr(exitLockHandle)).Free();
+			exitLockHandle = 0;
 		}
 	}
 
@@ -414,7 +414,7 @@ internal partial class Module1
 	{
 		if (*(uint*)((byte*)text + 24) > InlineCapacity(charSize))
 		{
-			eqw((void*)(*(int*)((byte*)text + 4)));
+			FreeHeapBlock((void*)(*(int*)((byte*)text + 4)));
 		}
 		StringInit(text, charSize);
 	}
@@ -437,11 +437,11 @@ internal partial class Module1
 			{
 				newCapacity = capacity + capacity / 2;
 			}
-			byte* block = (byte*)b((newCapacity + 1) * (uint)charSize);
+			byte* block = (byte*)AllocateHeapBlock((newCapacity + 1) * (uint)charSize);
 			Buffer.MemoryCopy(StringData(text, charSize), block, (newCapacity + 1) * (uint)charSize, (size + 1) * (uint)charSize);
 			if (capacity > InlineCapacity(charSize))
 			{
-				eqw((void*)(*(int*)((byte*)text + 4)));
+				FreeHeapBlock((void*)(*(int*)((byte*)text + 4)));
 			}
 			*(int*)((byte*)text + 4) = (int)block;
 			*(uint*)((byte*)text + 24) = newCapacity;
@@ -477,45 +477,45 @@ internal partial class Module1
 	}
 
 	/// <summary>~wstring.</summary>
-	internal unsafe static void ekn(NativeSequence* text)
+	internal unsafe static void DestroyWideString(NativeSequence* text)
 	{
 		StringRelease(text, 2);
 	}
 
 	/// <summary>wstring copy constructor.</summary>
-	internal unsafe static void elw(NativeSequence* target, NativeSequence* source)
+	internal unsafe static void CopyConstructWideString(NativeSequence* target, NativeSequence* source)
 	{
 		StringInit(target, 2);
 		StringAppend(target, StringData(source, 2), *(uint*)((byte*)source + 20), 2);
 	}
 
 	/// <summary>~string.</summary>
-	internal unsafe static void emb(NativeIterator* text)
+	internal unsafe static void DestroyString(NativeIterator* text)
 	{
 		StringRelease(text, 1);
 	}
 
 	/// <summary>string copy constructor.</summary>
-	internal unsafe static void b(NativeIterator* target, NativeIterator* source)
+	internal unsafe static void CopyConstructString(NativeIterator* target, NativeIterator* source)
 	{
 		StringInit(target, 1);
 		StringAppend(target, StringData(source, 1), *(uint*)((byte*)source + 20), 1);
 	}
 
 	/// <summary>string::c_str.</summary>
-	internal unsafe static sbyte* eqm(NativeIterator* text)
+	internal unsafe static sbyte* GetCString(NativeIterator* text)
 	{
 		return (sbyte*)StringData(text, 1);
 	}
 
 	/// <summary>string::empty.</summary>
-	internal unsafe static bool ebl(NativeIterator* text)
+	internal unsafe static bool IsStringEmpty(NativeIterator* text)
 	{
 		return *(uint*)((byte*)text + 20) == 0u;
 	}
 
 	/// <summary>string::operator[]; a position past the length is an invalid parameter.</summary>
-	internal unsafe static sbyte* etf(NativeIterator* text, uint position)
+	internal unsafe static sbyte* GetCharAt(NativeIterator* text, uint position)
 	{
 		if (*(uint*)((byte*)text + 20) < position)
 		{
@@ -525,7 +525,7 @@ internal partial class Module1
 	}
 
 	/// <summary>string::find(char, position); npos when not found.</summary>
-	internal unsafe static uint a(NativeIterator* text, sbyte value, uint position)
+	internal unsafe static uint FindChar(NativeIterator* text, sbyte value, uint position)
 	{
 		uint size = *(uint*)((byte*)text + 20);
 		sbyte* data = (sbyte*)StringData(text, 1);
@@ -536,7 +536,7 @@ internal partial class Module1
 				return index;
 			}
 		}
-		return *dhw;
+		return *nposPointer;
 	}
 
 	// ---- Exceptions ----
@@ -546,16 +546,16 @@ internal partial class Module1
 	/// of the error code at +40, kept in the string at +48. If building it fails, the plain
 	/// runtime_error text is returned.
 	/// </summary>
-	internal unsafe static sbyte* esz(SystemError* error)
+	internal unsafe static sbyte* GetSystemErrorText(SystemError* error)
 	{
 		NativeIterator* what = (NativeIterator*)((byte*)error + 48);
-		sbyte* baseText = eqm((NativeIterator*)((byte*)error + 12));
-		if (ebl(what))
+		sbyte* baseText = GetCString((NativeIterator*)((byte*)error + 12));
+		if (IsStringEmpty(what))
 		{
 			try
 			{
 				StringAppend(what, baseText);
-				if (!ebl(what))
+				if (!IsStringEmpty(what))
 				{
 					StringAppend(what, ": ");
 				}
@@ -566,34 +566,34 @@ internal partial class Module1
 				return baseText;
 			}
 		}
-		return eqm(what);
+		return GetCString(what);
 	}
 
 	/// <summary>
 	/// filesystem_error::what: the base text followed by the quoted first and second paths, kept
 	/// in what. If building it fails, the base text is returned.
 	/// </summary>
-	internal unsafe static sbyte* a(sbyte* baseText, FilesystemPath* path1, FilesystemPath* path2, NativeIterator* what)
+	internal unsafe static sbyte* GetFilesystemErrorText(sbyte* baseText, FilesystemPath* path1, FilesystemPath* path2, NativeIterator* what)
 	{
 		try
 		{
-			if (ebl(what))
+			if (IsStringEmpty(what))
 			{
 				StringAppend(what, baseText);
-				if (!ebl((NativeIterator*)path1))
+				if (!IsStringEmpty((NativeIterator*)path1))
 				{
 					StringAppend(what, ": \"");
-					StringAppend(what, eqm((NativeIterator*)path1));
+					StringAppend(what, GetCString((NativeIterator*)path1));
 					StringAppend(what, "\"");
 				}
-				if (!ebl((NativeIterator*)path2))
+				if (!IsStringEmpty((NativeIterator*)path2))
 				{
 					StringAppend(what, ", \"");
-					StringAppend(what, eqm((NativeIterator*)path2));
+					StringAppend(what, GetCString((NativeIterator*)path2));
 					StringAppend(what, "\"");
 				}
 			}
-			return eqm(what);
+			return GetCString(what);
 		}
 		catch (Exception)
 		{
@@ -615,15 +615,15 @@ internal partial class Module1
 		if (doFree != 0 && message != 0)
 		{
 			int length = MemoryMarshal.CreateReadOnlySpanFromNullTerminated((byte*)message).Length;
-			byte* copy = (byte*)b((uint)length + 1u);
+			byte* copy = (byte*)AllocateHeapBlock((uint)length + 1u);
 			Buffer.MemoryCopy((byte*)message, copy, length + 1, length + 1);
 			message = (int)copy;
 		}
 		*(int*)(target + 4) = message;
 		*(int*)(target + 8) = doFree;
-		b((NativeIterator*)(target + 12), (NativeIterator*)(source + 12));
+		CopyConstructString((NativeIterator*)(target + 12), (NativeIterator*)(source + 12));
 		*(long*)(target + 40) = *(long*)(source + 40);
-		b((NativeIterator*)(target + 48), (NativeIterator*)(source + 48));
+		CopyConstructString((NativeIterator*)(target + 48), (NativeIterator*)(source + 48));
 		CopySharedPointer(target + 76, source + 76);
 		*(int*)(target + 84) = *(int*)(source + 84);
 		AssignHandle((bkc*)(target + 88), (bkc*)(source + 88));
@@ -633,13 +633,13 @@ internal partial class Module1
 		*(int*)(target + 104) = *(int*)(source + 104);
 	}
 
-	internal unsafe static st* a(st* target, st* source)
+	internal unsafe static st* CopyClonedError(st* target, st* source)
 	{
 		CopyClonedError((byte*)target, (byte*)source);
 		return target;
 	}
 
-	internal unsafe static by* a(by* target, by* source)
+	internal unsafe static by* CopyClonedError(by* target, by* source)
 	{
 		CopyClonedError((byte*)target, (byte*)source);
 		return target;
@@ -670,26 +670,26 @@ internal partial class Module1
 		}
 		if (Interlocked.Decrement(ref *(int*)(counts + 4)) == 0)
 		{
-			eqw((void*)(*(int*)pointer));
+			FreeHeapBlock((void*)(*(int*)pointer));
 			if (Interlocked.Decrement(ref *(int*)(counts + 8)) == 0)
 			{
-				eqw((void*)counts);
+				FreeHeapBlock((void*)counts);
 			}
 		}
 	}
 
-	internal unsafe static void a(NativeLayout* stream)
+	internal unsafe static void ReleaseSharedPointer(NativeLayout* stream)
 	{
-		ReleaseSharedPointer(stream);
+        ReleaseSharedPointer((void*)stream);
 	}
 
-	internal unsafe static void a(NativeIndex* session)
+	internal unsafe static void ReleaseSharedPointer(NativeIndex* session)
 	{
-		ReleaseSharedPointer(session);
+        ReleaseSharedPointer((void*)session);
 	}
 
 	/// <summary>~OutOfRowValueRef: a shared reference to a large value kept outside the row.</summary>
-	internal unsafe static void elr(OutOfRowValueRef* value)
+	internal unsafe static void ReleaseOutOfRowValue(OutOfRowValueRef* value)
 	{
 		ReleaseSharedPointer(value);
 	}
@@ -698,20 +698,20 @@ internal partial class Module1
 	/// ~ByteBuffer: a byte buffer (length, data pointer, capacity, 64 inline bytes at +12); only a
 	/// capacity above 64 owns a heap block.
 	/// </summary>
-	internal unsafe static void elu(ByteBuffer* value)
+	internal unsafe static void DestroyByteBuffer(ByteBuffer* value)
 	{
 		if (64u < *(uint*)((byte*)value + 8))
 		{
-			eqw((void*)(*(int*)((byte*)value + 4)));
+			FreeHeapBlock((void*)(*(int*)((byte*)value + 4)));
 		}
 	}
 
 	/// <summary>The small-buffer header: data pointer, capacity, 64 inline bytes.</summary>
-	internal unsafe static void b(HeaderBlock* header)
+	internal unsafe static void FreeSmallBuffer(HeaderBlock* header)
 	{
 		if (64u < *(uint*)((byte*)header + 4))
 		{
-			eqw((void*)(*(int*)header));
+			FreeHeapBlock((void*)(*(int*)header));
 		}
 	}
 
@@ -719,14 +719,14 @@ internal partial class Module1
 	/// Placement delete: called when a construction in place throws. The memory belongs to the
 	/// enclosing object, so there is nothing to free.
 	/// </summary>
-	internal unsafe static void b(void* block, void* place)
+	internal unsafe static void PlacementDelete(void* block, void* place)
 	{
 	}
 
 	// ---- Variants: the index at +0 (negative for a heap backup), the content at +4 ----
 
 	/// <summary>The visitor reached an alternative that the variant cannot hold.</summary>
-	internal static void fi()
+	internal static void ThrowInvalidVariant()
 	{
 		throw new InvalidOperationException("The variant holds no valid alternative.");
 	}
@@ -770,7 +770,7 @@ internal partial class Module1
 	/// The equality visitor: owner refers to the comparer, which refers to the left variant. Both
 	/// sides hold the same alternative: 0 a wide string, 1 a shared large value.
 	/// </summary>
-	internal unsafe static bool a(int which, all* owner, void* storage, int tag, NVarCharVariant.c kind, int flag)
+	internal unsafe static bool VariantEquals(int which, all* owner, void* storage, int tag, NVarCharVariant.c kind, int flag)
 	{
 		NVarCharVariant* left = (NVarCharVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
@@ -782,7 +782,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Alternatives: 0 a byte buffer, 1 a shared large value.</summary>
-	internal unsafe static bool a(int which, ku* owner, void* storage, int tag, VarBinaryVariant.c kind, int flag)
+	internal unsafe static bool VariantEquals(int which, ku* owner, void* storage, int tag, VarBinaryVariant.c kind, int flag)
 	{
 		VarBinaryVariant* left = (VarBinaryVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
@@ -794,7 +794,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Alternatives: 0 a narrow string, 1 a shared large value.</summary>
-	internal unsafe static bool a(int which, abq* owner, void* storage, int tag, VarCharVariant.b kind, int flag)
+	internal unsafe static bool VariantEquals(int which, abq* owner, void* storage, int tag, VarCharVariant.b kind, int flag)
 	{
 		VarCharVariant* left = (VarCharVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
@@ -806,7 +806,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Alternatives: 0 a byte buffer, 1 a shared large value.</summary>
-	internal unsafe static bool a(int which, blx* owner, void* storage, int tag, XmlVariant.b kind, int flag)
+	internal unsafe static bool VariantEquals(int which, blx* owner, void* storage, int tag, XmlVariant.b kind, int flag)
 	{
 		XmlVariant* left = (XmlVariant*)(*(int*)(*(int*)owner));
 		void* right = VisitedContent(which, storage);
@@ -832,91 +832,91 @@ internal partial class Module1
 	}
 
 	/// <summary>date: a 3-byte day number from 0001-01-01.</summary>
-	internal unsafe static void a(ValueWriter* writer, DateValue* value)
+	internal unsafe static void WriteValue(ValueWriter* writer, DateValue* value)
 	{
 		SetWriterValue(writer, ReadDate((byte*)value));
 	}
 
 	/// <summary>datetime2: the date, then the time at +3.</summary>
-	internal unsafe static void a(ValueWriter* writer, DateTime2Value* value)
+	internal unsafe static void WriteValue(ValueWriter* writer, DateTime2Value* value)
 	{
-		SetWriterValue(writer, ReadDate((byte*)value).AddTicks(b((TimeValue*)((byte*)value + 3))));
+		SetWriterValue(writer, ReadDate((byte*)value).AddTicks(ReadTimeTicks((TimeValue*)((byte*)value + 3))));
 	}
 
 	/// <summary>time.</summary>
-	internal unsafe static void a(ValueWriter* writer, TimeValue* value)
+	internal unsafe static void WriteValue(ValueWriter* writer, TimeValue* value)
 	{
-		SetWriterValue(writer, TimeSpan.FromTicks(b(value)));
+		SetWriterValue(writer, TimeSpan.FromTicks(ReadTimeTicks(value)));
 	}
 
 	/// <summary>datetimeoffset: the UTC datetime2, then the offset in minutes at +9.</summary>
-	internal unsafe static void a(ValueWriter* writer, DateTimeOffsetValue* value)
+	internal unsafe static void WriteValue(ValueWriter* writer, DateTimeOffsetValue* value)
 	{
-		DateTime utc = ReadDate((byte*)value).AddTicks(b((TimeValue*)((byte*)value + 3)));
+		DateTime utc = ReadDate((byte*)value).AddTicks(ReadTimeTicks((TimeValue*)((byte*)value + 3)));
 		TimeSpan offset = TimeSpan.FromMinutes(*(short*)((byte*)value + 9));
 		SetWriterValue(writer, new DateTimeOffset(utc.Add(offset), offset));
 	}
 
 	/// <summary>smalldatetime: minutes since midnight, then days since 1900-01-01.</summary>
-	internal unsafe static void a(ValueWriter* writer, SmallDateTimeValue* value)
+	internal unsafe static void WriteValue(ValueWriter* writer, SmallDateTimeValue* value)
 	{
 		DateTime day = new DateTime(1900, 1, 1).AddDays(*(ushort*)((byte*)value + 2));
 		SetWriterValue(writer, day.AddMinutes(*(ushort*)value));
 	}
 
-	internal unsafe static void a(ValueWriter* writer, long value)
+	internal unsafe static void WriteValue(ValueWriter* writer, long value)
 	{
 		SetWriterValue(writer, value);
 	}
 
-	internal unsafe static void a(ValueWriter* writer, bool value)
+	internal unsafe static void WriteValue(ValueWriter* writer, bool value)
 	{
 		SetWriterValue(writer, value);
 	}
 
-	internal unsafe static void a(ValueWriter* writer, int value)
+	internal unsafe static void WriteValue(ValueWriter* writer, int value)
 	{
 		SetWriterValue(writer, value);
 	}
 
-	internal unsafe static void a(ValueWriter* writer, short value)
+	internal unsafe static void WriteValue(ValueWriter* writer, short value)
 	{
 		SetWriterValue(writer, value);
 	}
 
 	/// <summary>money: ten-thousandths, the high 32 bits first.</summary>
-	internal unsafe static void a(ValueWriter* writer, MoneyValue* value)
+	internal unsafe static void WriteValue(ValueWriter* writer, MoneyValue* value)
 	{
 		long units = (long)*(int*)value << 32 | *(uint*)((byte*)value + 4);
 		SetWriterValue(writer, units / 10000m);
 	}
 
 	/// <summary>datetime: 1/300 second ticks since midnight, then days since 1900-01-01.</summary>
-	internal unsafe static void a(ValueWriter* writer, DateTimeValue* value)
+	internal unsafe static void WriteValue(ValueWriter* writer, DateTimeValue* value)
 	{
 		DateTime day = new DateTime(1900, 1, 1).AddDays(*(int*)((byte*)value + 4));
 		SetWriterValue(writer, day.AddTicks(*(uint*)value * TimeSpan.TicksPerSecond / 300));
 	}
 
 	/// <summary>uniqueidentifier.</summary>
-	internal unsafe static void a(ValueWriter* writer, UniqueIdentifierValue* value)
+	internal unsafe static void WriteValue(ValueWriter* writer, UniqueIdentifierValue* value)
 	{
 		SetWriterValue(writer, new Guid(new ReadOnlySpan<byte>(value, 16)));
 	}
 
-	internal unsafe static void a(ValueWriter* writer, NativeSequence* value)
+	internal unsafe static void WriteValue(ValueWriter* writer, NativeSequence* value)
 	{
 		SetWriterValue(writer, new string((char*)StringData(value, 2), 0, *(int*)((byte*)value + 20)));
 	}
 
 	/// <summary>Binary data, copied out of the byte buffer.</summary>
-	internal unsafe static void a(ValueWriter* writer, ByteBuffer* value)
+	internal unsafe static void WriteValue(ValueWriter* writer, ByteBuffer* value)
 	{
 		byte[] bytes = new ReadOnlySpan<byte>((byte*)(*(int*)((byte*)value + 4)), *(int*)value).ToArray();
 		SetWriterValue(writer, bytes);
 	}
 
-	internal unsafe static void a(ValueWriter* writer, SqlXml value)
+	internal unsafe static void WriteValue(ValueWriter* writer, SqlXml value)
 	{
 		SetWriterValue(writer, value);
 	}
@@ -925,7 +925,7 @@ internal partial class Module1
 	/// A large value kept outside the row is written as a stream over its own file handle, which
 	/// shares the reference and is released when the stream is disposed.
 	/// </summary>
-	internal unsafe static void a(OutOfRowValueRef* value, ValueWriter* writer)
+	internal unsafe static void WriteOutOfRowValue(OutOfRowValueRef* value, ValueWriter* writer)
 	{
 		NativeFileHandle* file = (NativeFileHandle*)AllocateMemory(8u);
 		CopySharedPointer((byte*)file, (byte*)value);

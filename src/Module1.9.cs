@@ -70,7 +70,7 @@ internal partial class Module1
     /// Exit handler registered by RegisterBhCallback: frees the two error category objects and
     /// clears the startup values that refer to them.
     /// </summary>
-    internal static unsafe void BhCallback()
+    internal static unsafe void FreeErrorCategories()
     {
         DfvValue = null;
         DftValue = null;
@@ -93,7 +93,7 @@ internal partial class Module1
     /// The generic error category: one shared native object, made on first use, whose word holds
     /// its category code 1.
     /// </summary>
-    internal static unsafe int* NewGValue()
+    internal static unsafe int* GetGenericCategory()
     {
         if (genericCategory == null)
         {
@@ -104,9 +104,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The system error category, built like NewGValue with category code 2.
+    /// The system error category, built like GetGenericCategory with category code 2.
     /// </summary>
-    internal static unsafe int* NewHValue()
+    internal static unsafe int* GetSystemCategory()
     {
         if (systemCategory == null)
         {
@@ -246,7 +246,7 @@ internal partial class Module1
     /// Exception base destructor: the message at offset 4 is freed when the flag at offset 8 says
     /// it is owned.
     /// </summary>
-    internal static unsafe void ReleaseYe(ye* value)
+    internal static unsafe void ReleaseExceptionMessage(ye* value)
     {
         if (*(int*)((nint)value + 8) != 0)
         {
@@ -258,12 +258,12 @@ internal partial class Module1
 
     internal static unsafe sbyte* IteratorCString(NativeIterator* text)
     {
-        return eqm(text);
+        return GetCString(text);
     }
 
     internal static unsafe void DestroyNativeIterator(NativeIterator* text)
     {
-        emb(text);
+        DestroyString(text);
     }
 
     internal static unsafe void DestroyNativeBuffer3(NativeBuffer3* buffer)
@@ -331,7 +331,7 @@ internal partial class Module1
     /// <summary>
     /// Character count of a narrow string (length at offset 20), which is also its byte size.
     /// </summary>
-    internal static unsafe uint edm(NativeIterator* text)
+    internal static unsafe uint GetStringByteSize(NativeIterator* text)
     {
         return (uint)(*(int*)((nint)text + 20));
     }
@@ -339,7 +339,7 @@ internal partial class Module1
     /// <summary>
     /// Byte size of a wide string: two bytes per character of the length at offset 20.
     /// </summary>
-    internal static unsafe uint eko(NativeSequence* text)
+    internal static unsafe uint GetWideStringByteSize(NativeSequence* text)
     {
         return (uint)(*(int*)((nint)text + 20)) * 2u;
     }
@@ -359,47 +359,47 @@ internal partial class Module1
         return (void*)((nint)variant + 4);
     }
 
-    internal static unsafe uint emo(VarBinaryValue* value)
+    internal static unsafe uint GetVarBinarySize(VarBinaryValue* value)
     {
         if (ReadVariantIndex((VarBinaryVariant*)value) != 0)
         {
             return 0u;
         }
-        return (uint)(*(int*)b(value));
+        return (uint)(*(int*)GetVarBinaryBuffer(value));
     }
 
-    internal static unsafe uint emq(VarCharValue* value)
+    internal static unsafe uint GetVarCharSize(VarCharValue* value)
     {
         if (ReadVariantIndex((VarCharVariant*)value) != 0)
         {
             return 0u;
         }
-        return edm((NativeIterator*)VariantStorage(value));
+        return GetStringByteSize((NativeIterator*)VariantStorage(value));
     }
 
-    internal static unsafe uint emm(NVarCharValue* value)
+    internal static unsafe uint GetNVarCharSize(NVarCharValue* value)
     {
         if (ReadVariantIndex((NVarCharVariant*)value) != 0)
         {
             return 0u;
         }
-        return eko((NativeSequence*)VariantStorage(value));
+        return GetWideStringByteSize((NativeSequence*)VariantStorage(value));
     }
 
-    internal static unsafe uint ems(XmlValue* value)
+    internal static unsafe uint GetXmlSize(XmlValue* value)
     {
         if (ReadVariantIndex((XmlVariant*)value) != 0)
         {
             return 0u;
         }
-        return (uint)(*(int*)epo((XmlVariant*)value));
+        return (uint)(*(int*)GetXmlBuffer((XmlVariant*)value));
     }
 
     /// <summary>
     /// The in-row bytes of a binary value; asking for them while the value is kept outside the row
     /// is an error, as with a failed variant get.
     /// </summary>
-    internal static unsafe NativeBuffer* b(VarBinaryValue* value)
+    internal static unsafe NativeBuffer* GetVarBinaryBuffer(VarBinaryValue* value)
     {
         if (ReadVariantIndex((VarBinaryVariant*)value) != 0)
         {
@@ -411,7 +411,7 @@ internal partial class Module1
     /// <summary>
     /// The in-row bytes of an xml value, which start its first kind.
     /// </summary>
-    internal static unsafe NativeBuffer* epo(XmlVariant* value)
+    internal static unsafe NativeBuffer* GetXmlBuffer(XmlVariant* value)
     {
         if (ReadVariantIndex(value) != 0)
         {
@@ -423,7 +423,7 @@ internal partial class Module1
     /// <summary>
     /// A sql_variant value is its raw bytes in a native buffer, whose length comes first.
     /// </summary>
-    internal static unsafe uint a(SqlVariantValue* value)
+    internal static unsafe uint GetSqlVariantSize(SqlVariantValue* value)
     {
         return (uint)(*(int*)value);
     }
@@ -431,7 +431,7 @@ internal partial class Module1
     /// <summary>
     /// A user-defined type value: two type words, then its bytes in a native buffer at offset 8.
     /// </summary>
-    internal static unsafe uint a(UdtValue* value)
+    internal static unsafe uint GetUdtSize(UdtValue* value)
     {
         return (uint)(*(int*)((nint)value + 8));
     }
@@ -440,7 +440,7 @@ internal partial class Module1
     /// A time value: the scale byte, then 3 to 5 little-endian bytes counting units of 10^-scale
     /// seconds. Returns the time as 100-nanosecond ticks.
     /// </summary>
-    internal static unsafe long b(TimeValue* value)
+    internal static unsafe long ReadTimeTicks(TimeValue* value)
     {
         byte scale = *(byte*)value;
         int size = scale < 3 ? 3 : (scale < 5 ? 4 : 5);

@@ -25,12 +25,12 @@ internal partial class Module1
 
     internal static unsafe string BucketToString(NativeSequence* sequence)
     {
-        return new string(ebi(sequence));
+        return new string(GetWideCString(sequence));
     }
 
     internal static unsafe string CharBufferToString(NativeIterator* iterator)
     {
-        return new string(eqm(iterator));
+        return new string(GetCString(iterator));
     }
 
     [SpecialName]
@@ -83,24 +83,24 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Stores the handle pointer, then passes it to a(). ReleaseHandleRef later passes the same
-    /// stored pointer to b().
+    /// Stores the handle pointer, then locks it as a mutex. ReleaseHandleRef later unlocks the same
+    /// stored pointer.
     /// </summary>
     internal static unsafe Handle.HandleRef* InitHandleRef(Handle.HandleRef* reference, Handle* handle)
     {
         *(int*)reference = (int)handle;
-        a((td*)handle);
+        LockMutex((td*)handle);
         return reference;
     }
 
     internal static unsafe void ReleaseHandleRef(Handle.HandleRef* reference)
     {
-        b((td*)*(int*)reference);
+        UnlockMutex((td*)*(int*)reference);
     }
 
     internal static unsafe void ReleaseHeader(Header* header)
     {
-        b((HeaderBlock*)header);
+        FreeSmallBuffer((HeaderBlock*)header);
     }
 
     /// <summary>
@@ -111,7 +111,7 @@ internal partial class Module1
         uint handle = (uint)*(int*)owned;
         if (handle != 0u)
         {
-            c(handle);
+            FreeGCHandle(handle);
         }
     }
 
@@ -154,18 +154,18 @@ internal partial class Module1
 
     internal static unsafe void ReleaseBucket32(Bucket32* bucket)
     {
-        ekn((NativeSequence*)bucket);
+        DestroyWideString((NativeSequence*)bucket);
     }
 
     internal static unsafe void ReleaseSlot32(Slot32* slot)
     {
-        ekn((NativeSequence*)slot);
+        DestroyWideString((NativeSequence*)slot);
     }
 
     [SpecialName]
     internal static unsafe ListCursor* CopyListCursor(ListCursor* target, ListCursor* source)
     {
-        b((List*)target, (List*)source);
+        CopyConstructIntSet((List*)target, (List*)source);
         return target;
     }
 
@@ -205,7 +205,7 @@ internal partial class Module1
         byte* data;
         if (64u < size)
         {
-            data = b(header, size);
+            data = AllocateBufferStorage(header, size);
         }
         else
         {
@@ -227,12 +227,12 @@ internal partial class Module1
 
     internal static unsafe sbyte* BufferViewText(BufferView* view)
     {
-        return eqm((NativeIterator*)((nint)view + 12));
+        return GetCString((NativeIterator*)((nint)view + 12));
     }
 
     internal static unsafe sbyte* TextViewText(TextView* view)
     {
-        return eqm((NativeIterator*)((nint)view + 12));
+        return GetCString((NativeIterator*)((nint)view + 12));
     }
 
     /// <summary>
@@ -247,7 +247,7 @@ internal partial class Module1
 
     internal static unsafe sbyte* TextBlockText(TextBlock* block)
     {
-        return eqm((NativeIterator*)((nint)block + 12));
+        return GetCString((NativeIterator*)((nint)block + 12));
     }
 
     /// <summary>
@@ -267,7 +267,7 @@ internal partial class Module1
             {
                 if (value != null)
                 {
-                    a((NativeRange*)value, (NativeRange*)((nint)source + 4));
+                    CopyConstructBuffer((NativeRange*)value, (NativeRange*)((nint)source + 4));
                 }
                 // This is set only after the copy returns. The finally block therefore cleans up
                 // only when the copy threw.
@@ -277,7 +277,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    b((void*)buffer, value);
+                    PlacementDelete((void*)buffer, value);
                 }
             }
             *(sbyte*)target = 1;
@@ -298,7 +298,7 @@ internal partial class Module1
             NativeHeader* header = (NativeHeader*)((nint)buffer + 4);
             if (64u < (uint)*(int*)((nint)header + 4))
             {
-                eqw((void*)*(int*)header);
+                FreeHeapBlock((void*)*(int*)header);
             }
             *(sbyte*)optional = 0;
         }
@@ -312,7 +312,7 @@ internal partial class Module1
 
     internal static unsafe sbyte* Text2Text(Text2* text)
     {
-        return eqm((NativeIterator*)((nint)text + 12));
+        return GetCString((NativeIterator*)((nint)text + 12));
     }
 
     internal static unsafe RawPointer* GetTokenSession(NativeToken* token)
@@ -393,7 +393,7 @@ internal partial class Module1
         NativeToken.Release(token);
         if ((flags & 1u) != 0u)
         {
-            eqw(token);
+            FreeHeapBlock(token);
         }
         return token;
     }
@@ -407,7 +407,7 @@ internal partial class Module1
         NativeCounter.Release(counter);
         if ((flags & 1u) != 0u)
         {
-            eqw(counter);
+            FreeHeapBlock(counter);
         }
         return counter;
     }
@@ -455,7 +455,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if ((uint)position > (uint)*(int*)((nint)table + 8))
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)table;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -472,7 +472,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if ((uint)*(int*)((nint)table + 4) > (uint)position)
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)table;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -518,7 +518,7 @@ internal partial class Module1
         {
             ip();
         }
-        NativeBuffer* items = a((NativeStub*)table, count);
+        NativeBuffer* items = AllocateItems((NativeStub*)table, count);
         *(int*)((nint)table + 4) = (int)items;
         *(int*)((nint)table + 8) = (int)items;
         *(int*)((nint)table + 12) = (int)items + (int)count * 76;
@@ -535,8 +535,8 @@ internal partial class Module1
         uint start = (uint)*(int*)((nint)table + 4);
         if (start != 0u)
         {
-            a((NativeBuffer*)start, (NativeBuffer*)*(int*)((nint)table + 8), (NativeStub*)table, default(k5));
-            eqw((void*)*(int*)((nint)table + 4));
+            DestroyBufferRange((NativeBuffer*)start, (NativeBuffer*)*(int*)((nint)table + 8), (NativeStub*)table, default(k5));
+            FreeHeapBlock((void*)*(int*)((nint)table + 4));
         }
         *(int*)((nint)table + 4) = 0;
         *(int*)((nint)table + 8) = 0;
@@ -571,7 +571,7 @@ internal partial class Module1
             {
                 if (value != null)
                 {
-                    a((NativeRange*)value, (NativeRange*)((nint)source + 4));
+                    CopyConstructBuffer((NativeRange*)value, (NativeRange*)((nint)source + 4));
                 }
                 constructed = true;
             }
@@ -579,7 +579,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    b((void*)buffer, value);
+                    PlacementDelete((void*)buffer, value);
                 }
             }
             *(sbyte*)target = 1;
@@ -595,7 +595,7 @@ internal partial class Module1
             NativeHeader* header = (NativeHeader*)((nint)buffer + 4);
             if (64u < (uint)*(int*)((nint)header + 4))
             {
-                eqw((void*)*(int*)header);
+                FreeHeapBlock((void*)*(int*)header);
             }
             *(sbyte*)storage = 0;
         }
@@ -656,12 +656,12 @@ internal partial class Module1
 
     internal static unsafe void AddSlotReference(nz* slot)
     {
-        ekr((int*)((nint)slot + 48));
+        IncrementCount((int*)((nint)slot + 48));
     }
 
     /// <summary>
-    /// The 32-bit pointer value is copied as is. When it is non-zero, ekr is then called on the
-    /// field 48 bytes into the pointed-to object.
+    /// The 32-bit pointer value is copied as is. When it is non-zero, IncrementCount is then called
+    /// on the field 48 bytes into the pointed-to object.
     /// </summary>
     [SpecialName]
     internal static unsafe ak1* AssignHandle(ak1* target, ak1* source)
@@ -670,7 +670,7 @@ internal partial class Module1
         *(int*)target = value;
         if (value != 0)
         {
-            ekr((int*)(value + 48));
+            IncrementCount((int*)(value + 48));
         }
         return target;
     }
@@ -692,7 +692,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if ((uint)position > (uint)*(int*)((nint)table + 8))
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)table;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -705,7 +705,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if ((uint)*(int*)((nint)table + 4) > (uint)position)
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)table;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -743,7 +743,7 @@ internal partial class Module1
         {
             io();
         }
-        Bucket32* items = a((NativeSlot*)table, count);
+        Bucket32* items = AllocateItems((NativeSlot*)table, count);
         *(int*)((nint)table + 4) = (int)items;
         *(int*)((nint)table + 8) = (int)items;
         *(int*)((nint)table + 12) = (int)items + (int)count * 32;
@@ -763,10 +763,10 @@ internal partial class Module1
             Bucket32* item = (Bucket32*)start;
             while (item != end)
             {
-                ekn((NativeSequence*)item);
+                DestroyWideString((NativeSequence*)item);
                 item = (Bucket32*)((nint)item + 32);
             }
-            eqw((void*)*(int*)((nint)table + 4));
+            FreeHeapBlock((void*)*(int*)((nint)table + 4));
         }
         *(int*)((nint)table + 4) = 0;
         *(int*)((nint)table + 8) = 0;
@@ -790,7 +790,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if ((uint)position > (uint)*(int*)((nint)table + 8))
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)table;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -803,7 +803,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if ((uint)*(int*)((nint)table + 4) > (uint)position)
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)table;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -839,7 +839,7 @@ internal partial class Module1
         {
             @in();
         }
-        Slot32* items = a((NativeTicket*)table, count);
+        Slot32* items = AllocateItems((NativeTicket*)table, count);
         *(int*)((nint)table + 4) = (int)items;
         *(int*)((nint)table + 8) = (int)items;
         *(int*)((nint)table + 12) = (int)items + (int)count * 32;
@@ -855,10 +855,10 @@ internal partial class Module1
             Slot32* item = (Slot32*)start;
             while (item != end)
             {
-                ekn((NativeSequence*)item);
+                DestroyWideString((NativeSequence*)item);
                 item = (Slot32*)((nint)item + 32);
             }
-            eqw((void*)*(int*)((nint)table + 4));
+            FreeHeapBlock((void*)*(int*)((nint)table + 4));
         }
         *(int*)((nint)table + 4) = 0;
         *(int*)((nint)table + 8) = 0;
@@ -882,7 +882,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if ((uint)position > (uint)*(int*)((nint)table + 8))
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)table;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -895,7 +895,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if ((uint)*(int*)((nint)table + 4) > (uint)position)
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)table;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -917,7 +917,7 @@ internal partial class Module1
         {
             im();
         }
-        NativeSequence* items = a((NativeCell*)table, count);
+        NativeSequence* items = AllocateItems((NativeCell*)table, count);
         *(int*)((nint)table + 4) = (int)items;
         *(int*)((nint)table + 8) = (int)items;
         *(int*)((nint)table + 12) = (int)items + (int)count * 28;
@@ -933,10 +933,10 @@ internal partial class Module1
             NativeSequence* item = (NativeSequence*)start;
             while (item != end)
             {
-                ekn(item);
+                DestroyWideString(item);
                 item = (NativeSequence*)((nint)item + 28);
             }
-            eqw((void*)*(int*)((nint)table + 4));
+            FreeHeapBlock((void*)*(int*)((nint)table + 4));
         }
         *(int*)((nint)table + 4) = 0;
         *(int*)((nint)table + 8) = 0;
@@ -954,7 +954,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if ((uint)position > (uint)*(int*)((nint)table + 8))
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)table;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -967,7 +967,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if ((uint)*(int*)((nint)table + 4) > (uint)position)
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)table;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -1005,7 +1005,7 @@ internal partial class Module1
         {
             il();
         }
-        int* items = a((NativeGuard*)table, count);
+        int* items = AllocateItems((NativeGuard*)table, count);
         *(int*)((nint)table + 4) = (int)items;
         *(int*)((nint)table + 8) = (int)items;
         *(int*)((nint)table + 12) = (int)items + (int)count * 4;
@@ -1020,7 +1020,7 @@ internal partial class Module1
         uint start = (uint)*(int*)((nint)table + 4);
         if (start != 0u)
         {
-            eqw((void*)start);
+            FreeHeapBlock((void*)start);
         }
         *(int*)((nint)table + 4) = 0;
         *(int*)((nint)table + 8) = 0;
@@ -1041,7 +1041,7 @@ internal partial class Module1
         *(int*)((nint)cursor + 4) = (int)node;
         if (list == null)
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)list;
         return cursor;
@@ -1057,7 +1057,7 @@ internal partial class Module1
         uint owner = (uint)*(int*)left;
         if (owner == 0u || (int)owner != *(int*)right)
         {
-            p();
+            ThrowInvalidIterator();
         }
         return *(int*)((nint)left + 4) == *(int*)((nint)right + 4);
     }
@@ -1100,12 +1100,12 @@ internal partial class Module1
 
     internal static unsafe void ReleaseRange76(Table76* table, NativeBuffer* first, NativeBuffer* last)
     {
-        a(first, last, (NativeStub*)table, default(k5));
+        DestroyBufferRange(first, last, (NativeStub*)table, default(k5));
     }
 
     internal static unsafe void ReleaseBlock76(NativeStub* stub, NativeBuffer* block, uint count)
     {
-        eqw(block);
+        FreeHeapBlock(block);
     }
 
     /// <summary>
@@ -1121,7 +1121,7 @@ internal partial class Module1
         {
             if (value != null)
             {
-                a((NativeRange*)value, (NativeRange*)source);
+                CopyConstructBuffer((NativeRange*)value, (NativeRange*)source);
             }
             constructed = true;
         }
@@ -1129,7 +1129,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                b((void*)buffer, value);
+                PlacementDelete((void*)buffer, value);
             }
         }
         *(sbyte*)storage = 1;
@@ -1143,7 +1143,7 @@ internal partial class Module1
             NativeHeader* header = (NativeHeader*)((nint)buffer + 4);
             if (64u < (uint)*(int*)((nint)header + 4))
             {
-                eqw((void*)*(int*)header);
+                FreeHeapBlock((void*)*(int*)header);
             }
             *(sbyte*)storage = 0;
         }
@@ -1161,7 +1161,7 @@ internal partial class Module1
 
     internal static unsafe void ReleasePtrBlock(NativeGuard* guard, int* block, uint count)
     {
-        eqw(block);
+        FreeHeapBlock(block);
     }
 
     internal static unsafe sbyte* NodeColorField(IntSetTree.Node* node)
@@ -1215,7 +1215,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseNode(bfs* owner, IntSetTree.Node* node, uint count)
     {
-        eqw(node);
+        FreeHeapBlock(node);
     }
 
     internal static unsafe void TouchNodeSlots(vz* slots, IntSetTree.Node** nodes)
@@ -1224,7 +1224,7 @@ internal partial class Module1
 
     internal static unsafe void AddSlotReference(g6* slot)
     {
-        ekr((int*)((nint)slot + 48));
+        IncrementCount((int*)((nint)slot + 48));
     }
 
     [SpecialName]
@@ -1235,7 +1235,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseBlock28(NativeCell* cell, NativeSequence* block, uint count)
     {
-        eqw(block);
+        FreeHeapBlock(block);
     }
 
     internal static unsafe uint Table32MaxCount(Table32* table)
@@ -1252,14 +1252,14 @@ internal partial class Module1
         Bucket32* item = first;
         while (item != last)
         {
-            ekn((NativeSequence*)item);
+            DestroyWideString((NativeSequence*)item);
             item = (Bucket32*)((nint)item + 32);
         }
     }
 
     internal static unsafe void ReleaseBlock32(NativeSlot* slot, Bucket32* block, uint count)
     {
-        eqw(block);
+        FreeHeapBlock(block);
     }
 
     internal static unsafe uint Table32BMaxCount(Table32B* table)
@@ -1272,14 +1272,14 @@ internal partial class Module1
         Slot32* item = first;
         while (item != last)
         {
-            ekn((NativeSequence*)item);
+            DestroyWideString((NativeSequence*)item);
             item = (Slot32*)((nint)item + 32);
         }
     }
 
     internal static unsafe void ReleaseBlock32B(NativeTicket* ticket, Slot32* block, uint count)
     {
-        eqw(block);
+        FreeHeapBlock(block);
     }
 
     /// <summary>
@@ -1298,7 +1298,7 @@ internal partial class Module1
         NativeSequence* item = first;
         while (item != last)
         {
-            ekn(item);
+            DestroyWideString(item);
             item = (NativeSequence*)((nint)item + 28);
         }
     }
@@ -1318,7 +1318,7 @@ internal partial class Module1
         *(int*)((nint)cursor + 4) = (int)node;
         if (list == null)
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)list;
         return cursor;
@@ -1333,7 +1333,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if (owner == null || (uint)*(int*)((nint)owner + 4) > (uint)position || (uint)position > (uint)*(int*)((nint)owner + 8))
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)owner;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -1345,7 +1345,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if (owner == null || (uint)*(int*)((nint)owner + 4) > (uint)position || (uint)position > (uint)*(int*)((nint)owner + 8))
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)owner;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -1357,7 +1357,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if (owner == null || (uint)*(int*)((nint)owner + 4) > (uint)position || (uint)position > (uint)*(int*)((nint)owner + 8))
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)owner;
         *(int*)((nint)cursor + 4) = (int)position;
@@ -1369,7 +1369,7 @@ internal partial class Module1
         *(int*)cursor = 0;
         if (owner == null || (uint)*(int*)((nint)owner + 4) > (uint)position || (uint)position > (uint)*(int*)((nint)owner + 8))
         {
-            p();
+            ThrowInvalidIterator();
         }
         *(int*)cursor = (int)owner;
         *(int*)((nint)cursor + 4) = (int)position;

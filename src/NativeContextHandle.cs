@@ -17,21 +17,21 @@ internal class NativeContextHandle : IDisposable
         }
         catch
         {
-            Module1.eqw((void*)memory);
+            Module1.FreeHeapBlock((void*)memory);
             throw;
         }
     }
 
     /// <summary>
-    /// Calls a on the native counter, then frees its memory with eqw. A null counter is skipped.
+    /// Frees the native counter's context, then its memory. A null counter is skipped.
     /// </summary>
     private unsafe void FreeCounter()
     {
         NativeCounter* current = counter;
         if (current != null)
         {
-            Module1.a(current);
-            Module1.eqw((void*)current);
+            Module1.FreeContext(current);
+            Module1.FreeHeapBlock((void*)current);
         }
     }
 
@@ -50,8 +50,8 @@ internal class NativeContextHandle : IDisposable
             NativeCounter* current = counter;
             if (current != null)
             {
-                Module1.a(current);
-                Module1.eqw((void*)current);
+                Module1.FreeContext(current);
+                Module1.FreeHeapBlock((void*)current);
             }
         }
         else
@@ -68,6 +68,6 @@ internal class NativeContextHandle : IDisposable
 
     public unsafe void SetContext(Handle4* context)
     {
-        Module1.a(counter, context);
+        Module1.SetContext(counter, context);
     }
 }

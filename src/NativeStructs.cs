@@ -368,7 +368,7 @@ internal struct NativeCounter
 {
     internal static unsafe void Release(NativeCounter* counter)
     {
-        Module1.a(counter);
+        Module1.FreeContext(counter);
     }
 }
 
@@ -475,7 +475,7 @@ internal struct NativeToken
 {
     internal static unsafe void Release(NativeToken* token)
     {
-        Module1.a(token);
+        Module1.FreeSession(token);
     }
 }
 

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 public class RecoverException : Exception, IDisposable
 {
     internal unsafe RecoverException(NativeSequence* message)
-        : base(new string(Module1.ebi(message)))
+        : base(new string(Module1.GetWideCString(message)))
     {
     }
 

@@ -11,15 +11,15 @@ internal class ResourceBufferHandle : IDisposable
     }
 
     /// <summary>
-    /// Calls a on the native buffer, then frees its memory with eqw. A null buffer is skipped.
+    /// Frees the native buffer's session, then its memory. A null buffer is skipped.
     /// </summary>
     private unsafe void FreeBuffer()
     {
         NativeToken* current = buffer;
         if (current != null)
         {
-            Module1.a(current);
-            Module1.eqw((void*)current);
+            Module1.FreeSession(current);
+            Module1.FreeHeapBlock((void*)current);
         }
     }
 
@@ -30,8 +30,8 @@ internal class ResourceBufferHandle : IDisposable
             NativeToken* current = buffer;
             if (current != null)
             {
-                Module1.a(current);
-                Module1.eqw((void*)current);
+                Module1.FreeSession(current);
+                Module1.FreeHeapBlock((void*)current);
             }
         }
         else
@@ -47,11 +47,11 @@ internal class ResourceBufferHandle : IDisposable
     }
 
     /// <summary>
-    /// The buffer must already be allocated, since its pointer is handed to a unchanged.
+    /// The buffer must already be allocated, since its pointer is handed to SetSession unchanged.
     /// </summary>
     public unsafe void SetBuffer(RawPointer* value)
     {
-        Module1.a(buffer, value);
+        Module1.SetSession(buffer, value);
     }
 
     /// <summary>

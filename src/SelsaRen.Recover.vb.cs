@@ -54,7 +54,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void SetHandleTimeSpanTarget(ValueHandleTable* handles, TimeColumn* source)
 	{
-		object value = TimeSpan.FromTicks(b((TimeValue*)((IntPtr)source + 16)));
+		object value = TimeSpan.FromTicks(ReadTimeTicks((TimeValue*)((IntPtr)source + 16)));
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 36));
 		handle.Target = value;
 	}
@@ -82,7 +82,7 @@ internal partial class Module1
 		}
 		else
 		{
-			object value = new SqlBytes(new BinaryStream(b((VarBinaryValue*)((IntPtr)source + 16))));
+			object value = new SqlBytes(new BinaryStream(GetVarBinaryBuffer((VarBinaryValue*)((IntPtr)source + 16))));
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 20));
 			handle.Target = value;
 		}
@@ -113,7 +113,7 @@ internal partial class Module1
 		}
 		else
 		{
-			object value = new SqlXml(new BinaryStream(epo((XmlVariant*)((IntPtr)source + 16))));
+			object value = new SqlXml(new BinaryStream(GetXmlBuffer((XmlVariant*)((IntPtr)source + 16))));
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)((IntPtr)handles + 8));
 			handle.Target = value;
 		}
@@ -303,12 +303,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeChar(CharColumn* column)
 	{
-		return edm((NativeIterator*)((IntPtr)column + 16));
+		return GetStringByteSize((NativeIterator*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentChar(CharColumn* column)
 	{
-		return edm((NativeIterator*)((IntPtr)column + 16));
+		return GetStringByteSize((NativeIterator*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeChar(CharColumn* column)
@@ -539,12 +539,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeImage(ImageColumn* column)
 	{
-		return emo((VarBinaryValue*)((IntPtr)column + 16));
+		return GetVarBinarySize((VarBinaryValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentImage(ImageColumn* column)
 	{
-		return emo((VarBinaryValue*)((IntPtr)column + 16));
+		return GetVarBinarySize((VarBinaryValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeImage(ImageColumn* column)
@@ -631,12 +631,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeNChar(NCharColumn* column)
 	{
-		return eko((NativeSequence*)((IntPtr)column + 16));
+		return GetWideStringByteSize((NativeSequence*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentNChar(NCharColumn* column)
 	{
-		return eko((NativeSequence*)((IntPtr)column + 16));
+		return GetWideStringByteSize((NativeSequence*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeNChar(NCharColumn* column)
@@ -662,12 +662,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeNText(NTextColumn* column)
 	{
-		return emm((NVarCharValue*)((IntPtr)column + 16));
+		return GetNVarCharSize((NVarCharValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentNText(NTextColumn* column)
 	{
-		return emm((NVarCharValue*)((IntPtr)column + 16));
+		return GetNVarCharSize((NVarCharValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeNText(NTextColumn* column)
@@ -719,12 +719,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeNVarChar(NVarCharColumn* column)
 	{
-		return emm((NVarCharValue*)((IntPtr)column + 16));
+		return GetNVarCharSize((NVarCharValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentNVarChar(NVarCharColumn* column)
 	{
-		return emm((NVarCharValue*)((IntPtr)column + 16));
+		return GetNVarCharSize((NVarCharValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeNVarChar(NVarCharColumn* column)
@@ -869,12 +869,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeSqlVariant(SqlVariantColumn* column)
 	{
-		return a((SqlVariantValue*)((IntPtr)column + 16));
+		return GetSqlVariantSize((SqlVariantValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentSqlVariant(SqlVariantColumn* column)
 	{
-		return a((SqlVariantValue*)((IntPtr)column + 16));
+		return GetSqlVariantSize((SqlVariantValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeSqlVariant(SqlVariantColumn* column)
@@ -900,12 +900,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeText(TextColumn* column)
 	{
-		return emq((VarCharValue*)((IntPtr)column + 16));
+		return GetVarCharSize((VarCharValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentText(TextColumn* column)
 	{
-		return emq((VarCharValue*)((IntPtr)column + 16));
+		return GetVarCharSize((VarCharValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeText(TextColumn* column)
@@ -1056,12 +1056,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeVarBinary(VarBinaryColumn* column)
 	{
-		return emo((VarBinaryValue*)((IntPtr)column + 16));
+		return GetVarBinarySize((VarBinaryValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentVarBinary(VarBinaryColumn* column)
 	{
-		return emo((VarBinaryValue*)((IntPtr)column + 16));
+		return GetVarBinarySize((VarBinaryValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeVarBinary(VarBinaryColumn* column)
@@ -1082,12 +1082,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeVarChar(VarCharColumn* column)
 	{
-		return emq((VarCharValue*)((IntPtr)column + 16));
+		return GetVarCharSize((VarCharValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentVarChar(VarCharColumn* column)
 	{
-		return emq((VarCharValue*)((IntPtr)column + 16));
+		return GetVarCharSize((VarCharValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeVarChar(VarCharColumn* column)
@@ -1108,12 +1108,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeUdt(UdtColumn* column)
 	{
-		return a((UdtValue*)((IntPtr)column + 16));
+		return GetUdtSize((UdtValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentUdt(UdtColumn* column)
 	{
-		return a((UdtValue*)((IntPtr)column + 16));
+		return GetUdtSize((UdtValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeUdt(UdtColumn* column)
@@ -1139,12 +1139,12 @@ internal partial class Module1
 
 	internal static unsafe uint SizeXml(XmlColumn* column)
 	{
-		return ems((XmlValue*)((IntPtr)column + 16));
+		return GetXmlSize((XmlValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe uint AlignmentXml(XmlColumn* column)
 	{
-		return ems((XmlValue*)((IntPtr)column + 16));
+		return GetXmlSize((XmlValue*)((IntPtr)column + 16));
 	}
 
 	internal static unsafe ColumnTypeCode TypeCodeXml(XmlColumn* column)
@@ -1227,15 +1227,15 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Calls a on cache first. The memory itself is passed to eqw only when bit 0 of flags is set,
-	/// and the same pointer is returned either way.
+	/// Destroys the cache first. The memory itself is passed to FreeHeapBlock only when bit 0 of
+	/// flags is set, and the same pointer is returned either way.
 	/// </summary>
 	internal static unsafe void* ReleaseWithFlag(NativeCacheCore* cache, uint flags)
 	{
 		a(cache);
 		if ((flags & 1u) != 0u)
 		{
-			eqw(cache);
+			FreeHeapBlock(cache);
 		}
 		return cache;
 	}

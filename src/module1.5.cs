@@ -10,25 +10,26 @@ using SelsaRen.Recover;
 internal partial class Module1
 {
     /// <summary>
-    /// Returns the result of ebl on the same pointer, viewed as a NativeIterator.
+    /// Returns the result of IsStringEmpty on the same pointer, viewed as a NativeIterator.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool CheckFlag(FilesystemPath* state)
     {
-        return ebl((NativeIterator*)state);
+        return IsStringEmpty((NativeIterator*)state);
     }
 
     /// <summary>
-    /// Hands the record to ekn as a NativeSequence; it has no use after this call.
+    /// Hands the record to DestroyWideString as a NativeSequence; it has no use after this call.
     /// </summary>
     internal static unsafe void ReleaseNative(PackedRecord* record)
     {
-        ekn((NativeSequence*)record);
+        DestroyWideString((NativeSequence*)record);
     }
 
     /// <summary>
-    /// Copies the handle word from source to target. When that word is non-zero, it also calls ekr
-    /// on the field 48 bytes into the handle. A zero handle is copied with no other effect.
+    /// Copies the handle word from source to target. When that word is non-zero, it also calls
+    /// IncrementCount on the field 48 bytes into the handle. A zero handle is copied with no other
+    /// effect.
     /// </summary>
     [SpecialName]
     internal static unsafe bkc* AssignHandle(bkc* target, bkc* source)
@@ -37,7 +38,7 @@ internal partial class Module1
         *(int*)target = handle;
         if (handle != 0)
         {
-            ekr((int*)(handle + 48));
+            IncrementCount((int*)(handle + 48));
         }
         return target;
     }
@@ -54,21 +55,21 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Calls ekr on the field at offset 48 of the block, the same offset AssignHandle uses.
+    /// Calls IncrementCount on the field at offset 48 of the block, the same offset AssignHandle uses.
     /// </summary>
     internal static unsafe void FreeBlock(a12* block)
     {
-        ekr((int*)((nint)block + 48));
+        IncrementCount((int*)((nint)block + 48));
     }
 
     internal static unsafe void FreeBuffer(atw* buffer)
     {
-        ekr((int*)((nint)buffer + 48));
+        IncrementCount((int*)((nint)buffer + 48));
     }
 
     internal static unsafe int FreeHandleAt(int* handle)
     {
-        return ekr(handle);
+        return IncrementCount(handle);
     }
 
     [SpecialName]
@@ -79,13 +80,13 @@ internal partial class Module1
 
     internal static unsafe void ReleaseRecordHeader(PackedRecord.PackedRecordHeader* header)
     {
-        ekn((NativeSequence*)header);
+        DestroyWideString((NativeSequence*)header);
     }
 
     [SpecialName]
     internal static unsafe FilesystemPath* CopyState(FilesystemPath* target, FilesystemPath* source)
     {
-        b((NativeIterator*)target, (NativeIterator*)source);
+        CopyConstructString((NativeIterator*)target, (NativeIterator*)source);
         return target;
     }
 
@@ -98,48 +99,48 @@ internal partial class Module1
     {
         if (*(int*)((nint)error + 76) == 0)
         {
-            return esz((SystemError*)error);
+            return GetSystemErrorText((SystemError*)error);
         }
         FilesystemError.a* detail = (FilesystemError.a*)*(int*)((nint)error + 76);
-        return a(esz((SystemError*)error), (FilesystemPath*)detail, (FilesystemPath*)((nint)detail + 28), (NativeIterator*)((nint)detail + 56));
+        return GetFilesystemErrorText(GetSystemErrorText((SystemError*)error), (FilesystemPath*)detail, (FilesystemPath*)((nint)detail + 28), (NativeIterator*)((nint)detail + 56));
     }
 
     internal static unsafe sbyte* GetMessageText(aym* message)
     {
         if (*(int*)((nint)message + 76) == 0)
         {
-            return esz((SystemError*)message);
+            return GetSystemErrorText((SystemError*)message);
         }
-        return esz((SystemError*)message);
+        return GetSystemErrorText((SystemError*)message);
     }
 
     internal static unsafe sbyte* GetStringPtr(a5n* value)
     {
-        return eqm((NativeIterator*)((nint)value + 12));
+        return GetCString((NativeIterator*)((nint)value + 12));
     }
 
     /// <summary>
     /// Returns 2 when characters 1 and 2 are ':' and '/'; for example "C:/data" gives 2. For a text
     /// starting with "//" but not "///", it returns the position of the next '/' found from index
     /// 2, provided that position is below the length. A text starting with a single '/' gives 0.
-    /// Every other case returns the value stored at dhw, including empty text and a lone "//".
+    /// Every other case returns the value stored at nposPointer, including empty text and a lone "//".
     /// </summary>
     internal static unsafe uint GetSchemeLength(NativeIterator* text, uint length)
     {
-        if (length > 2u && *etf(text, 1u) == ':' && *etf(text, 2u) == '/')
+        if (length > 2u && *GetCharAt(text, 1u) == ':' && *GetCharAt(text, 2u) == '/')
         {
             return 2u;
         }
         if (length == 2u)
         {
-            if (*etf(text, 0u) == '/' && *etf(text, 1u) == '/')
+            if (*GetCharAt(text, 0u) == '/' && *GetCharAt(text, 1u) == '/')
             {
-                return (uint)(*(int*)dhw);
+                return (uint)(*(int*)nposPointer);
             }
         }
-        else if (length > 2u && *etf(text, 0u) == '/' && *etf(text, 1u) == '/' && *etf(text, 2u) != '/')
+        else if (length > 2u && *GetCharAt(text, 0u) == '/' && *GetCharAt(text, 1u) == '/' && *GetCharAt(text, 2u) != '/')
         {
-            uint separator = a(text, (sbyte)'/', 2u);
+            uint separator = FindChar(text, (sbyte)'/', 2u);
             uint result;
             if (separator < length)
             {
@@ -147,19 +148,19 @@ internal partial class Module1
             }
             else
             {
-                result = (uint)(*(int*)dhw);
+                result = (uint)(*(int*)nposPointer);
             }
             return result;
         }
         else if (length == 0u)
         {
-            return (uint)(*(int*)dhw);
+            return (uint)(*(int*)nposPointer);
         }
-        if (*etf(text, 0u) == '/')
+        if (*GetCharAt(text, 0u) == '/')
         {
             return 0u;
         }
-        return (uint)(*(int*)dhw);
+        return (uint)(*(int*)nposPointer);
     }
 
     /// <summary>
@@ -173,22 +174,22 @@ internal partial class Module1
 
     internal static unsafe void FreeBinding(NativeTable2* binding)
     {
-        emb((NativeIterator*)binding);
+        DestroyString((NativeIterator*)binding);
     }
 
     internal static unsafe void ReleaseStream(NativeCursor2* cursor)
     {
-        a((NativeLayout*)cursor);
+        ReleaseSharedPointer((NativeLayout*)cursor);
     }
 
     internal static unsafe void ReleaseContext(NativeRecord* record)
     {
-        ekn((NativeSequence*)record);
+        DestroyWideString((NativeSequence*)record);
     }
 
     internal static unsafe void ReleaseSession(NativeKey* key)
     {
-        a((NativeIndex*)key);
+        ReleaseSharedPointer((NativeIndex*)key);
     }
 
     /// <summary>
@@ -200,13 +201,13 @@ internal partial class Module1
     internal static unsafe b9* AllocateOffset(st* source)
     {
         st* created;
-        st* memory = (st*)b(108u);
+        st* memory = (st*)AllocateHeapBlock(108u);
         bool constructed = false;
         try
         {
             if (memory != null)
             {
-                created = a(memory, (st*)((nint)source - 104));
+                created = CopyClonedError(memory, (st*)((nint)source - 104));
             }
             else
             {
@@ -218,7 +219,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                eqw((void*)memory);
+                FreeHeapBlock((void*)memory);
             }
         }
         if (created != null)
@@ -235,13 +236,13 @@ internal partial class Module1
     internal static unsafe b9* AllocateOffsetBy(by* source)
     {
         by* created;
-        by* memory = (by*)b(108u);
+        by* memory = (by*)AllocateHeapBlock(108u);
         bool constructed = false;
         try
         {
             if (memory != null)
             {
-                created = a(memory, (by*)((nint)source - 104));
+                created = CopyClonedError(memory, (by*)((nint)source - 104));
             }
             else
             {
@@ -253,7 +254,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                eqw((void*)memory);
+                FreeHeapBlock((void*)memory);
             }
         }
         if (created != null)
@@ -269,51 +270,52 @@ internal partial class Module1
     internal static unsafe void SetXmlStream(ValueWriter* target, NativeFileHandle* file)
     {
         SqlXml xml = new SqlXml(new BinaryStream(file));
-        a(target, xml);
+        WriteValue(target, xml);
     }
 
     /// <summary>
-    /// uint.MaxValue in dh5 means the state is unset.
+    /// uint.MaxValue in dllMainReason means the state is unset.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsStateSet()
     {
-        return dh5 != uint.MaxValue;
+        return dllMainReason != uint.MaxValue;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsStateOne()
     {
-        return dh5 == 1u;
+        return dllMainReason == 1u;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsStateZero()
     {
-        return dh5 == 0u;
+        return dllMainReason == 0u;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsSecondStateSet()
     {
-        return dhz != uint.MaxValue;
+        return vcclritReason != uint.MaxValue;
     }
 
     /// <summary>
-    /// True when dh5 is unset, when dhz is set, or when dh5 holds a value other than 0 or 1.
+    /// True when dllMainReason is unset, when vcclritReason is set, or when dllMainReason holds a
+    /// value other than 0 or 1.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsAnyStateActive()
     {
-        if (dh5 == uint.MaxValue)
+        if (dllMainReason == uint.MaxValue)
         {
             return true;
         }
-        if (dhz != uint.MaxValue)
+        if (vcclritReason != uint.MaxValue)
         {
             return true;
         }
-        return dh5 != 1u && dh5 != 0u;
+        return dllMainReason != 1u && dllMainReason != 0u;
     }
 
     internal static unsafe int KeepAliveStub(void* value)
@@ -323,105 +325,108 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// True when aw() holds and dg3 is clear, or when av() holds, dg5 is clear and dh2 is zero.
+    /// True when there are per-process initializers and the default domain has not run them, or
+    /// when there are native initializers, the default domain has not run them and the native
+    /// start-up has not begun.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool ShouldUnload()
     {
-        return aw() && !dg3 || av() && !dg5 && dh2 == 0;
+        return HasPerProcessInitializers() && !defaultDomainPerProcessInitialized || HasNativeInitializers() && !defaultDomainNativeInitialized && nativeStartupState == 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsShutdownRequested()
     {
-        return dg4;
+        return defaultDomainEntered;
     }
 
-    internal static void ResetFlagV()
+    internal static void ResetDomainInitialized()
     {
-        dgv = 0;
+        domainInitialized = 0;
     }
 
-    internal static void ResetCounterL()
+    internal static void ResetDomainUninitialized()
     {
-        dgl = 0;
+        domainUninitialized = 0;
     }
 
-    internal static void ClearFlagQ()
+    internal static void ClearIsDefaultDomain()
     {
-        dgq = false;
+        isDefaultDomain = false;
     }
 
-    internal static void ResetFieldY()
+    internal static void ResetVtableInitProgress()
     {
-        dgy = 0;
+        vtableInitProgress = 0;
     }
 
-    internal static void ResetFieldT()
+    internal static void ResetNativeInitProgress()
     {
-        dgt = 0;
+        nativeInitProgress = 0;
     }
 
-    internal static void ResetFieldOne()
+    internal static void ResetPerProcessInitProgress()
     {
-        dg1 = 0;
+        perProcessInitProgress = 0;
     }
 
-    internal static void ResetFieldO()
+    internal static void ResetPerAppDomainInitProgress()
     {
-        dgo = 0;
+        perAppDomainInitProgress = 0;
     }
 
     internal static unsafe void ReportInitFailure(LanguageSupport* module)
     {
         SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        @as();
+        InitializeDefaultDomain();
     }
 
     [DebuggerStepThrough]
     internal static unsafe void RegisterUnloadEvents(LanguageSupport* module)
     {
         SetHandleTarget((StringHandleSlot*)module, "The C++ module failed to load during registration for the unload events.\n");
-        a(new EventHandler(OnDomainUnload));
+        AddUnloadHandler(new EventHandler(OnDomainUnload));
     }
 
     internal static void ReleaseGuard()
     {
-        t();
+        RunAppDomainExitTable();
     }
 
     /// <summary>
-    /// Runs w() first, then clears dg3. The dhe step runs only once per set: after b() it zeroes
-    /// dh2 and clears dhe. dg5 is cleared last.
+    /// Runs the process exit table first. The native terminators run only once per start-up that
+    /// the class constructor made, which then resets the native start-up state.
     /// </summary>
     internal static unsafe int UnloadCleanup(void* context)
     {
-        w();
-        dg3 = false;
-        if (dhe)
+        RunProcessExitTable();
+        defaultDomainPerProcessInitialized = false;
+        if (nativeInitializedFromCctor)
         {
-            b();
-            dh2 = 0;
-            dhe = false;
+            RunNativeTerminators();
+            nativeStartupState = 0;
+            nativeInitializedFromCctor = false;
         }
-        dg5 = false;
+        defaultDomainNativeInitialized = false;
         return 0;
     }
 
     /// <summary>
-    /// The Exchange on dgl lets only the first unload event run the body, even if it fires more
-    /// than once. Only the caller that brings dg6 to zero calls aj.
+    /// The Exchange on domainUninitialized lets only the first unload event run the body, even if
+    /// it fires more than once. Only the caller that brings loadedDomainCount to zero uninitializes
+    /// the default domain.
     /// </summary>
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [PrePrepareMethod]
     internal static void OnDomainUnload(object sender, EventArgs args)
     {
-        if (dgv != 0 && Interlocked.Exchange(ref dgl, 1) == 0)
+        if (domainInitialized != 0 && Interlocked.Exchange(ref domainUninitialized, 1) == 0)
         {
-            bool last = Interlocked.Decrement(ref dg6) == 0;
-            t();
+            bool last = Interlocked.Decrement(ref loadedDomainCount) == 0;
+            RunAppDomainExitTable();
             if (last)
-                aj();
+                UninitializeDefaultDomain();
         }
     }
 
@@ -435,18 +440,18 @@ internal partial class Module1
     {
         try
         {
-            bool last = Interlocked.Decrement(ref dg6) == 0;
+            bool last = Interlocked.Decrement(ref loadedDomainCount) == 0;
             ReleaseGuard();
             if (last)
-                aj();
+                UninitializeDefaultDomain();
         }
         catch (Exception cleanupError)
         {
-            a(error, cleanupError);
+            ThrowNestedModuleLoadException(error, cleanupError);
         }
         catch
         {
-            a(error, null);
+            ThrowNestedModuleLoadException(error, null);
         }
     }
 
@@ -471,22 +476,22 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref dg6);
+                Interlocked.Increment(ref loadedDomainCount);
                 registered = true;
             }
-            d(module);
+            InitializeModule(module);
         }
         catch (Exception error)
         {
             if (registered)
                 OnRegistrationError(module, error);
-            a(GetHandleTarget((StringHandleSlot*)module), error);
+            ThrowModuleLoadException(GetHandleTarget((StringHandleSlot*)module), error);
         }
         catch
         {
             if (registered)
                 OnRegistrationError(module, null);
-            a(GetHandleTarget((StringHandleSlot*)module), null);
+            ThrowModuleLoadException(GetHandleTarget((StringHandleSlot*)module), null);
         }
     }
 
@@ -549,9 +554,9 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe ValueType GetStoredValue()
     {
-        if (dho != 0)
+        if (exitLockHandle != 0)
         {
-            IntPtr pointer = new IntPtr(dho);
+            IntPtr pointer = new IntPtr(exitLockHandle);
             return GCHandle.FromIntPtr(pointer);
         }
         return null;
@@ -560,20 +565,20 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe void SetStoredValue(object value)
     {
-        dho = 0;
-        a(value);
+        exitLockHandle = 0;
+        SetExitLock(value);
     }
 
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasLock()
     {
-        return ah() != null;
+        return GetExitLock() != null;
     }
 
     /// <summary>
-    /// dhp counts nested scopes. The first caller creates the lock object and resets the count to 0
-    /// before the shared increment, so the first scope leaves dhp at 1.
+    /// exitLockCount counts nested scopes. The first caller creates the lock object and resets the
+    /// count to 0 before the shared increment, so the first scope leaves exitLockCount at 1.
     /// </summary>
     [DebuggerStepThrough]
     internal static unsafe void EnsureLockObject()
@@ -581,36 +586,36 @@ internal partial class Module1
         if (HasLock() == false)
         {
             object lockObject = new object();
-            dho = 0;
-            a(lockObject);
-            dhp = 0;
+            exitLockHandle = 0;
+            SetExitLock(lockObject);
+            exitLockCount = 0;
         }
-        dhp = dhp + 1;
+        exitLockCount = exitLockCount + 1;
     }
 
     /// <summary>
-    /// The lock object is released by ag only when the last nested scope exits.
+    /// The lock object is freed only when the last nested scope exits.
     /// </summary>
     [DebuggerStepThrough]
     internal static void ExitLockScope()
     {
-        dhp = dhp - 1;
-        if (dhp == 0)
+        exitLockCount = exitLockCount - 1;
+        if (exitLockCount == 0)
         {
-            ag();
+            FreeExitLock();
         }
     }
 
     [DebuggerStepThrough]
     internal static void EnterMonitor()
     {
-        System.Threading.Monitor.Enter(ah());
+        System.Threading.Monitor.Enter(GetExitLock());
     }
 
     [DebuggerStepThrough]
     internal static void ExitMonitor()
     {
-        System.Threading.Monitor.Exit(ah());
+        System.Threading.Monitor.Exit(GetExitLock());
     }
 
     /// <summary>
@@ -624,7 +629,7 @@ internal partial class Module1
         bool entered = false;
         if (HasLock())
         {
-            System.Threading.Monitor.Enter(ah());
+            System.Threading.Monitor.Enter(GetExitLock());
             entered = true;
         }
         return entered;
@@ -637,7 +642,7 @@ internal partial class Module1
         bool exited = false;
         if (HasLock())
         {
-            System.Threading.Monitor.Exit(ah());
+            System.Threading.Monitor.Exit(GetExitLock());
             exited = true;
         }
         return exited;
@@ -656,9 +661,9 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static void DecrementAndRelease()
     {
-        dhp = dhp - 1;
-        if (dhp == 0)
-            ag();
+        exitLockCount = exitLockCount - 1;
+        if (exitLockCount == 0)
+            FreeExitLock();
     }
 
     /// <summary>
@@ -673,9 +678,9 @@ internal partial class Module1
         if (EnsureAndCheckLock() == flag)
         {
             IntPtr ptr2 = Marshal.AllocHGlobal(0x80);
-            dhm = (delegate*<void>*)_encode_pointer(ptr2.ToPointer());
-            dhn = dhm;
-            dhk = 0x20;
+            processExitTableBegin = (delegate*<void>*)_encode_pointer(ptr2.ToPointer());
+            processExitTableEnd = processExitTableBegin;
+            processExitTableSize = 0x20;
             retVal = 1;
         }
         return retVal;
@@ -691,9 +696,9 @@ internal partial class Module1
         if (EnsureAndCheckLock() == flag)
         {
             IntPtr ptr2 = Marshal.AllocHGlobal(0x80);
-            dhj = (delegate*<void>*)_encode_pointer(ptr2.ToPointer());
-            dhl = dhj;
-            dhi = 0x20;
+            appDomainExitTableBegin = (delegate*<void>*)_encode_pointer(ptr2.ToPointer());
+            appDomainExitTableEnd = appDomainExitTableBegin;
+            appDomainExitTableSize = 0x20;
         }
         return 1;
     }
