@@ -7,10 +7,10 @@ using System.Threading;
 using SelsaRen.Recover;
 
 /// <summary>
-/// Helpers for Module1.3.cs and module1.5.cs: the native string types, the boost-style variant
-/// visitors and value writer, the exception copies and texts, and the module's start-up and exit
-/// state (the C++/CLI start-up: LanguageSupport, DefaultDomain, CurrentDomain, AtExitLock and the
-/// onexit tables).
+/// Helpers for Module1.VariantsAndWriters.cs and Module1.ModuleLoad.cs: the native string types,
+/// the boost-style variant visitors and value writer, the exception copies and texts, and the
+/// module's start-up and exit state (the C++/CLI start-up: LanguageSupport, DefaultDomain,
+/// CurrentDomain, AtExitLock and the onexit tables).
 /// </summary>
 internal partial class Module1
 {
