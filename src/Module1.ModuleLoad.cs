@@ -135,7 +135,7 @@ internal partial class Module1
         {
             if (*GetCharAt(text, 0u) == '/' && *GetCharAt(text, 1u) == '/')
             {
-                return (uint)(*(int*)nposPointer);
+                return *nposPointer;
             }
         }
         else if (length > 2u && *GetCharAt(text, 0u) == '/' && *GetCharAt(text, 1u) == '/' && *GetCharAt(text, 2u) != '/')
@@ -148,19 +148,19 @@ internal partial class Module1
             }
             else
             {
-                result = (uint)(*(int*)nposPointer);
+                result = *nposPointer;
             }
             return result;
         }
         else if (length == 0u)
         {
-            return (uint)(*(int*)nposPointer);
+            return *nposPointer;
         }
         if (*GetCharAt(text, 0u) == '/')
         {
             return 0u;
         }
-        return (uint)(*(int*)nposPointer);
+        return *nposPointer;
     }
 
     /// <summary>
@@ -219,7 +219,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                FreeHeapBlock((void*)memory);
+                FreeHeapBlock(memory);
             }
         }
         if (created != null)
@@ -254,7 +254,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                FreeHeapBlock((void*)memory);
+                FreeHeapBlock(memory);
             }
         }
         if (created != null)
@@ -583,7 +583,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe void EnsureLockObject()
     {
-        if (HasLock() == false)
+        if (!HasLock())
         {
             object lockObject = new object();
             exitLockHandle = 0;
