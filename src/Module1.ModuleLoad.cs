@@ -55,19 +55,20 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Calls IncrementCount on the field at offset 48 of the block, the same offset AssignHandle uses.
+    /// Calls IncrementCount on the field at offset 48 of the block, the same offset AssignHandle
+    /// uses.
     /// </summary>
-    internal static unsafe void FreeBlock(a12* block)
+    internal static unsafe void AddSlotReference(a12* block)
     {
         IncrementCount((int*)((nint)block + 48));
     }
 
-    internal static unsafe void FreeBuffer(atw* buffer)
+    internal static unsafe void AddSlotReference(atw* buffer)
     {
         IncrementCount((int*)((nint)buffer + 48));
     }
 
-    internal static unsafe int FreeHandleAt(int* handle)
+    internal static unsafe int IncrementHandleCount(int* handle)
     {
         return IncrementCount(handle);
     }
