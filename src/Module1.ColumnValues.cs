@@ -1232,7 +1232,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void* ReleaseWithFlag(NativeCacheCore* cache, uint flags)
 	{
-		a(cache);
+		DestroyCache(cache);
 		if ((flags & 1u) != 0u)
 		{
 			FreeHeapBlock(cache);

@@ -69,27 +69,27 @@ internal partial class Module1
 		throw new ArgumentOutOfRangeException("count", "The container would grow past its maximum size.");
 	}
 
-	internal static void ip()
+	internal static void ThrowTable76TooLong()
 	{
 		ThrowLengthError();
 	}
 
-	internal static void io()
+	internal static void ThrowTable32TooLong()
 	{
 		ThrowLengthError();
 	}
 
-	internal static void @in()
+	internal static void ThrowTable32BTooLong()
 	{
 		ThrowLengthError();
 	}
 
-	internal static void im()
+	internal static void ThrowTable28TooLong()
 	{
 		ThrowLengthError();
 	}
 
-	internal static void il()
+	internal static void ThrowTableIntTooLong()
 	{
 		ThrowLengthError();
 	}

@@ -456,7 +456,7 @@ internal partial class Module1
         return units;
     }
 
-    internal static unsafe void a(NativeCacheCore* cache)
+    internal static unsafe void DestroyCache(NativeCacheCore* cache)
     {
         DestroyCacheCore(cache);
     }

@@ -516,7 +516,7 @@ internal partial class Module1
         // under 2^32.
         if (56512727u < count)
         {
-            ip();
+            ThrowTable76TooLong();
         }
         NativeBuffer* items = AllocateItems((NativeStub*)table, count);
         *(int*)((nint)table + 4) = (int)items;
@@ -741,7 +741,7 @@ internal partial class Module1
         // 134217727 * 32 = 4294967264, so the byte size cannot overflow a 32-bit value.
         if (134217727u < count)
         {
-            io();
+            ThrowTable32TooLong();
         }
         Bucket32* items = AllocateItems((NativeSlot*)table, count);
         *(int*)((nint)table + 4) = (int)items;
@@ -837,7 +837,7 @@ internal partial class Module1
         }
         if (134217727u < count)
         {
-            @in();
+            ThrowTable32BTooLong();
         }
         Slot32* items = AllocateItems((NativeTicket*)table, count);
         *(int*)((nint)table + 4) = (int)items;
@@ -915,7 +915,7 @@ internal partial class Module1
         // 153391689 * 28 = 4294967292, which is the largest multiple of 28 that fits in 32 bits.
         if (153391689u < count)
         {
-            im();
+            ThrowTable28TooLong();
         }
         NativeSequence* items = AllocateItems((NativeCell*)table, count);
         *(int*)((nint)table + 4) = (int)items;
@@ -1003,7 +1003,7 @@ internal partial class Module1
         // 1073741823 * 4 = 4294967292, so the byte size of the int block fits in 32 bits.
         if (1073741823u < count)
         {
-            il();
+            ThrowTableIntTooLong();
         }
         int* items = AllocateItems((NativeGuard*)table, count);
         *(int*)((nint)table + 4) = (int)items;
