@@ -434,7 +434,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same time part as SizeAqa plus five more bytes, so scale 7 gives 5 + 5 = 10 and scale 0
+	/// Same time part as SizeDateTime2 plus five more bytes, so scale 7 gives 5 + 5 = 10 and scale 0
 	/// gives 3 + 5 = 8.
 	/// </summary>
 	internal static unsafe uint SizeDateTimeOffset(DateTimeOffsetColumn* column)
